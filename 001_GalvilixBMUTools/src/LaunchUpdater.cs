@@ -1,0 +1,50 @@
+using System;
+using Galvilix.Utility;
+using System.Diagnostics;
+using System.IO;
+using System.Configuration;
+
+
+namespace Galvilix.BMU.Tools
+{
+    class LaunchUpdater
+    {
+        /// <summary>
+        /// this function will launch the update that needs to be installed at next startup
+        /// </summary>
+        public static void CheckAndLaunchUpdater(string productName, string mGartelixUpdater)
+        {
+            if (VersionInfo.GetBuildType().Equals("wd")||VersionInfo.GetBuildType().Equals("wdm"))
+            {
+                CheckAvailableUpdate.CheckAndDownloadUpdate();
+                return;
+            }
+
+            try
+            {
+                string copyPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
+                
+                string company = ConfigurationManager.AppSettings["CompanyName"];
+                string product = ConfigurationManager.AppSettings["ProductName"];
+                if (company == null || company.Equals("")){
+                    company = "Gartelix";
+                }
+                if(product == null || product.Equals("")){
+                    product = productName;
+                }
+                
+                copyPath = string.Format("{0}\\{1}\\{2}\\{3}", copyPath, company, product, mGartelixUpdater);
+
+                if (File.Exists(copyPath))
+                {
+                    Process.Start(copyPath);
+                    DBG.INFO("LaunchUpdater::CheckAndLaunchUpdater() - Launched GartelixUpdater.");
+                }
+            }
+            catch (Exception e)
+            {
+                DBG.ERROR("LaunchUpdater::CheckAndLaunchUpdater() - Exception thrown when launching GartelixUpdater.exe - " + e.ToString());
+            }
+        }
+    }
+}
