@@ -1,0 +1,10 @@
+namespace Galvilix.Utility
+{
+    public class Branding
+    {
+        public static string GetProductDataPath()
+        {
+            return System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + System.Configuration.ConfigurationManager.AppSettings["SubDir"];
+        }
+    }
+}
