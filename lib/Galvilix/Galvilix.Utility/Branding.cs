@@ -1,6 +1,6 @@
 namespace Galvilix.Utility
 {
-    public class Branding
+    public partial class Branding
     {
         public static string GetProductDataPath()
         {

@@ -7,7 +7,7 @@ namespace Galvilix.Utility
     /// <summary>
     /// The install folder, the product type and the paths derived from them.
     /// </summary>
-    public class ConfigManager
+    public partial class ConfigManager
     {
         private static ConfigManager mInstance;
 
