@@ -251,12 +251,7 @@ namespace Galvilix.BMU.Tools
 
 			mArgString = argString;
 
-			// A form is not yet visible inside its constructor, so this branch only runs if
-			// something makes it visible earlier; branding is skipped otherwise.
-			if (Visible) // The window is in the visible state
-			{
-				DoBranding();
-			}
+			DoBranding();
 		}
 
 		/// <summary>
@@ -352,7 +347,7 @@ namespace Galvilix.BMU.Tools
 			
 			try 
 			{
-				productName = Utility.Branding.Instance.GetName(Utility.Branding.NameType.Application);
+				productName = Branding.Instance.GetName(Branding.NameType.Application);
 			}
 			catch 
 			{
@@ -379,7 +374,7 @@ namespace Galvilix.BMU.Tools
 			{
 				// On an unsupported OS Main returns at once, so the updater below is never started
 				// either.
-				bool result = Utility.OSVersion.IsSupportedOS();
+				bool result = OSVersion.IsSupportedOS();
 				
 				if (!result) 
 				{
@@ -454,7 +449,7 @@ namespace Galvilix.BMU.Tools
                 // Reached after every path that does not return early, including launch errors and
                 // second copies; any failure here is ignored.
                 string szPath = Path.Combine(ConfigManager.Instance.InstallDir, mGartelixUpdater);
-                if (File.Exists(szPath))
+                if (!LaunchUpdater.CheckAndLaunchUpdater(productName, mGartelixUpdater) && File.Exists(szPath))
                 {
                     System.Diagnostics.Process.Start(szPath); 
                 }
@@ -518,7 +513,7 @@ namespace Galvilix.BMU.Tools
 				{
 					// Only silent starts of the "sgm" build tie auto-start to whether plans exist;
 					// any error keeps the earlier AutoStart value.
-					if ( bSilent && Utility.VersionInfo.GetBuildType() == "sgm" )
+					if ( bSilent && VersionInfo.GetBuildType() == "sgm" )
 					{
 
 						bool hasPlans = CheckForPlans();
@@ -640,7 +635,7 @@ namespace Galvilix.BMU.Tools
 			// Pass arguments to the app
 			string szArgs = argString;
 
-			string szPath = Utility.ConfigManager.Instance.PathToConfig(szGartelixApp);
+			string szPath = ConfigManager.Instance.PathToConfig(szGartelixApp);
 
 			ProcessStartInfo psi = new ProcessStartInfo(szPath);
 
@@ -649,7 +644,7 @@ namespace Galvilix.BMU.Tools
 			// fails.
 			psi.ErrorDialog = true;
 			psi.UseShellExecute = true;
-			psi.WorkingDirectory = Utility.ConfigManager.Instance.InstallDir;
+			psi.WorkingDirectory = ConfigManager.Instance.InstallDir;
 
 			// A missing executable is only logged, and the caller goes on.
 			if (File.Exists(szPath ))

@@ -10,14 +10,15 @@ namespace Galvilix.BMU.Tools
     class LaunchUpdater
     {
         /// <summary>
-        /// this function will launch the update that needs to be installed at next startup
+        /// this function will launch the update that needs to be installed at next startup;
+        /// true when it checked for updates or launched the updater
         /// </summary>
-        public static void CheckAndLaunchUpdater(string productName, string mGartelixUpdater)
+        public static bool CheckAndLaunchUpdater(string productName, string mGartelixUpdater)
         {
             if (VersionInfo.GetBuildType().Equals("wd")||VersionInfo.GetBuildType().Equals("wdm"))
             {
                 CheckAvailableUpdate.CheckAndDownloadUpdate();
-                return;
+                return true;
             }
 
             try
@@ -39,12 +40,14 @@ namespace Galvilix.BMU.Tools
                 {
                     Process.Start(copyPath);
                     DBG.INFO("LaunchUpdater::CheckAndLaunchUpdater() - Launched GartelixUpdater.");
+                    return true;
                 }
             }
             catch (Exception e)
             {
                 DBG.ERROR("LaunchUpdater::CheckAndLaunchUpdater() - Exception thrown when launching GartelixUpdater.exe - " + e.ToString());
             }
+            return false;
         }
     }
 }

@@ -943,8 +943,8 @@ namespace Gartelix.Client.AutoSync
         {
             // RegisterWindowMessage returns the same id for the same string in every process of
             // the session, so other processes can post these to open or quit this instance.
-            sQuitGartelixMessage = User32.RegisterWindowMessage(@"QuitWelvoLia");
-            sOpenGartelixMessage = User32.RegisterWindowMessage(@"OpenWelvoLia");
+            sQuitGartelixMessage = User32.RegisterWindowMessage(@"QuitGartelixAutoSync");
+            sOpenGartelixMessage = User32.RegisterWindowMessage(@"OpenGartelixAutoSync");
         }
 
         #region Method that tell user a suggestion to close the main windows

@@ -1,0 +1,241 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Galvilix.BMU.Tools;
+using Galvilix.Utility;
+using Gartelix.WebServices;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Gartelix.Tests.Launcher
+{
+    /// <summary>
+    /// The launcher's jobs, run through BMULauncher.Main as the program starts it.
+    /// </summary>
+    public class LauncherTests : IDisposable
+    {
+        private string mHome = Suite.NewHome();
+        private string mWeb = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gartelix-web-" + Guid.NewGuid().ToString("N"))).FullName;
+        private int mPort = Suite.FreePort();
+        private LoopbackWebServer mServer;
+
+        public LauncherTests()
+        {
+            Suite.Set("ProductType", "Backup");
+            Suite.Set("BuildType", "");
+            Suite.Set("AppName", "");
+            Suite.Set("CurrentUICulture", "en-US");
+            Suite.Set("UpdateVersionURL", Url("update/version.txt"));
+            Suite.Set("UpdateMetricURL", Url("metric"));
+            SetAutoStart("True");
+            mServer = new LoopbackWebServer(mWeb, mPort);
+        }
+
+        public void Dispose()
+        {
+            mServer.Dispose();
+        }
+
+        private string Url(string path)
+        {
+            return "http://127.0.0.1:" + mPort + "/" + path;
+        }
+
+        private static void SetAutoStart(string value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryConfigInfo.Instance.RegistryBase))
+            {
+                key.SetValue("AutoStart", value);
+            }
+        }
+
+        private static void RunMain(params string[] args)
+        {
+            typeof(BMULauncher).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        private static string Log()
+        {
+            string dir = ConfigManager.Instance.LogDir;
+            return Directory.Exists(dir) ? string.Concat(Array.ConvertAll(Directory.GetFiles(dir), f => File.ReadAllText(f))) : "";
+        }
+
+        [Fact]
+        public void StartsTheBackupAppWithTheParsedArgumentsThenTheUpdater()
+        {
+            RunMain("/silent", "--plan", "Docs");
+            string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe");
+            programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup.exe");
+            Assert.Contains("GartelixBackup.exe [--silent --plan Docs] in " + Suite.Install, programs);
+            Assert.Contains("GartelixUpdater.exe []", programs);
+        }
+
+        [Fact]
+        public void SendsTheUsageMetric()
+        {
+            RunMain();
+            Assert.Contains("GET /metric?product=AutoSync&version=4.0.0.0", Suite.WaitFor(mServer.RequestLog, "/metric"));
+        }
+
+        [Fact]
+        public void AutoStartFalseLaunchesNothing()
+        {
+            SetAutoStart("False");
+            RunMain();
+            Assert.DoesNotContain("GartelixBackup.exe", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
+            Assert.Contains("Don't need to launch GartelixBackup.exe", Log());
+        }
+
+        [Fact]
+        public void SilentSgmSyncStartsOnlyWhenPlansExist()
+        {
+            Suite.Set("ProductType", "Sync");
+            Suite.Set("BuildType", "sgm");
+            RunMain("--silent");
+            Assert.Contains("AutoStart = False", Log());
+            string plan = Path.Combine(Branding.GetProductDataPath(), "instances", "p1");
+            Directory.CreateDirectory(plan);
+            File.WriteAllText(Path.Combine(plan, "p1.xml"), "<plan/>");
+            RunMain("--silent");
+            Assert.Contains("Try to launch GartelixAutoSync.exe", Log());
+        }
+
+        [Fact]
+        public void ASecondCopyRaisesTheFirstAndLaunchesNothing()
+        {
+            using (new SingleInstance("GartelixLauncherTest"))
+            {
+                RunMain();
+            }
+            Assert.DoesNotContain("GartelixBackup.exe", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
+            Assert.Contains("another instance of Gartelix AutoSync is already running", Log());
+        }
+
+        [Fact]
+        public void AMissingUICultureShowsTheLaunchErrorBox()
+        {
+            string caption = null;
+            Suite.Set("CurrentUICulture", null);
+            Suite.OnForms(f => { caption = f.Text; f.Close(); return true; });
+            RunMain();
+            Assert.Equal("Gartelix AutoSync launch error", caption);
+        }
+
+        [Fact]
+        public void MigratesPremiumAndWDPlansIntoTheProductFolder()
+        {
+            Suite.Set("AppName", "AutoBackupPremium");
+            string old = Path.Combine(mHome, "Gartelix", "AutoBackup", "instances", "p1");
+            string wd = Path.Combine(mHome, "WD", "WD Anywhere Backup", "instances", "p2");
+            Directory.CreateDirectory(old);
+            Directory.CreateDirectory(wd);
+            File.WriteAllText(Path.Combine(old, "p1.xml"), "<plan/>");
+            File.WriteAllText(Path.Combine(wd, "p2.xml"), "<plan/>");
+            RunMain();
+            string instances = Path.Combine(ConfigurationInfo.GetAppDataSubDir(), "instances");
+            Assert.True(File.Exists(Path.Combine(instances, "p1", "p1.xml")));
+            Assert.True(File.Exists(Path.Combine(instances, "p2", "p2.xml")));
+            Assert.False(Directory.Exists(old) || Directory.Exists(Path.Combine(mHome, "WD")));
+        }
+
+        [Fact]
+        public void MigratesAutoBackup25PlansFromTheCommonFolder()
+        {
+            Suite.Set("AppName", "AutoBackup");
+            string old = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/Gartelix/AutoBackup/instances/p3";
+            Directory.CreateDirectory(old);
+            File.WriteAllText(Path.Combine(old, "p3.xml"), "<plan/>");
+            RunMain();
+            Assert.True(File.Exists(Path.Combine(ConfigurationInfo.GetAppDataSubDir(), "instances", "p3", "p3.xml")));
+            Assert.False(Directory.Exists(old));
+        }
+
+        private void OfferUpdate(string directDownload, string buttonField)
+        {
+            File.WriteAllText(Path.Combine(mWeb, "GartelixSetup.exe"), "");
+            File.Copy(Path.Combine(Suite.Install, "GartelixSuiteProgram.exe"), Path.Combine(mWeb, "GartelixSetup.exe"), true);
+            Directory.CreateDirectory(Path.Combine(mWeb, "update"));
+            File.WriteAllText(Path.Combine(mWeb, "update", "version.txt"),
+                "Version=9.0.0.0\nURL=" + Url("GartelixSetup.exe") + "\nDirectDownload=" + directDownload + "\n");
+            Suite.Set("BuildType", "wd");
+            Suite.OnForms(f => f is InstallUpdateForm && Click(Suite.Field<Button>(f, buttonField)));
+            RunMain();
+        }
+
+        private static bool Click(Button b)
+        {
+            b.PerformClick();
+            return true;
+        }
+
+        private string Downloaded
+        {
+            get { return Path.Combine(mHome, "Gartelix", "AutoSync", "temp", "GartelixSetup.exe"); }
+        }
+
+        [Fact]
+        public void UpdateDialogYesDownloadsAndRunsTheInstaller()
+        {
+            OfferUpdate("True", "mYesButton");
+            Assert.True(File.Exists(Downloaded));
+            Assert.Contains("GartelixSetup.exe []", Suite.WaitFor(Path.Combine(Path.GetDirectoryName(Downloaded), "suite-programs.log"), "GartelixSetup"));
+        }
+
+        [Fact]
+        public void UpdateDialogYesInUrlModeOpensTheBrowser()
+        {
+            OfferUpdate("False", "mYesButton");
+            Assert.Contains(Url("GartelixSetup.exe"), Suite.WaitFor(Suite.BrowserLog, "GartelixSetup"));
+        }
+
+        [Fact]
+        public void UpdateDialogRemindMeLaterDownloadsNothing()
+        {
+            OfferUpdate("True", "mLaterButton");
+            Assert.False(File.Exists(Downloaded));
+            Assert.Contains("user click \"Remind me later\"", Log());
+        }
+
+        [Fact]
+        public void UpdateCheckResults()
+        {
+            UpdateManager um = new UpdateManager();
+            Suite.Set("UpdateVersionURL", "http://127.0.0.1:" + Suite.FreePort() + "/none");
+            Assert.Equal(CheckUpdateResultCode.NoNetworkConnection, um.HasUpdates());
+            Suite.Set("UpdateVersionURL", Url("v.txt"));
+            File.WriteAllText(Path.Combine(mWeb, "v.txt"), "URL=x\nVersion=new\n");
+            Assert.Equal(CheckUpdateResultCode.InvalidVersionFile, um.HasUpdates());
+            File.WriteAllText(Path.Combine(mWeb, "v.txt"), "URL=x\nVersion=" + VersionInfo.GetBuildVersion() + "\n");
+            Assert.Equal(CheckUpdateResultCode.NoUpdates, um.HasUpdates());
+        }
+
+        [Fact]
+        public void WelcomeFormIsBrandedAndStartsBackupRestoreAndHelp()
+        {
+            using (BMULauncher form = new BMULauncher("--silent"))
+            {
+                form.Show();
+                Assert.Equal("Welcome to Gartelix AutoSync.", Suite.Field<Label>(form, "mWelcomeLabel").Text);
+                Suite.Field<Button>(form, "mBackUpNowButton").PerformClick();
+                Suite.Field<Button>(form, "mRestoreNowButton").PerformClick();
+                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Suite.Field<LinkLabel>(form, "mHelpLinkLabel"), new object[] { EventArgs.Empty });
+            }
+            string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixRestoreLauncher");
+            Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup"));
+            Assert.Contains("GartelixRestoreLauncher.exe []", programs);
+            Assert.Contains("docs/Help.htm#Configuring", Suite.WaitFor(Suite.BrowserLog, "Help"));
+        }
+
+        [Fact]
+        public void ArgumentForms()
+        {
+            var args = ArgumentsParser.Parse(new[] { "/silent", "--plan", "Docs", "-mode=full", "/tmp/x", "--path", "/home/u" });
+            Assert.Equal(true, args["silent"]);
+            Assert.Equal("Docs", args["plan"]);
+            Assert.Equal("full", args["mode"]);
+            Assert.Equal("/home/u", args["path"]);
+            Assert.Equal(4, args.Count);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Gartelix.Tests
+{
+    /// <summary>
+    /// Test helpers: settings, a private per-user folder, the suite programs' record, a recording
+    /// browser, and driving forms from their own message loop.
+    /// </summary>
+    static class Suite
+    {
+        public static readonly string Install = Path.GetDirectoryName(typeof(Galvilix.Utility.DBG).Assembly.Location);
+        public static readonly string ProgramsLog = Path.Combine(Install, "suite-programs.log");
+        public static readonly string BrowserLog = Path.Combine(Path.GetTempPath(), "gartelix-browser.log");
+
+        static Suite()
+        {
+            // The desktop's opener (xdg-open) records what it is asked to open.
+            string bin = Path.Combine(Path.GetTempPath(), "gartelix-bin");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$@\" >> " + BrowserLog + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        public static void Set(string key, string value)
+        {
+            NameValueCollection s = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s, false, null);
+            s[key] = value;
+        }
+
+        /// <summary>A fresh application data folder, emptied records.</summary>
+        public static string NewHome()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "gartelix-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            File.Delete(ProgramsLog);
+            File.Delete(BrowserLog);
+            return home;
+        }
+
+        /// <summary>The text of a record once it holds the expected text, or what it holds after the wait.</summary>
+        public static string WaitFor(string file, string expected, int ms = 8000)
+        {
+            string text = "";
+            for (int t = 0; t < ms; t += 100)
+            {
+                text = File.Exists(file) ? File.ReadAllText(file) : "";
+                if (text.Contains(expected))
+                {
+                    break;
+                }
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            return text;
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>On each tick of the running message loop, hands every open form to act until it returns true.</summary>
+        public static void OnForms(Func<Form, bool> act)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (act(f))
+                    {
+                        timer.Dispose();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+    }
+}
