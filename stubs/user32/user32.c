@@ -141,17 +141,17 @@ int SetForegroundWindow(unsigned int h)
 
 int ShowWindowAsync(unsigned int h, int cmd)
 {
-    ErrFn old; Display *d; XWindowAttributes wa; Window w; int ok;
+    ErrFn old; Display *d; XWindowAttributes wa; Window w; int was = 0;
     if (!h || !(d = xopen(&old))) return 0;
     w = outer(d, h);
-    ok = XGetWindowAttributes(d, w, &wa);
-    if (ok) {
+    if (XGetWindowAttributes(d, w, &wa)) {
+        was = wa.map_state != IsUnmapped || wm_state(d, w) == IconicState;
         if (cmd == 0) XUnmapWindow(d, w);                                              /* SW_HIDE */
         else if (cmd == 2 || cmd == 6 || cmd == 7 || cmd == 11) XIconifyWindow(d, w, DefaultScreen(d)); /* minimize */
         else XMapRaised(d, w);
     }
     xclose(d, old);
-    return ok && wa.map_state != IsUnmapped;   /* nonzero if it was visible before */
+    return was;   /* nonzero if it was visible (or minimized) before */
 }
 
 int IsIconic(unsigned int h)
@@ -176,15 +176,11 @@ unsigned long GetForegroundWindow(void)
     if (w == None) XGetInputFocus(d, &w, &rev);
     if (w == PointerRoot || w == root) w = None;
     if (w != None) {
-        Window par = None, top = w;
-        /* climb to the top-level window; under a window manager that is a frame around the form */
-        while (first_child(d, top, &par), par != None && par != root) top = par;
-        if (par == None) w = None;
-        else {
-            w = top;
-            if (wm_state(d, top) < 0 && (c = first_child(d, top, NULL)) && wm_state(d, c) >= 0) w = c;
-            if ((c = first_child(d, w, NULL))) w = c;
-        }
+        Window par = None;
+        /* climb to the form's outer window: the one a window manager marked (WM_STATE) or a child of the root */
+        while (wm_state(d, w) < 0 && (first_child(d, w, &par), par != None && par != root)) w = par;
+        if (par == None && wm_state(d, w) < 0) w = None;
+        else if ((c = first_child(d, w, NULL))) w = c;
     }
     xclose(d, old);
     return w;
