@@ -31,7 +31,8 @@ namespace Galvilix.Utility
         }
 
         /// <summary>
-        /// Adds a listener writing to the given file; a bare file name is placed in the log folder.
+        /// Adds a listener writing to the given file, one file a day as named by
+        /// RollingTextWriterTraceListener.CurrentLogFileName; a bare file name is placed in the log folder.
         /// </summary>
         public static void AddListener(string logFileName)
         {
@@ -50,7 +51,7 @@ namespace Galvilix.Utility
                     {
                         mListener.Close();
                     }
-                    mListener = new TextWriterTraceListener(new StreamWriter(path, true) { AutoFlush = true });
+                    mListener = new RollingTextWriterTraceListener(path);
                 }
             }
             catch
