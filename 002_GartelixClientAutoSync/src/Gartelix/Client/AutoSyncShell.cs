@@ -19,7 +19,6 @@ using Galvilix.Interop;
 using Galvilix.MonitorLib;
 using Gartelix.Client.Processing.MonitorLib;
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.Controls;
 
 namespace Gartelix.Client
 {
