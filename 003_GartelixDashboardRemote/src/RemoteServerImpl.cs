@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.Management;
 using System.Configuration;
 using Gartelix.Common;
+using Galvilix.Utility;
 using Gartelix.Dashboard.Remote.Domain_Model;
 
 
@@ -608,11 +609,13 @@ namespace Gartelix.Dashboard.Remote
             DiskInfo disk = new DiskInfo();
             // A new GUID per call means the same letter added twice gives two separate disks.
             disk.ID = "POGOPLUG" + guid.ToString();
+            disk.Name = disk.ID;
 
             PartitionInfo partitionInfo = new PartitionInfo();
 
             VolumeInfo volumeInfo = new VolumeInfo();
             volumeInfo.ID = string.Format("{0}:", driveLetter);
+            volumeInfo.Name = volumeInfo.ID;
             DriveInfo[] driveInfo = DriveInfo.GetDrives();
             foreach (DriveInfo info in driveInfo)
             {
@@ -634,8 +637,7 @@ namespace Gartelix.Dashboard.Remote
             {
                 disksCache.Add(disk);
             }
-            // The notification uses disk.Name, which is never set here, while the ID holds the
-            // POGOPLUG prefix.
+            // Name repeats the POGOPLUG ID, so observers, refreshes and removals can match it.
             ExternalDriveEventArgs e = new ExternalDriveEventArgs(disk.Name);
             NotifyObserver(EventType.DriveInserted, e);
         }

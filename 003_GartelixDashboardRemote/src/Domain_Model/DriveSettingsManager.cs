@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Runtime.InteropServices;
 using Gartelix.Common;
+using Galvilix.Utility;
 
 namespace Gartelix.Dashboard.Remote.Domain_Model
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Management;
 using Gartelix.Common;
+using Galvilix.Utility;
 
 namespace Gartelix.Dashboard.Remote.Domain_Model
 {

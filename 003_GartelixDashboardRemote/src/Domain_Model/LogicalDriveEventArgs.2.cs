@@ -9,7 +9,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
     /// Information of drive data exchanged between local and remote dashboard
     /// </summary>
     [Serializable]
-    public class LogicalDriveEventArgs
+    public partial class LogicalDriveEventArgs
     {
         /// <summary>
         /// Logical drive letter
@@ -28,6 +28,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             // The letter is fixed at construction and has no setter, so it cannot change while the
             // object is passed between the service and the interface.
             this.deviceLetter = deviceLetter;
+            this.driveLetter = deviceLetter;
         }
 
     }

@@ -4,6 +4,7 @@ using System.Management;
 using System.IO;
 using System.Threading;
 using Gartelix.Common;
+using Galvilix.Utility;
 
 namespace Gartelix.Dashboard.Remote.Domain_Model
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Gartelix.Common;
+using Galvilix.Utility;
 using System.Management;
 
 namespace Gartelix.Dashboard.Remote.Domain_Model
