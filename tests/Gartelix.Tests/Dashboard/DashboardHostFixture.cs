@@ -15,30 +15,25 @@ using Gartelix.Dashboard.Remote.Example;
 namespace Gartelix.Tests.Dashboard
 {
     /// <summary>
-    /// The example host's Publish, run in an AppDomain of its own (its config: a test inventory, a
-    /// 1 s disk timer, no LED timer tick), reached as a client over loopback TCP.
+    /// The example host's Publish in an AppDomain of its own (its config: test inventory, 1 s disk
+    /// timer, no LED timer tick), reached as a client over loopback TCP.
     /// </summary>
     internal static class Host
     {
         internal static readonly string Dir = Path.GetDirectoryName(typeof(Host).Assembly.Location);
-        private static IRemoteServer mServer;
         internal static AppDomain Domain;
+        private static IRemoteServer mServer;
 
         internal static string Drive(int n) { return @"\\.\PHYSICALDRIVE" + n; }
 
-        /// <summary>
-        /// A USB disk of 1000 bytes with one volume of the given free space.
-        /// </summary>
-        internal static string Disk(int n, char letter, int free, int capacityLed = 1)
+        /// <summary>A USB disk of 1000 bytes with one volume.</summary>
+        internal static string Disk(int n, char letter, int free)
         {
-            return string.Format("<Win32_DiskDrive Name='{0}' DeviceID='{0}' PNPDeviceID='USBSTOR\\DISK{1}' InterfaceType='USB' Size='1000' ProductID='GX{1}' CapacityLed='{3}' SpinDown='900'>" +
-                "<Win32_DiskPartition DeviceID='Disk #{1}, Partition #0'><Win32_LogicalDisk DeviceID='{2}:' Name='{2}:' Size='1000' FreeSpace='{4}'/></Win32_DiskPartition></Win32_DiskDrive>",
-                Drive(n), n, letter, capacityLed, free);
+            return string.Format("<Win32_DiskDrive Name='{0}' DeviceID='{0}' PNPDeviceID='USB\\{1}' InterfaceType='USB' Size='1000' ProductID='GX{1}' CapacityLed='1' SpinDown='900'>" +
+                "<Win32_DiskPartition DeviceID='P{1}'><Win32_LogicalDisk DeviceID='{2}:' Name='{2}:' Size='1000' FreeSpace='{3}'/></Win32_DiskPartition></Win32_DiskDrive>", Drive(n), n, letter, free);
         }
 
-        /// <summary>
-        /// Writes the inventory: disks 1-4 filled 10, 40, 60, 90 %, disk 6 with the given free space, plus extras.
-        /// </summary>
+        /// <summary>Disks 1-4 filled 10, 40, 60, 90 %, disk 6 with the given free space, plus extras.</summary>
         internal static void Inventory(int free6 = 900, params string[] extra)
         {
             File.WriteAllText(Path.Combine(Dir, "dashboard-tests.xml"), "<Inventory>" + Disk(1, 'E', 900) + Disk(2, 'F', 600) +
@@ -51,22 +46,19 @@ namespace Gartelix.Tests.Dashboard
             {
                 lock (Dir)
                 {
-                    if (mServer == null)
-                    {
-                        Inventory();
-                        string config = Path.Combine(Dir, "GartelixDashboardTests.config");
-                        File.WriteAllText(config, "<configuration><appSettings><add key='RemotingPort' value='50331'/><add key='DiskUpdateTime' value='1'/>" +
-                            "<add key='LedUpdateTime' value='3600'/><add key='DeviceInventory' value='dashboard-tests.xml'/></appSettings></configuration>");
-                        Domain = AppDomain.CreateDomain("DashboardHost", null, new AppDomainSetup { ApplicationBase = Dir, ConfigurationFile = config });
-                        Domain.DoCallBack(Publish);
-                        IDictionary props = new Hashtable();
-                        props["port"] = 0;
-                        props["bindTo"] = props["machineName"] = "127.0.0.1";
-                        ChannelServices.RegisterChannel(new TcpChannel(props, new BinaryClientFormatterSinkProvider(),
-                            new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full }), false);
-                        mServer = (IRemoteServer)Activator.GetObject(typeof(IRemoteServer), "tcp://127.0.0.1:50331/" + DashboardHost.OBJECT_URI);
-                    }
-                    return mServer;
+                    if (mServer != null) return mServer;
+                    Inventory();
+                    string config = Path.Combine(Dir, "GartelixDashboardTests.config");
+                    File.WriteAllText(config, "<configuration><appSettings><add key='RemotingPort' value='50331'/><add key='DiskUpdateTime' value='1'/>" +
+                        "<add key='LedUpdateTime' value='3600'/><add key='DeviceInventory' value='dashboard-tests.xml'/></appSettings></configuration>");
+                    Domain = AppDomain.CreateDomain("DashboardHost", null, new AppDomainSetup { ApplicationBase = Dir, ConfigurationFile = config });
+                    Domain.DoCallBack(Publish);
+                    IDictionary props = new Hashtable();
+                    props["port"] = 0;
+                    props["bindTo"] = props["machineName"] = "127.0.0.1";
+                    ChannelServices.RegisterChannel(new TcpChannel(props, new BinaryClientFormatterSinkProvider(),
+                        new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full }), false);
+                    return mServer = (IRemoteServer)Activator.GetObject(typeof(IRemoteServer), "tcp://127.0.0.1:50331/" + DashboardHost.OBJECT_URI);
                 }
             }
         }
@@ -82,10 +74,7 @@ namespace Gartelix.Tests.Dashboard
         }
     }
 
-    /// <summary>
-    /// A dashboard client's observer: records what the server tells it; answers the mapped
-    /// drives it was given, or throws when it has none.
-    /// </summary>
+    /// <summary>A client's observer: records what it is told; answers its mapped drives or throws without.</summary>
     internal class Observer : MarshalByRefObject, IEventsSubscriber, IDisposable
     {
         private readonly string mID;
@@ -113,11 +102,8 @@ namespace Gartelix.Tests.Dashboard
         }
 
         private void Add(string e) { lock (Events) Events.Add(e); }
-
         internal bool Got(string e, int times = 1) { return Host.Wait(() => { lock (Events) return Events.Count(x => x == e) >= times; }); }
-
         public override object InitializeLifetimeService() { return null; }
-
         public void Dispose() { Host.Server.RemoveEventsObserver(this); }
     }
 }

@@ -114,10 +114,7 @@ namespace Gartelix.Tests.Dashboard
             }
         }
 
-        /// <summary>
-        /// Logical drives come from DriveInfo, not the inventory: the notifier is made to forget
-        /// a mounted drive, which its next look finds again.
-        /// </summary>
+        /// <summary>Logical drives come from DriveInfo: the notifier forgets a mount, which its next look finds.</summary>
         [Fact]
         public void LogicalDiskInsertedReachesObservers()
         {
@@ -141,7 +138,7 @@ namespace Gartelix.Tests.Dashboard
             string d6 = Host.Drive(6), d7 = Host.Disk(7, 'L', 500);
             using (Observer o = new Observer("resume"))
             {
-                // The insertion makes the next disk refreshes read disk 6 at 90 %, keeping its LED count.
+                // The insertion makes the next refreshes read disk 6 at 90 %, keeping its LED count.
                 Host.Inventory(100, d7);
                 Assert.True(o.Got("periodic", 2));
                 Assert.Equal(100, Host.Find(d6).GetFreeSpace());
