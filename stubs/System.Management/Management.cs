@@ -228,8 +228,6 @@ namespace System.Management
 
         public event EventArrivedEventHandler EventArrived;
 
-        public ManagementEventWatcher() { }
-
         public ManagementEventWatcher(WqlEventQuery query)
         {
             mQuery = query;
