@@ -58,13 +58,13 @@ namespace Gartelix.Server
                     {
                         XmlDocument doc = new XmlDocument();
                         doc.Load(PlanFile(id));
-                        StartSink(id, doc.DocumentElement.GetAttribute("Name"), long.Parse(doc.DocumentElement.GetAttribute("SpaceDenyLimit")));
+                        NewSink(id, doc.DocumentElement.GetAttribute("Name"), long.Parse(doc.DocumentElement.GetAttribute("SpaceDenyLimit"))).Start();
                     }
                 }
             }
         }
 
-        private MessageSink StartSink(Guid id, string name, long denyLimit)
+        private MessageSink NewSink(Guid id, string name, long denyLimit)
         {
             string[] folders = Folders(id);
             MessageSink sink = new MessageSink(this, id, name, folders[0], folders[1], denyLimit);
@@ -72,7 +72,6 @@ namespace Gartelix.Server
             {
                 mSinks[id] = sink;
             }
-            sink.Start();
             DBG.INFO("Plan " + name + " (" + id + "): " + folders[0] + " <-> " + folders[1]);
             return sink;
         }
@@ -163,8 +162,10 @@ namespace Gartelix.Server
             doc.AppendChild(plan);
             doc.Save(PlanFile(id));
 
-            StartSink(id, name, long.Parse(limit));
+            // announced before it syncs, so subscribers see its first full sync
+            MessageSink sink = NewSink(id, name, long.Parse(limit));
             OnMessageSinkAdded = (MessageSinksChangedHandler)Program.Fire(OnMessageSinkAdded, this, new MessageSinksChangedEventArgs(id));
+            sink.Start();
             return id;
         }
 

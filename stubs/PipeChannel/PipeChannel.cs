@@ -81,7 +81,8 @@ namespace Microsoft.Samples.Runtime.Remoting.Channels.Pipe
                 IMethodReturnMessage mr = ret as IMethodReturnMessage;
                 for (Exception e = mr == null ? null : mr.Exception; e != null; e = e.InnerException)
                 {
-                    if (e is SocketException)
+                    // .NET reports a SocketException; Mono's TCP transport a RemotingException
+                    if (e is SocketException || (e.TargetSite != null && e.TargetSite.DeclaringType.Namespace == typeof(TcpChannel).Namespace))
                     {
                         return new ReturnMessage(new PipeIOException("Cannot reach the server: " + e.Message, mr.Exception), (IMethodCallMessage)msg);
                     }
