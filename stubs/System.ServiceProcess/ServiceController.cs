@@ -102,6 +102,7 @@ namespace System.ServiceProcess
                 throw new InvalidOperationException("Cannot stop " + mServiceName + " service on computer '.'.");
             }
             File.WriteAllText(BasePath + ".stop", "");
+            mStarted = null;
             mStatus = ServiceControllerStatus.StopPending;
         }
     }

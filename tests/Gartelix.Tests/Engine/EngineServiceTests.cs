@@ -35,9 +35,10 @@ namespace Gartelix.Tests.Engine
             File.WriteAllText(Path.Combine(r, "b.txt"), "right");
             File.WriteAllText(Path.Combine(full, "c.txt"), "no room");
             // the service keeps its data under the temp folder
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(tmp, "data"));
-
-            using (BMUService service = new BMUService("AutoSyncService"))
+            BMUService service = new BMUService("AutoSyncService");
+            try
             {
                 Assert.True(service.DoOnStart());
                 ProxyEngineController engine = new ProxyEngineController();
@@ -93,7 +94,13 @@ namespace Gartelix.Tests.Engine
                 Assert.True(service.DoOnStop());
                 Assert.Equal(StatusCode.StatusNotRunning, engine.GetStatus());
             }
-            Directory.Delete(tmp, true);
+            finally
+            {
+                service.DoOnStop();
+                service.Dispose();
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                Directory.Delete(tmp, true);
+            }
         }
     }
 }
