@@ -169,7 +169,7 @@ namespace Gartelix.Server
             return id;
         }
 
-        /// <summary>Stops and forgets a plan: its rules, plan file, error file and settings.</summary>
+        /// <summary>Stops and forgets a plan: its rules and its instance folder (plan, settings, error file).</summary>
         public void RemoveJob(Guid id)
         {
             MessageSink sink = Sink(id);
@@ -192,7 +192,6 @@ namespace Gartelix.Server
                 ProcessingRulesManager.Instance.SaveRules();
             }
             Directory.Delete(InstanceDir(id), true);
-            File.Delete(ConfigManager.Instance.PathToInstanceSettings(id.ToString()));
             DBG.INFO("Plan removed: " + id);
             OnMessageSinkRemoved = (MessageSinksChangedHandler)Program.Fire(OnMessageSinkRemoved, this, new MessageSinksChangedEventArgs(id));
         }

@@ -10,10 +10,13 @@ namespace Galvilix.Utility
             return Path.Combine(Branding.GetProductDataPath(), relativePath);
         }
 
-        /// <summary>A sync plan's settings file: instances\&lt;id&gt;.xml in the product data folder.</summary>
+        /// <summary>
+        /// A sync plan's settings file: instances\&lt;id&gt;\&lt;id&gt;.xml in the product data folder,
+        /// beside the plan's error file.
+        /// </summary>
         public string PathToInstanceSettings(string id)
         {
-            return Path.Combine(AppDataPath("instances"), id + ".xml");
+            return Path.Combine(Path.Combine(AppDataPath("instances"), id), id + ".xml");
         }
     }
 }
