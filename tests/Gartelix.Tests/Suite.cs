@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -19,23 +18,25 @@ namespace Gartelix.Tests
     {
         public static readonly string Install = Path.GetDirectoryName(typeof(Galvilix.Utility.DBG).Assembly.Location);
         public static readonly string ProgramsLog = Path.Combine(Install, "suite-programs.log");
-        public static readonly string BrowserLog = Path.Combine(Path.GetTempPath(), "gartelix-browser.log");
+        public static readonly string BrowserLog = Path.Combine(Install, "browser.log");
 
         static Suite()
         {
             // The desktop's opener (xdg-open) records what it is asked to open.
-            string bin = Path.Combine(Path.GetTempPath(), "gartelix-bin");
+            string bin = Path.Combine(Install, "test-bin");
             Directory.CreateDirectory(bin);
             File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$@\" >> " + BrowserLog + "\n");
             System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
+        /// <summary>Changes a setting of the running configuration (Mono hands out a copy of appSettings per read).</summary>
         public static void Set(string key, string value)
         {
-            NameValueCollection s = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s, false, null);
-            s[key] = value;
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Configuration config = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(system, null);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
         }
 
         /// <summary>A fresh application data folder, emptied records.</summary>

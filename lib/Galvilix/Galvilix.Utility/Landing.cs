@@ -41,7 +41,7 @@ namespace Galvilix.Utility
             }
             try
             {
-                Process.Start(url);
+                InternetBrowser.LaunchBrowser(url);
             }
             catch (Exception e)
             {

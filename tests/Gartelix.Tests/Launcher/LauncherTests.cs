@@ -65,10 +65,8 @@ namespace Gartelix.Tests.Launcher
         public void StartsTheBackupAppWithTheParsedArgumentsThenTheUpdater()
         {
             RunMain("/silent", "--plan", "Docs");
-            string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe");
-            programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup.exe");
-            Assert.Contains("GartelixBackup.exe [--silent --plan Docs] in " + Suite.Install, programs);
-            Assert.Contains("GartelixUpdater.exe []", programs);
+            Assert.Contains("GartelixBackup.exe [--silent --plan Docs] in " + Suite.Install, Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup.exe [--silent"));
+            Assert.Contains("GartelixUpdater.exe []", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
         }
 
         [Fact]
@@ -82,8 +80,8 @@ namespace Gartelix.Tests.Launcher
         public void AutoStartFalseLaunchesNothing()
         {
             SetAutoStart("False");
-            RunMain();
-            Assert.DoesNotContain("GartelixBackup.exe", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
+            RunMain("--case", "autostart");
+            Assert.DoesNotContain("autostart", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
             Assert.Contains("Don't need to launch GartelixBackup.exe", Log());
         }
 
@@ -106,9 +104,9 @@ namespace Gartelix.Tests.Launcher
         {
             using (new SingleInstance("GartelixLauncherTest"))
             {
-                RunMain();
+                RunMain("--case", "second");
             }
-            Assert.DoesNotContain("GartelixBackup.exe", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
+            Assert.DoesNotContain("second", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
             Assert.Contains("another instance of Gartelix AutoSync is already running", Log());
         }
 
@@ -117,7 +115,7 @@ namespace Gartelix.Tests.Launcher
         {
             string caption = null;
             Suite.Set("CurrentUICulture", null);
-            Suite.OnForms(f => { caption = f.Text; f.Close(); return true; });
+            Suite.OnForms(f => { caption = f.Text; f.Close(); return f.Text.EndsWith("launch error"); });
             RunMain();
             Assert.Equal("Gartelix AutoSync launch error", caption);
         }
@@ -213,14 +211,22 @@ namespace Gartelix.Tests.Launcher
         [Fact]
         public void WelcomeFormIsBrandedAndStartsBackupRestoreAndHelp()
         {
-            using (BMULauncher form = new BMULauncher("--silent"))
+            string welcome = null;
+            // On a thread of its own: the buttons end the message loop with Application.Exit.
+            System.Threading.Thread t = new System.Threading.Thread(() =>
             {
-                form.Show();
-                Assert.Equal("Welcome to Gartelix AutoSync.", Suite.Field<Label>(form, "mWelcomeLabel").Text);
-                Suite.Field<Button>(form, "mBackUpNowButton").PerformClick();
-                Suite.Field<Button>(form, "mRestoreNowButton").PerformClick();
-                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Suite.Field<LinkLabel>(form, "mHelpLinkLabel"), new object[] { EventArgs.Empty });
-            }
+                using (BMULauncher form = new BMULauncher("--silent"))
+                {
+                    form.Show();
+                    welcome = Suite.Field<Label>(form, "mWelcomeLabel").Text;
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Suite.Field<LinkLabel>(form, "mHelpLinkLabel"), new object[] { EventArgs.Empty });
+                    Suite.Field<Button>(form, "mBackUpNowButton").PerformClick();
+                    Suite.Field<Button>(form, "mRestoreNowButton").PerformClick();
+                }
+            });
+            t.Start();
+            t.Join();
+            Assert.Equal("Welcome to Gartelix AutoSync.", welcome);
             string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixRestoreLauncher");
             Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup"));
             Assert.Contains("GartelixRestoreLauncher.exe []", programs);
