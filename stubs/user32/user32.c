@@ -13,8 +13,10 @@ typedef int (*ErrFn)(Display *, XErrorEvent *);
 static int ignore_err(Display *d, XErrorEvent *e) { (void)d; (void)e; return 0; }
 
 /* Own connection per call; X errors (a stale handle) are ignored instead of ending the process,
- * and Mono's handler is put back afterwards. */
-static Display *xopen(ErrFn *old) { Display *d = XOpenDisplay(NULL); if (d) *old = XSetErrorHandler(ignore_err); return d; }
+ * and Mono's handler is put back afterwards. One connection stays open for the life of the
+ * process, so that a server which resets when its last client leaves keeps registered atoms. */
+static Display *keep;
+static Display *xopen(ErrFn *old) { Display *d = XOpenDisplay(NULL); if (d) *old = XSetErrorHandler(ignore_err); if (!keep) keep = XOpenDisplay(NULL); return d; }
 static void xclose(Display *d, ErrFn old) { XSync(d, False); XSetErrorHandler(old); XCloseDisplay(d); }
 
 static Window first_child(Display *d, Window w, Window *parent)
