@@ -15,9 +15,13 @@ namespace Galvilix.Utility
     /// </summary>
     public partial class Branding
     {
-        public enum NameType { Application, ProductOnly }
-        public enum ImageType { BannerGraphic, CobrandedSolFooterBackground }
-        public enum ColorType { HelpLabel }
+        public enum NameType { Application, ProductOnly, Instance, BMU, Company, Corporarion, Product, SHORT, SHORT_DESCRIPTION, RIGHTS, AutoSync, Client, AutoBackup, AutoBackupPro, GartelixShare }
+        public enum ImageType { BannerGraphic, CobrandedSolFooterBackground, SysTrayIcons, ClientLogo, PERSONAL_DISPLAY_LOGO, SMALL_LOGO, TopBarUp, Logo, CornerUp, RightBarAutoBackup, RightBarGartelixShare, TransferIconLeft, TransferIconRight }
+        public enum ColorType
+        {
+            HelpLabel, LabelBackground, LabelText, SplitBar, FolderListBackground, SelectTextBox, FreeTrialExpiredButtonText, ListBackground,
+            ListText, PlanNameGradient1, PlanNameGradient2, PlanNameText, WarningColor, NormalColor, FileSummaryTextColor
+        }
 
         public const string BrandingFile = "branding.ini";
 
