@@ -49,7 +49,8 @@ namespace Gartelix.Tests.Dashboard
                     if (mServer != null) return mServer;
                     Inventory();
                     string config = Path.Combine(Dir, "GartelixDashboardTests.config");
-                    File.WriteAllText(config, "<configuration><appSettings><add key='RemotingPort' value='50331'/><add key='DiskUpdateTime' value='1'/>" +
+                    int port = Suite.FreePort();
+                    File.WriteAllText(config, "<configuration><appSettings><add key='RemotingPort' value='" + port + "'/><add key='DiskUpdateTime' value='1'/>" +
                         "<add key='LedUpdateTime' value='3600'/><add key='DeviceInventory' value='dashboard-tests.xml'/></appSettings></configuration>");
                     Domain = AppDomain.CreateDomain("DashboardHost", null, new AppDomainSetup { ApplicationBase = Dir, ConfigurationFile = config });
                     Domain.DoCallBack(Publish);
@@ -58,7 +59,7 @@ namespace Gartelix.Tests.Dashboard
                     props["bindTo"] = props["machineName"] = "127.0.0.1";
                     ChannelServices.RegisterChannel(new TcpChannel(props, new BinaryClientFormatterSinkProvider(),
                         new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full }), false);
-                    return mServer = (IRemoteServer)Activator.GetObject(typeof(IRemoteServer), "tcp://127.0.0.1:50331/" + DashboardHost.OBJECT_URI);
+                    return mServer = (IRemoteServer)Activator.GetObject(typeof(IRemoteServer), "tcp://127.0.0.1:" + port + "/" + DashboardHost.OBJECT_URI);
                 }
             }
         }
