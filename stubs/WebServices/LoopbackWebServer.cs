@@ -1,6 +1,7 @@
 // Stand-in for the maker's web services (update version file and installer, usage metric,
 // registration, error reports): an HTTP server on 127.0.0.1 that answers GET with the files of
-// a folder and records every request (method, address, body) in "requests.log" in that folder.
+// a folder (a missing file is 404, unless the request carries a query, as a metric does) and
+// records every request (method, address, body) in "requests.log" in that folder.
 // Start: mono GartelixWebServices.exe <folder> <port>
 using System;
 using System.IO;
@@ -40,24 +41,36 @@ namespace Gartelix.WebServices
                 {
                     return;
                 }
-                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                lock (this)
+                try
                 {
-                    File.AppendAllText(RequestLog, ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + body + Environment.NewLine);
+                    Answer(ctx);
                 }
-                string file = Path.Combine(mRoot, ctx.Request.Url.AbsolutePath.TrimStart('/'));
-                if (ctx.Request.HttpMethod == "GET" && File.Exists(file))
+                catch (IOException)
                 {
-                    byte[] data = File.ReadAllBytes(file);
-                    ctx.Response.ContentLength64 = data.Length;
-                    ctx.Response.OutputStream.Write(data, 0, data.Length);
+                    // the client went away (a cancelled download)
                 }
-                else if (ctx.Request.HttpMethod == "GET")
-                {
-                    ctx.Response.StatusCode = 404;
-                }
-                ctx.Response.Close();
             }
+        }
+
+        private void Answer(HttpListenerContext ctx)
+        {
+            string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+            lock (this)
+            {
+                File.AppendAllText(RequestLog, ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + body + Environment.NewLine);
+            }
+            string file = Path.Combine(mRoot, ctx.Request.Url.AbsolutePath.TrimStart('/'));
+            if (ctx.Request.HttpMethod == "GET" && File.Exists(file))
+            {
+                byte[] data = File.ReadAllBytes(file);
+                ctx.Response.ContentLength64 = data.Length;
+                ctx.Response.OutputStream.Write(data, 0, data.Length);
+            }
+            else if (ctx.Request.HttpMethod == "GET" && ctx.Request.Url.Query.Length == 0)
+            {
+                ctx.Response.StatusCode = 404;
+            }
+            ctx.Response.Close();
         }
 
         public void Dispose()
