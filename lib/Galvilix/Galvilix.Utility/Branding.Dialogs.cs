@@ -1,0 +1,11 @@
+namespace Galvilix.Utility
+{
+    public partial class Branding
+    {
+        /// <summary>Where error reports and feedback are posted ("URL.Feedback"), or null.</summary>
+        internal string FeedbackUrl
+        {
+            get { return Value("URL.Feedback"); }
+        }
+    }
+}
