@@ -60,22 +60,27 @@ namespace Galvilix.BMU
 
         private void mCloseButton_Click(object sender, EventArgs e)
         {
-            Close();
+            Dismiss();
         }
 
-        /// <summary>The user's close is reported as Closed; the window only hides.</summary>
+        private void Dismiss()
+        {
+            mHideTimer.Stop();
+            Hide();
+            if (Closed != null)
+            {
+                Closed(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>The user's close is reported as Closed once the closing is over; the window only hides.</summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
             if (e.CloseReason == CloseReason.UserClosing)
             {
                 e.Cancel = true;
-                mHideTimer.Stop();
-                Hide();
-                if (Closed != null)
-                {
-                    Closed(this, EventArgs.Empty);
-                }
+                BeginInvoke(new MethodInvoker(Dismiss));
             }
         }
 
