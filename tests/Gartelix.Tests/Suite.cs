@@ -81,10 +81,16 @@ namespace Gartelix.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
+        private static System.Windows.Forms.Timer sTimer;
+
         /// <summary>On each tick of the running message loop, hands every open form to act until it returns true.</summary>
         public static void OnForms(Func<Form, bool> act)
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 300 };
+            if (sTimer != null)
+            {
+                sTimer.Dispose(); // a test's driver never outlives the next test that drives forms
+            }
+            System.Windows.Forms.Timer timer = sTimer = new System.Windows.Forms.Timer { Interval = 300 };
             timer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())

@@ -115,7 +115,7 @@ namespace Gartelix.Tests.Launcher
         {
             string caption = null;
             Suite.Set("CurrentUICulture", null);
-            Suite.OnForms(f => { caption = f.Text; f.Close(); return f.Text.EndsWith("launch error"); });
+            Suite.OnForms(f => f.Text.EndsWith("launch error") && (caption = f.Text) != null && Close(f));
             RunMain();
             Assert.Equal("Gartelix AutoSync launch error", caption);
         }
@@ -159,6 +159,12 @@ namespace Gartelix.Tests.Launcher
             Suite.Set("BuildType", "wd");
             Suite.OnForms(f => f is InstallUpdateForm && Click(Suite.Field<Button>(f, buttonField)));
             RunMain();
+        }
+
+        private static bool Close(Form f)
+        {
+            f.Close();
+            return true;
         }
 
         private static bool Click(Button b)
@@ -226,6 +232,7 @@ namespace Gartelix.Tests.Launcher
             });
             t.Start();
             t.Join();
+            Application.DoEvents(); // takes Application.Exit's quit message off this thread's queue
             Assert.Equal("Welcome to Gartelix AutoSync.", welcome);
             string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixRestoreLauncher");
             Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup"));
