@@ -76,6 +76,38 @@ namespace Gartelix.Tests.Launcher
             Assert.Contains("GET /metric?product=AutoSync&version=4.0.0.0", Suite.WaitFor(mServer.RequestLog, "/metric"));
         }
 
+        private class RunningApp : Form
+        {
+            public uint Received;
+
+            protected override void WndProc(ref Message m)
+            {
+                if ((uint)m.Msg >= 0xC000)
+                {
+                    Received = (uint)m.Msg;
+                }
+                base.WndProc(ref m);
+            }
+        }
+
+        [Fact]
+        public void RaisesTheRunningSyncAppThroughItsOpenMessage()
+        {
+            Suite.Set("ProductType", "Sync");
+            using (RunningApp app = new RunningApp { Text = "Gartelix Test Monitor" })
+            {
+                IntPtr handle = app.Handle;
+                RunMain("--case", "raise");
+                for (int t = 0; t < 50 && app.Received == 0; t++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Equal(Galvilix.Interop.User32.RegisterWindowMessage("OpenGartelixAutoSync"), app.Received);
+            }
+            Assert.Contains("Send OpenGartelixMessage to GartelixAutoSync.exe", Log());
+        }
+
         [Fact]
         public void AutoStartFalseLaunchesNothing()
         {
