@@ -154,9 +154,9 @@ namespace Gartelix.Client.AutoSync
             }
         }
         /// <summary>
-        /// Fires hourly and compares against the due time read at construction. Once that time is
-        /// reached, it starts a verification thread and writes the next due time to the registry:
-        /// now plus correctedTime hours, so 6 hours at 09:00 gives 15:00.
+        /// Fires hourly and compares against the due time. Once that time is reached, it starts a
+        /// verification thread and sets the next due time, also in the registry: now plus
+        /// correctedTime hours, so 6 hours at 09:00 gives 15:00.
         /// </summary>
         private void mScheduleVerifyTimer_Tick(object sender, System.EventArgs e)
         {
@@ -167,7 +167,8 @@ namespace Gartelix.Client.AutoSync
                 DBG.INFO("Started scheduled verification.");
                 DoScheduledVerifyInit();
 
-                RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", DateTime.Now.AddHours(correctedTime).Ticks.ToString());
+                dateticks = DateTime.Now.AddHours(correctedTime).Ticks;
+                RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", dateticks.ToString());
             }
         }
         /// <summary>
@@ -319,7 +320,7 @@ namespace Gartelix.Client.AutoSync
 
             // enter new record
             if (dateticks == DateTime.MinValue.Ticks)
-                RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", DateTime.Now.AddHours(correctedTime).Ticks.ToString());
+                RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", (dateticks = DateTime.Now.AddHours(correctedTime).Ticks).ToString());
 
             // SystemEvents raises this on logoff or shutdown. The handler only writes a registry
             // flag and never cancels the session end.
@@ -1131,7 +1132,7 @@ namespace Gartelix.Client.AutoSync
                         else
                         {
                             StringBuilder builder = new StringBuilder();
-                            builder.AppendFormat(resourcesFormStrings.GetString("BackupFailed.Text"), Path.GetFileName(args.File), controller.GetName());
+                            builder.AppendFormat(resourcesFormStrings.GetString("BackUpFailed.Text"), Path.GetFileName(args.File), controller.GetName());
                             // Failures are also shown only for files that still exist.
                             if (!string.IsNullOrEmpty(args.File) && File.Exists(args.File))
                             {
@@ -1845,7 +1846,7 @@ namespace Gartelix.Client.AutoSync
                         File.Copy(
                                     Path.Combine(
                                     ConfigManager.Instance.AppDataPath("logs"),
-                                    RollingTextWriterTraceListener.CurrentLogFileName("WelvoLia.exe.log", DateTime.Now)),
+                                    RollingTextWriterTraceListener.CurrentLogFileName(Path.GetFileName(Application.ExecutablePath) + ".log", DateTime.Now)),
                                     tempLog, true);
 
                         using (StreamReader logReader = new StreamReader(tempLog))
@@ -2235,9 +2236,10 @@ namespace Gartelix.Client.AutoSync
                 // customize the form's labels etc
                 if (TimeBomb.Expired())
                 {
-                    mEvalForm.SetLabel1(resourcesFormStrings.GetString("EvalExpired.Text"), true);
+                    mEvalForm.SetLabel1(String.Format(resourcesFormStrings.GetString("EvalExpired.Text"), mProductName), true);
                     mEvalForm.SetLabel2(String.Format(resourcesFormStrings.GetString("TrackFiles.Text"), mProductName), false);
                     mEvalForm.SetCenterButton(resourcesFormStrings.GetString("ViewPendingFiles.Text"));
+                    mEvalForm.CenterButtonType = EvalForm.ButtonType.ExpiredTrial;
                 }
                 else
                 {
@@ -2246,6 +2248,7 @@ namespace Gartelix.Client.AutoSync
 
 
                 mEvalForm.ShowDialog();
+                mEvalForm = null;
                 bShowEvalForm = false;
             }
         }
@@ -2698,7 +2701,7 @@ namespace Gartelix.Client.AutoSync
                 DBG.INFO("WM_ENDSESSION signaled.");
                 // Only ENDSESSION_CLOSEAPP in lParam exits here; other values get default
                 // handling.
-                Int32 iParam = (Int32)m.LParam;
+                Int32 iParam = (Int32)m.LParam.ToInt64();
                 if (iParam == ENDSESSION_CLOSEAPP)
                 {
                     DBG.INFO("lParam is ENDSESSION_CLOSEAPP.");

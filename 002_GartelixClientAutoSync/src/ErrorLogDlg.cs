@@ -487,7 +487,7 @@ namespace Gartelix.Client.AutoSync
           
             if (mListView.CheckedItems.Count > 0)
             {
-                foreach (ListViewItem item in mListView.CheckedItems)
+                foreach (ListViewItem item in new ArrayList(mListView.CheckedItems))
                 {
                     // The full path in column 4 is the key removed from the store.
                     FileErrorDB.Remove(item.SubItems[4].Text);
@@ -506,7 +506,7 @@ namespace Gartelix.Client.AutoSync
                 mListView.ListViewItemSorter = null;
                 mListView.BeginUpdate();
 
-                foreach (ListViewItem item in mListView.Items)
+                foreach (ListViewItem item in new ArrayList(mListView.Items))
                 {
                     FileErrorDB.Remove(item.SubItems[4].Text);
                     mListView.Items.Remove(item);

@@ -1117,9 +1117,8 @@ namespace Gartelix.Client.AutoSync
 		public void EnableRemove( bool enable, String panelName )
 		{
 			JobItemPanel panel = (JobItemPanel) this.mMainJobListPanel.GetSelectedPanel();	
-			// The job name is compared case-insensitively. A panel must be selected when this is
-			// called.
-			if( String.Compare( panel.JobInfo.Name, panelName, true ) == 0 )
+			// The job name is compared case-insensitively; nothing changes while no panel is selected.
+			if( panel != null && String.Compare( panel.JobInfo.Name, panelName, true ) == 0 )
 			{
 				this.mRemoveBackupButtonItem.Enabled = enable;
 			}

@@ -10,14 +10,9 @@ using System.Security.Permissions;
 using System.Globalization;
 
 using Gartelix.Client.AutoSync;
-using Gartelix.Client.Controls;
-using Gartelix.Client.Engine;
-using Gartelix.Client.Monitor;
 
 using Galvilix.Utility;
 using Galvilix.Interop;
-using Galvilix.MonitorLib;
-using Gartelix.Client.Processing.MonitorLib;
 using DevComponents.DotNetBar;
 
 namespace Gartelix.Client
@@ -66,7 +61,7 @@ namespace Gartelix.Client
             catch (Exception eApp)
             {
                 DBG.ERROR("### AutoSyncShell::Main() - Error reading .config file - " + eApp.ToString());
-                MessageBox.Show(string.Format(resMgr.GetString("LaunchErrorMsg.Text"), productName) + "  (WelvoLia.exe.config)",
+                MessageBox.Show(string.Format(resMgr.GetString("LaunchErrorMsg.Text"), productName) + "  (GartelixAutoSync.exe.config)",
                     string.Format(resMgr.GetString("LaunchErrorCaption.Text"), productName), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }

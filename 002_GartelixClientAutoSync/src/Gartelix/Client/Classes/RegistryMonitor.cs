@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace Gartelix.Client.Classes
+{
+    /// <summary>
+    /// Watches one registry key ("HKEY_CURRENT_USER\Software\...") from its own thread and raises
+    /// RegChanged whenever its values differ from the last look; Error when the key cannot be read.
+    /// </summary>
+    public class RegistryMonitor
+    {
+        private const int PollMilliseconds = 500;
+        private RegistryKey mHive;
+        private string mSubKey;
+        private Thread mThread;
+
+        public event EventHandler RegChanged;
+        public event ErrorEventHandler Error;
+
+        public RegistryMonitor(string name)
+        {
+            int cut = name.IndexOfAny(new char[] { '\\', '/' });
+            string hive = cut < 0 ? name : name.Substring(0, cut);
+            mSubKey = cut < 0 ? "" : name.Substring(cut + 1);
+            switch (hive.ToUpperInvariant())
+            {
+                case "HKEY_LOCAL_MACHINE": mHive = Registry.LocalMachine; break;
+                case "HKEY_USERS": mHive = Registry.Users; break;
+                case "HKEY_CLASSES_ROOT": mHive = Registry.ClassesRoot; break;
+                default: mHive = Registry.CurrentUser; break;
+            }
+        }
+
+        public void Start()
+        {
+            mThread = new Thread(new ThreadStart(Monitor));
+            mThread.IsBackground = true;
+            mThread.Start();
+        }
+
+        private void Monitor()
+        {
+            string last = Snapshot();
+            while (true)
+            {
+                Thread.Sleep(PollMilliseconds);
+                try
+                {
+                    string now = Snapshot();
+                    if (now != last)
+                    {
+                        last = now;
+                        if (RegChanged != null)
+                        {
+                            RegChanged(this, EventArgs.Empty);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    if (Error != null)
+                    {
+                        Error(this, new ErrorEventArgs(e));
+                    }
+                }
+            }
+        }
+
+        // The key's values as text; "" while the key does not exist.
+        private string Snapshot()
+        {
+            StringBuilder text = new StringBuilder();
+            using (RegistryKey key = mHive.OpenSubKey(mSubKey))
+            {
+                if (key != null)
+                {
+                    foreach (string name in key.GetValueNames())
+                    {
+                        text.Append(name).Append('=').Append(key.GetValue(name)).Append('\n');
+                    }
+                }
+            }
+            return text.ToString();
+        }
+    }
+}
