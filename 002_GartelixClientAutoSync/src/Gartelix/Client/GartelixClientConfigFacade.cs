@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Threading;
 using Galvilix.DataClad;
 using Galvilix.DataClad.Providers;
 using Galvilix.DataClad.Utility;
@@ -11,7 +12,9 @@ namespace Gartelix.Client
 {
     /// <summary>
     /// The client's calls on the engine service (through ProxyEngineController) and the list of
-    /// registered providers. Plans added or removed anywhere are raised as OnJobAdded/OnJobDeleted.
+    /// registered providers. Plans added or removed anywhere are raised as OnJobAdded/OnJobDeleted
+    /// from the thread pool, so a window that waits on its own thread for the engine's AddJob or
+    /// RemoveJob can still take the event.
     /// </summary>
     public class GartelixClientConfigFacade
     {
@@ -77,19 +80,28 @@ namespace Gartelix.Client
 
         private void Engine_OnMessageSinkAdded(object sender, MessageSinksChangedEventArgs args)
         {
-            IMessageSinkController controller = mEngine.GetMessageSinkControllerById(args.MessageSinkId);
-            if (controller != null && OnJobAdded != null)
+            ThreadPool.QueueUserWorkItem(delegate
             {
-                OnJobAdded(this, new JobsChangedEventArgs(new JobInfo(controller)));
-            }
+                IMessageSinkController controller = mEngine.GetMessageSinkControllerById(args.MessageSinkId);
+                if (controller != null && OnJobAdded != null)
+                {
+                    OnJobAdded(this, new JobsChangedEventArgs(new JobInfo(controller)));
+                }
+            });
         }
 
         private void Engine_OnMessageSinkRemoved(object sender, MessageSinksChangedEventArgs args)
         {
             IMessageSinkController controller = sender as IMessageSinkController;
-            if (controller != null && OnJobDeleted != null)
+            if (controller != null)
             {
-                OnJobDeleted(this, new JobsChangedEventArgs(new JobInfo(controller)));
+                ThreadPool.QueueUserWorkItem(delegate
+                {
+                    if (OnJobDeleted != null)
+                    {
+                        OnJobDeleted(this, new JobsChangedEventArgs(new JobInfo(controller)));
+                    }
+                });
             }
         }
     }
