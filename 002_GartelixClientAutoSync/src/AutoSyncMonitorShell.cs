@@ -2046,7 +2046,7 @@ namespace Gartelix.Client.AutoSync
             string mURL = "http://api.registration.example/register3.php?date_time={0}&serial_number={1}&email_address={2}&personal_use={3}&business_use={4}&updates={5}&buildtype={6}&vers={7}&prod={8}&os={9}&mac_address={10}&locale={11}&esellerate_id={12}";
 
             mURL = String.Format(mURL,
-                                 DateTime.UtcNow.ToString("MM/dd/yyyy HH:mm:ss"),
+                                 DateTime.UtcNow.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
                                  SerialNumber,
                                  Email,
                                  PersonalUse.ToString().ToUpper(),
