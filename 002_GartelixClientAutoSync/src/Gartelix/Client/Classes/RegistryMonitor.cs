@@ -16,6 +16,7 @@ namespace Gartelix.Client.Classes
         private RegistryKey mHive;
         private string mSubKey;
         private Thread mThread;
+        private string mLast;
 
         public event EventHandler RegChanged;
         public event ErrorEventHandler Error;
@@ -34,8 +35,10 @@ namespace Gartelix.Client.Classes
             }
         }
 
+        /// <summary>Changes after this call are raised.</summary>
         public void Start()
         {
+            mLast = Snapshot();
             mThread = new Thread(new ThreadStart(Monitor));
             mThread.IsBackground = true;
             mThread.Start();
@@ -43,16 +46,15 @@ namespace Gartelix.Client.Classes
 
         private void Monitor()
         {
-            string last = Snapshot();
             while (true)
             {
                 Thread.Sleep(PollMilliseconds);
                 try
                 {
                     string now = Snapshot();
-                    if (now != last)
+                    if (now != mLast)
                     {
-                        last = now;
+                        mLast = now;
                         if (RegChanged != null)
                         {
                             RegChanged(this, EventArgs.Empty);
