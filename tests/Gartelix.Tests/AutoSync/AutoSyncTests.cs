@@ -1,0 +1,548 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Windows.Forms;
+using Galvilix.BMU;
+using Galvilix.DataClad;
+using Galvilix.DataClad.Providers;
+using Galvilix.DataClad.UI;
+using Galvilix.DataClad.Utility;
+using Galvilix.Interop;
+using Galvilix.Utility;
+using Gartelix.Client;
+using Gartelix.Client.AutoSync;
+using Gartelix.Client.Classes;
+using Xunit;
+
+namespace Gartelix.Tests.AutoSync
+{
+    /// <summary>
+    /// AutoSync's jobs through AutoSyncShell.Main and the classes AutoSyncMonitorShell joins, with
+    /// the engine service stand-in where a job needs it.
+    /// </summary>
+    public class AutoSyncTests : IDisposable
+    {
+        private string mHome = Suite.NewHome();
+        private const string Title = "Gartelix AutoSync Test Monitor";
+
+        public AutoSyncTests()
+        {
+            Suite.Set("CurrentUICulture", "en-US");
+            Suite.Set("MonitorShellWindow", Title);
+            RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", "0");
+            typeof(ClientShell).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AutoSyncShell.Instance, null);
+        }
+
+        public void Dispose()
+        {
+            new BMUService("AutoSyncService").DoOnStop();
+            // what the program's windows still had queued runs here, not in the next test's dialogs
+            for (int i = 0; i < 10; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        private string NewDir(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine(mHome, name)).FullName;
+        }
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        private static void RunMain(params string[] args)
+        {
+            typeof(AutoSyncShell).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        private static AutoSyncMonitorShell Shell()
+        {
+            return Application.OpenForms.OfType<AutoSyncMonitorShell>().FirstOrDefault();
+        }
+
+        private static bool Modal()
+        {
+            return Application.OpenForms.OfType<Form>().Any(f => f.Modal);
+        }
+
+        // Answers a message box with the button of that text.
+        private static bool Press(Form f, string text)
+        {
+            bool found = f.Controls.OfType<Button>().Any(x => x.Text == text);
+            if (found)
+            {
+                f.DialogResult = (DialogResult)Enum.Parse(typeof(DialogResult), text);
+            }
+            return found;
+        }
+
+        // A plan's sink as the engine hands it out: only its name answers.
+        private class Sink : RealProxy
+        {
+            public Sink() : base(typeof(IMessageSinkController)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                return new ReturnMessage(call.MethodName == "GetName" ? "Docs" : null, null, 0, null, call);
+            }
+        }
+
+        [Fact]
+        public void FirstStartMakesAPlanWithTheWizardSyncsItShowsItLiveAndExitsOnConfirm()
+        {
+            string a = NewDir("A"), b = NewDir("B"), title = null, exit = null;
+            File.WriteAllText(Path.Combine(a, "one.txt"), "1");
+            RegistryConfigInfo.Instance.SetValue("StartupDelayFlag", "True");
+            JobItemPanel panel = null;
+            Suite.OnForms(f =>
+            {
+                if (f is AutoSyncMonitorShell)
+                {
+                    title = f.Text;
+                }
+                else if (f.GetType().Name == "ConfigWizardForm")
+                {
+                    TextBox left = Suite.Field<TextBox>(f, "mLeftTextBox");
+                    if (left.Text.Length == 0)
+                    {
+                        left.Text = a;
+                    }
+                    else
+                    {
+                        Suite.Field<TextBox>(f, "mRightTextBox").Text = b;
+                        Suite.Field<TextBox>(f, "mNameTextBox").Text = "Docs";
+                    }
+                    Suite.Field<Button>(f, "mNextButton").PerformClick();
+                }
+                else if (f is EvalForm)
+                {
+                    f.Close();
+                }
+                else if (f is MainForm2 && panel == null && !Modal() && File.Exists(Path.Combine(b, "one.txt")))
+                {
+                    panel = Suite.Field<PanelListBox>(f, "mMainJobListPanel").Controls.OfType<JobItemPanel>().Single();
+                    Shell().BeginInvoke(new MethodInvoker(() => Call(Shell(), "mExitMenuItem_Click", null, EventArgs.Empty)));
+                }
+                else if (f.Text.StartsWith("Exit") && Press(f, "OK"))
+                {
+                    exit = f.Text;
+                    return true;
+                }
+                return false;
+            });
+            RunMain();
+            Application.DoEvents();
+            Assert.Equal(Title, title);
+            Assert.Equal("Docs", panel.JobInfo.Name);
+            Assert.NotNull(exit);
+            Assert.Equal("1", File.ReadAllText(Path.Combine(b, "one.txt")));
+            Assert.True(Directory.Exists(Path.Combine(Branding.GetProductDataPath(), "instances")));
+            Assert.Equal("False", RegistryConfigInfo.Instance.GetValue("StartupDelayFlag", null));
+            Assert.Equal(StatusCode.StatusNotRunning, new ProxyEngineController().GetStatus());
+        }
+
+        [Fact]
+        public void TheLaunchersOpenAndQuitMessagesShowTheManagerAndEndTheProgram()
+        {
+            bool opened = false, sent = false;
+            Suite.OnForms(f =>
+            {
+                int window = User32.FindWindow(null, Title);
+                if (f is EvalForm)
+                {
+                    f.Close();
+                }
+                else if (f is MainForm2 && !Modal())
+                {
+                    opened = true;
+                    User32.SendMessage(window, User32.RegisterWindowMessage("QuitGartelixAutoSync"), 0, 0);
+                    return true;
+                }
+                else if (f is AutoSyncMonitorShell && window > 0 && !sent)
+                {
+                    sent = true;
+                    User32.SendMessage(window, User32.RegisterWindowMessage("OpenGartelixAutoSync"), 0, 0);
+                }
+                return false;
+            });
+            RunMain("--no_ui");
+            Assert.True(opened);
+        }
+
+        [Fact]
+        public void TrayIconAndTooltipFollowTheEngineStatus()
+        {
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                Call(shell, "InitializeSysTrayIcon");
+                Icon[] icons = Suite.Field<Icon[]>(shell, "mSysTrayIcons");
+                object[,] cases =
+                {
+                    { StatusCode.StatusIdle | StatusCode.StatusError, 3, "An error occurred while syncing your files." },
+                    { StatusCode.StatusNotRunning, 0, "Please ensure " + shell.mProductName + " is running and try again" },
+                    { StatusCode.StatusIdle, 1, "Your files are backed up." },
+                    { StatusCode.StatusPaused, 0, shell.mProductName + " is suspended." },
+                    { StatusCode.StatusPending, 2, "Items pending" },
+                    { StatusCode.StatusProgress, 5, "Sync in progress..." },
+                    { StatusCode.StatusShutdown, 5, "Sync in progress..." },
+                };
+                for (int i = 0; i < cases.GetLength(0); i++)
+                {
+                    Call(shell, "UpdateSystemTrayIcon", cases[i, 0]);
+                    Assert.Same(icons[(int)cases[i, 1]], shell.NotifyIcon.Icon);
+                    Assert.Equal(cases[i, 2], shell.NotifyIcon.Text);
+                }
+            }
+        }
+
+        [Fact]
+        public void DesktopAlertsTellWhatHappenedToEachExistingFile()
+        {
+            string file = Path.Combine(NewDir("A"), "one.txt");
+            File.WriteAllText(file, "1");
+            IMessageSinkController sink = (IMessageSinkController)new Sink().GetTransparentProxy();
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                Call(shell, "SetUpMessageDelegates");
+                Call(shell, "InitializeDesktopAlerts");
+                IntPtr handle = shell.Handle;
+                NotificationForm alert = Suite.Field<NotificationForm>(shell, "mDesktopAlert");
+                Func<ProcessingEventArgs, string> finish = e =>
+                {
+                    alert.Message = "";
+                    Call(shell, "MessageSinkController_OnProcessingFinish", sink, e);
+                    Application.DoEvents();
+                    return alert.Message;
+                };
+                SyncPairStats stats = new SyncPairStats { CopiedLeftToRight = 2 };
+                Assert.Equal(file + " sent to Docs", finish(new ProcessingEventArgs(file, ResultCode.ResultOk, ProcessingEventArgs.ActionTypes.AtSent, null)));
+                Assert.Equal(file + " synced for Docs", finish(new ProcessingEventArgs(file, ResultCode.ResultOk, ProcessingEventArgs.ActionTypes.AtSynchronized, null)));
+                Assert.Equal(stats.ToStringBuilder() + " synced for Docs", finish(new ProcessingEventArgs(null, ResultCode.ResultOk, ProcessingEventArgs.ActionTypes.AtSynchronized,
+                    new FileCopySyncInfo(FileCopySyncInfo.FCS_SyncTypes.FST_SyncJobFinhished, stats))));
+                Assert.Equal("Sync failed: one.txt (Docs)", finish(new ProcessingEventArgs(file, ResultCode.SYNC_INCOMPLETE_LOW_SPACE, ProcessingEventArgs.ActionTypes.AtSynchronized, null)));
+                Assert.Equal("", finish(new ProcessingEventArgs(file, ResultCode.ResultCantProcess, ProcessingEventArgs.ActionTypes.AtSynchronized, null)));
+                Assert.Equal("", finish(new ProcessingEventArgs(file + ".gone", ResultCode.ResultOk, ProcessingEventArgs.ActionTypes.AtSent, null)));
+            }
+        }
+
+        [Fact]
+        public void ScheduledVerifyRunsOnceEveryConfiguredPeriod()
+        {
+            RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", DateTime.Now.AddMinutes(-1).Ticks.ToString());
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                Func<long> due = () => long.Parse((string)RegistryConfigInfo.Instance.GetValue("ScheduleVerifyTime", "0"));
+                Call(shell, "mScheduleVerifyTimer_Tick", null, EventArgs.Empty);
+                long next = due();
+                Assert.InRange(new DateTime(next), DateTime.Now.AddHours(5.9), DateTime.Now.AddHours(6));
+                Call(shell, "mScheduleVerifyTimer_Tick", null, EventArgs.Empty);
+                Assert.Equal(next, due());
+            }
+        }
+
+        [Fact]
+        public void ErrorLogListsSortsAndClearsAPlansErrors()
+        {
+            string id = Guid.NewGuid().ToString();
+            string db = Path.Combine(Branding.GetProductDataPath(), "instances", id, id + "-errors.db3");
+            Directory.CreateDirectory(Path.GetDirectoryName(db));
+            SQLiteFileError errors = new SQLiteFileError(db);
+            foreach (string f in new[] { "/x/a.txt", "/x/b.txt", "/x/c.txt" })
+            {
+                errors.Add(1, f);
+            }
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            using (ErrorLogDlg dlg = new ErrorLogDlg(shell, id, "Docs"))
+            {
+                dlg.Show();
+                ListView list = Suite.Field<ListViewItemHover>(dlg, "mListView");
+                Assert.Equal("Error log - Docs", dlg.Text);
+                Assert.Equal(3, list.Items.Count);
+                Call(dlg, "mListView_ColumnClick", list, new ColumnClickEventArgs(3));
+                Call(dlg, "mListView_ColumnClick", list, new ColumnClickEventArgs(3));
+                Assert.Equal("c.txt", list.Items[0].SubItems[3].Text);
+                Call(dlg, "mClearAllButton_Click", null, EventArgs.Empty);
+                Assert.Empty(list.Items);
+                Assert.Empty(new SQLiteFileError(db).GetAll());
+            }
+        }
+        private static void Until(Func<bool> done, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            for (int t = 0; t < 300 && !done(); t++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(done(), "line " + line);
+        }
+
+        [Fact]
+        public void ThePlanListPausesResumesAndRemovesAPlan()
+        {
+            string a = NewDir("A"), b = NewDir("B");
+            Assert.True(new BMUService("AutoSyncService").DoOnStart());
+            ProcessingRules rules = new ProcessingRules();
+            rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, a);
+            rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, b);
+            Hashtable criteria = new Hashtable();
+            criteria["name"] = "Docs";
+            AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            using (MainForm2 main = new MainForm2(shell))
+            {
+                main.Show();
+                PanelListBox list = Suite.Field<PanelListBox>(main, "mMainJobListPanel");
+                Until(() => list.Controls.Count == 1);
+                Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
+                Until(() => AutoSyncShell.Instance.Facade.GetEngineStatus() == StatusCode.StatusPaused);
+                File.WriteAllText(Path.Combine(a, "new.txt"), "n");
+                Until(() => Suite.Field<DevComponents.DotNetBar.ButtonItem>(main, "mPauseSyncJobsButtonItem").Text == "Resume sync");
+                Assert.False(File.Exists(Path.Combine(b, "new.txt")));
+                Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
+                Until(() => File.Exists(Path.Combine(b, "new.txt")));
+                Suite.OnForms(f => f.Text == "Confirm Reset" && Press(f, "Yes"));
+                Call(main, "mRemoveSyncButtonItem_Click", null, EventArgs.Empty);
+                Until(() => list.Controls.Count == 0);
+                Assert.Empty(AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.Synchronize));
+            }
+        }
+
+        [Fact]
+        public void FeedbackThatCannotBeSentIsSavedCompressed()
+        {
+            string caption = null;
+            Suite.OnForms(f =>
+            {
+                if (f is FeedbackForm)
+                {
+                    Suite.Field<Button>(f, "mSendButton").PerformClick();
+                }
+                else if (f.GetType().Name == "MessageBoxForm" && Press(f, "OK"))
+                {
+                    caption = f.Text;
+                    return true;
+                }
+                return false;
+            });
+            Directory.CreateDirectory(ConfigManager.Instance.LogDir);
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                shell.DoSendFeedback();
+            }
+            Assert.Equal("Feedback problem", caption);
+            Assert.Single(Directory.GetFiles(ConfigManager.Instance.LogDir, "Gartelix-*.log.bzip"));
+        }
+
+        [Fact]
+        public void RegisteringAnySerialIsRefusedWithTheInvalidSerialBox()
+        {
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + Suite.FreePort());
+            string box = null;
+            Suite.OnForms(f =>
+            {
+                if (f is RegisterEmailForm)
+                {
+                    Suite.Field<TextBox>(f, "mSerialTextBox").Text = "ABCD-1234";
+                    Suite.Field<TextBox>(f, "mEmailTextBox").Text = "me@example.invalid";
+                    Suite.Field<Button>(f, "mOKButton").PerformClick();
+                }
+                else if (f.Text == "Serial number" && Press(f, "OK"))
+                {
+                    box = f.Text;
+                    return true;
+                }
+                return false;
+            });
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                Assert.False(shell.DoRegister());
+                Assert.False(shell.IsRegistered());
+            }
+            Assert.NotNull(box);
+            Assert.Equal("", ConfigManager.Instance.ProductKey);
+        }
+
+        [Fact]
+        public void PurchaseAnswersUnpaidOrShowsTheBillingError()
+        {
+            string box = null;
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                Assert.False(shell.DoPurchase());
+                eSellerateWebHelper.PurchaseResult = new eSellerateException("card declined");
+                Suite.OnForms(f => f.Text == "Purchase Error" && Press(f, "OK") && (box = f.Text) != null);
+                Assert.False(shell.DoPurchase());
+                Assert.False(shell.IsRegistered());
+            }
+            Assert.NotNull(box);
+        }
+
+        [Fact]
+        public void TheEvaluationFormShowsDaysLeftThenExpiryEachTime()
+        {
+            string shown = "";
+            Suite.OnForms(f =>
+            {
+                if (f is EvalForm)
+                {
+                    shown += Suite.Field<Label>(f, "mEvaluationVersionLabel").Text + "|" + Suite.Field<Label>(f, "mEnterProductKeyLabel").Text + "\n";
+                    f.Close();
+                }
+                return shown.Split('\n').Length == 4;
+            });
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                TimeBomb.CreateRegistryTimeBomb(31);
+                shell.ShowEvalForm();
+                TimeBomb.CreateRegistryTimeBomb(0);
+                shell.ShowEvalForm();
+                shell.ShowEvalForm();
+                string[] lines = shown.Split('\n');
+                Assert.Equal(4, lines.Length);
+                Assert.StartsWith("Evaluation period remaining: 30 days|", lines[0]);
+                Assert.Equal("Evaluation period expired|Your " + shell.mProductName + " evaluation period has expired.", lines[1]);
+                Assert.Equal(lines[1], lines[2]);
+            }
+        }
+
+        [Fact]
+        public void UserInputBacksSyncingOffForTheConfiguredInterval()
+        {
+            ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "True");
+            try
+            {
+                using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+                {
+                    Call(shell, "InstallSystemHooks");
+                    Call(shell, "CheckForUserInput");
+                    Call(shell, "UpdateStatus");
+                    Assert.InRange(new DateTime(BackedOff.Instance.BackOffTime), DateTime.Now.AddSeconds(9), DateTime.Now.AddSeconds(10));
+                }
+            }
+            finally
+            {
+                ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "False");
+            }
+        }
+        [Fact]
+        public void AFolderChosenInTheShellExtensionOpensTheWizardWithIt()
+        {
+            string a = NewDir("A"), left = null;
+            Suite.OnForms(f =>
+            {
+                if (f.GetType().Name == "ConfigWizardForm")
+                {
+                    left = Suite.Field<TextBox>(f, "mLeftTextBox").Text;
+                    f.Close();
+                    return true;
+                }
+                return false;
+            });
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                IntPtr handle = shell.Handle;
+                shell.CheckRegistryChanges();
+                RegistryConfigInfo.Instance.SetValue(RegistryConfigInfo.Instance.ShellExtKey, "UserSelectedPath", a);
+                Until(() => left != null);
+            }
+            Assert.Equal(a, left);
+            Assert.Null(RegistryConfigInfo.Instance.GetValue(RegistryConfigInfo.Instance.ShellExtKey, "UserSelectedPath", null));
+        }
+
+        [Fact]
+        public void TheLaunchersUpdateArgumentsShowTheUpdateAlert()
+        {
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new[] { "--Update", "--Desc", "Faster sync", "--URL", "http://127.0.0.1/setup.exe", "--Ver", "9.0" }))
+            {
+                Call(shell, "DoUpdate");
+                Assert.True(shell.UpdateAvailable);
+                Assert.Equal("http://127.0.0.1/setup.exe", shell.UpdateVersionItem.URL);
+                UpdateAlertForm alert = Application.OpenForms.OfType<UpdateAlertForm>().Single();
+                Assert.True(alert.Visible);
+                alert.Close();
+            }
+        }
+        [Fact]
+        public void CheckForUpdatesOffersTheNewerVersionAndOpensItsPage()
+        {
+            string web = NewDir("web");
+            int port = Suite.FreePort();
+            Directory.CreateDirectory(Path.Combine(web, "update"));
+            File.WriteAllText(Path.Combine(web, "update", "version.txt"), "Version=9.0.0.0\nURL=http://127.0.0.1:" + port + "/setup.exe\n");
+            Suite.Set("UpdateVersionURL", "http://127.0.0.1:" + port + "/update/version.txt");
+            Suite.OnForms(f => f.Text == "Update available" && Press(f, "Yes"));
+            using (new Gartelix.WebServices.LoopbackWebServer(web, port))
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            using (MainForm2 main = new MainForm2(shell))
+            {
+                Call(main, "CheckUpdates");
+            }
+            Assert.Contains("http://127.0.0.1:" + port + "/setup.exe", Suite.WaitFor(Suite.BrowserLog, "setup.exe"));
+        }
+        [Fact]
+        public void SyncNowOnALowSpacePlanAsksTheUserThenItsIconOpensTheErrorLogAndItsTotalTheFolder()
+        {
+            string a = NewDir("A"), b = NewDir("B");
+            File.WriteAllText(Path.Combine(a, "big.txt"), "no room");
+            Assert.True(new BMUService("AutoSyncService").DoOnStart());
+            ProcessingRules rules = new ProcessingRules();
+            rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, a);
+            rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, b);
+            Hashtable criteria = new Hashtable();
+            criteria["SpaceDenyLimit"] = long.MaxValue.ToString();
+            AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+            int rows = -1;
+            Suite.OnForms(f =>
+            {
+                if (f is ErrorLogDlg)
+                {
+                    rows = Suite.Field<ListViewItemHover>(f, "mListView").Items.Count;
+                    f.Close();
+                }
+                return rows >= 0;
+            });
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            using (MainForm2 main = new MainForm2(shell))
+            {
+                Call(shell, "LoadProcessingRulesManager");
+                main.Show();
+                PanelListBox list = Suite.Field<PanelListBox>(main, "mMainJobListPanel");
+                Until(() => list.Controls.Count == 1);
+                JobItemPanel panel = (JobItemPanel)list.Controls[0];
+                HUD hud = ((ProxyMessageSinkController)panel.MessageSinkController).HUD;
+                Call(main, "mSyncNowButtonItem_Click", null, EventArgs.Empty);
+                Until(() => hud.GetUserInterventionTasks().Length == 1);
+                Until(() => Suite.Field<Label>(panel, "mStatusLabel").Text.EndsWith(" User intervention required"));
+                Call(panel, "mLeftFolderPictureBox_Click", null, EventArgs.Empty);
+                Assert.Empty(hud.GetUserInterventionTasks());
+                Call(panel, "mLeftFolderPictureBox_Click", null, EventArgs.Empty);
+                Assert.Equal(1, rows);
+                Call(panel, "mRightTotalLinkLabel_LinkClicked", null, null);
+                Assert.Contains(b, Suite.WaitFor(Suite.BrowserLog, b));
+            }
+        }
+        [Fact]
+        public void HelpAndAnOtherToolThatIsNotInstalledOpenTheirPages()
+        {
+            Suite.Set("LandingURL", "http://127.0.0.1/landing/{0}");
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            using (MainForm2 main = new MainForm2(shell))
+            {
+                Call(main, "mAutoBackupProduct_Click", null, EventArgs.Empty);
+                Assert.Contains("http://127.0.0.1/landing/AutoBackup", Suite.WaitFor(Suite.BrowserLog, "AutoBackup"));
+                shell.DoHelp();
+                Assert.Contains("docs/Help.htm", Suite.WaitFor(Suite.BrowserLog, "Help.htm"));
+            }
+        }
+    }
+}
