@@ -346,6 +346,7 @@ namespace Gartelix.Tests.AutoSync
         [Fact]
         public void RegisteringAnySerialIsRefusedWithTheInvalidSerialBox()
         {
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
             System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + Suite.FreePort());
             string box = null;
             Suite.OnForms(f =>
@@ -368,6 +369,7 @@ namespace Gartelix.Tests.AutoSync
                 Assert.False(shell.DoRegister());
                 Assert.False(shell.IsRegistered());
             }
+            System.Net.WebRequest.DefaultWebProxy = proxy;
             Assert.NotNull(box);
             Assert.Equal("", ConfigManager.Instance.ProductKey);
         }
