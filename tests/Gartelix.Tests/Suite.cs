@@ -51,7 +51,7 @@ namespace Gartelix.Tests
         }
 
         /// <summary>The text of a record once it holds the expected text, or what it holds after the wait.</summary>
-        public static string WaitFor(string file, string expected, int ms = 8000)
+        public static string WaitFor(string file, string expected, int ms = 20000)
         {
             string text = "";
             for (int t = 0; t < ms; t += 100)

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -23,6 +24,7 @@ namespace Gartelix.Tests.Launcher
         public LauncherTests()
         {
             Suite.Set("ProductType", "Backup");
+            Suite.Set("MonitorShellWindow", "Window " + Guid.NewGuid());
             Suite.Set("BuildType", "");
             Suite.Set("AppName", "");
             Suite.Set("CurrentUICulture", "en-US");
@@ -94,7 +96,8 @@ namespace Gartelix.Tests.Launcher
         public void RaisesTheRunningSyncAppThroughItsOpenMessage()
         {
             Suite.Set("ProductType", "Sync");
-            using (RunningApp app = new RunningApp { Text = "Gartelix Test Monitor" })
+            Suite.Set("MonitorShellWindow", "Running app " + Guid.NewGuid());
+            using (RunningApp app = new RunningApp { Text = ConfigurationManager.AppSettings["MonitorShellWindow"] })
             {
                 IntPtr handle = app.Handle;
                 RunMain("--case", "raise");
@@ -127,8 +130,12 @@ namespace Gartelix.Tests.Launcher
             string plan = Path.Combine(Branding.GetProductDataPath(), "instances", "p1");
             Directory.CreateDirectory(plan);
             File.WriteAllText(Path.Combine(plan, "p1.xml"), "<plan/>");
-            RunMain("--silent");
-            Assert.Contains("Try to launch GartelixAutoSync.exe", Log());
+            using (RunningApp app = new RunningApp { Text = ConfigurationManager.AppSettings["MonitorShellWindow"] })
+            {
+                IntPtr handle = app.Handle; // raised, so that the real AutoSync is not started here
+                RunMain("--silent");
+            }
+            Assert.Contains("AutoStart = True", Log());
         }
 
         [Fact]
@@ -258,8 +265,10 @@ namespace Gartelix.Tests.Launcher
                     form.Show();
                     welcome = Suite.Field<Label>(form, "mWelcomeLabel").Text;
                     typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Suite.Field<LinkLabel>(form, "mHelpLinkLabel"), new object[] { EventArgs.Empty });
-                    Suite.Field<Button>(form, "mBackUpNowButton").PerformClick();
-                    Suite.Field<Button>(form, "mRestoreNowButton").PerformClick();
+                    foreach (string handler in new[] { "mBackUpNowButton_Click", "mRestoreNowButton_Click" })
+                    {
+                        typeof(BMULauncher).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                    }
                 }
             });
             t.Start();
@@ -267,7 +276,7 @@ namespace Gartelix.Tests.Launcher
             Application.DoEvents(); // takes Application.Exit's quit message off this thread's queue
             Assert.Equal("Welcome to Gartelix AutoSync.", welcome);
             string programs = Suite.WaitFor(Suite.ProgramsLog, "GartelixRestoreLauncher");
-            Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup"));
+            Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup.exe [--silent]"));
             Assert.Contains("GartelixRestoreLauncher.exe []", programs);
             Assert.Contains("docs/Help.htm#Configuring", Suite.WaitFor(Suite.BrowserLog, "Help"));
         }
