@@ -11,8 +11,24 @@ namespace Gartelix.SuitePrograms
         static void Main(string[] args)
         {
             string exe = System.Reflection.Assembly.GetEntryAssembly().Location;
-            File.AppendAllText(Path.Combine(Path.GetDirectoryName(exe), "suite-programs.log"),
-                string.Format("{0:s} {1} [{2}] in {3}{4}", DateTime.Now, Path.GetFileName(exe), string.Join(" ", args), Environment.CurrentDirectory, Environment.NewLine));
+            string log = Path.Combine(Path.GetDirectoryName(exe), "suite-programs.log");
+            // Mono appends by seeking to the end, so programs started together take turns through a
+            // lock file that only one of them can create.
+            for (int tries = 0; tries < 200; tries++)
+            {
+                try
+                {
+                    using (new FileStream(log + ".lock", FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose))
+                    {
+                        File.AppendAllText(log, string.Format("{0:s} {1} [{2}] in {3}{4}", DateTime.Now, Path.GetFileName(exe), string.Join(" ", args), Environment.CurrentDirectory, Environment.NewLine));
+                        return;
+                    }
+                }
+                catch (IOException)
+                {
+                    System.Threading.Thread.Sleep(10);
+                }
+            }
         }
     }
 }

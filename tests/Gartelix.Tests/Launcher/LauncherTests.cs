@@ -37,6 +37,7 @@ namespace Gartelix.Tests.Launcher
         public void Dispose()
         {
             mServer.Dispose();
+            System.Threading.Thread.Sleep(1000); // the programs a test started finish before the next one starts more
         }
 
         private string Url(string path)
@@ -162,6 +163,7 @@ namespace Gartelix.Tests.Launcher
         [Fact]
         public void MigratesPremiumAndWDPlansIntoTheProductFolder()
         {
+            SetAutoStart("False");
             Suite.Set("AppName", "AutoBackupPremium");
             string old = Path.Combine(mHome, "Gartelix", "AutoBackup", "instances", "p1");
             string wd = Path.Combine(mHome, "WD", "WD Anywhere Backup", "instances", "p2");
@@ -179,6 +181,7 @@ namespace Gartelix.Tests.Launcher
         [Fact]
         public void MigratesAutoBackup25PlansFromTheCommonFolder()
         {
+            SetAutoStart("False");
             Suite.Set("AppName", "AutoBackup");
             string old = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/Gartelix/AutoBackup/instances/p3";
             Directory.CreateDirectory(old);
@@ -196,6 +199,7 @@ namespace Gartelix.Tests.Launcher
             File.WriteAllText(Path.Combine(mWeb, "update", "version.txt"),
                 "Version=9.0.0.0\nURL=" + Url("GartelixSetup.exe") + "\nDirectDownload=" + directDownload + "\n");
             Suite.Set("BuildType", "wd");
+            SetAutoStart("False");
             Suite.OnForms(f => f is InstallUpdateForm && Click(Suite.Field<Button>(f, buttonField)));
             RunMain();
         }
