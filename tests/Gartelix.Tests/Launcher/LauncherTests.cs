@@ -37,6 +37,7 @@ namespace Gartelix.Tests.Launcher
         public void Dispose()
         {
             mServer.Dispose();
+            SetAutoStart("True");
             System.Threading.Thread.Sleep(1000); // the programs a test started finish before the next one starts more
         }
 
