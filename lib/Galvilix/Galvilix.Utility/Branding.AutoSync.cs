@@ -61,16 +61,6 @@ namespace Galvilix.Utility
             return img;
         }
 
-        public void SetFont(Control control)
-        {
-            string v = Value("Font");
-            if (v != null)
-            {
-                string[] parts = v.Split(',');
-                control.Font = new Font(parts[0].Trim(), parts.Length > 1 ? float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : control.Font.Size);
-            }
-        }
-
         /// <summary>The icon "Icon.&lt;type&gt;" names, else the product icon.</summary>
         public void SetWindowIcon(Form form, IconType type)
         {
@@ -126,15 +116,6 @@ namespace Galvilix.Utility
         public void SetTextColor(Control control, ColorType type)
         {
             Color c = GetColor(type);
-            if (c != Color.Empty)
-            {
-                control.ForeColor = c;
-            }
-        }
-
-        public void SetRegularTextColor(Control control)
-        {
-            Color c = ParseColor("Color.RegularText");
             if (c != Color.Empty)
             {
                 control.ForeColor = c;

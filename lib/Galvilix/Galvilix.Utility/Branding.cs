@@ -107,13 +107,13 @@ namespace Galvilix.Utility
             return ParseColor("Color." + type);
         }
 
-        public void SetFont(Form form)
+        public void SetFont(Control control)
         {
             string v = Value("Font");
             if (v != null)
             {
                 string[] parts = v.Split(',');
-                form.Font = new Font(parts[0].Trim(), parts.Length > 1 ? float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : form.Font.Size);
+                control.Font = new Font(parts[0].Trim(), parts.Length > 1 ? float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : control.Font.Size);
             }
         }
 
@@ -198,12 +198,12 @@ namespace Galvilix.Utility
             }
         }
 
-        public void SetRegularTextColor(Label label)
+        public void SetRegularTextColor(Control control)
         {
             Color c = ParseColor("Color.RegularText");
             if (c != Color.Empty)
             {
-                label.ForeColor = c;
+                control.ForeColor = c;
             }
         }
     }
