@@ -78,6 +78,9 @@ namespace Galvilix.DataClad.Providers
         private Relay mRelay;
         private Dictionary<Guid, ProxyMessageSinkController> mSinks = new Dictionary<Guid, ProxyMessageSinkController>();
 
+        // Mono's remoting can fail to unmarshal one sink that two threads receive at once
+        private static object mUnmarshal = new object();
+
         public event MessageSinksChangedHandler OnMessageSinkAdded;
 
         /// <summary>Raised with the removed sink's proxy as sender.</summary>
@@ -151,7 +154,11 @@ namespace Galvilix.DataClad.Providers
 
         public IMessageSinkController[] EnumMessageSinkControllers()
         {
-            IMessageSinkController[] sinks = Engine.EnumMessageSinkControllers();
+            IMessageSinkController[] sinks;
+            lock (mUnmarshal)
+            {
+                sinks = Engine.EnumMessageSinkControllers();
+            }
             IMessageSinkController[] proxies = new IMessageSinkController[sinks.Length];
             for (int i = 0; i < sinks.Length; i++)
             {
@@ -162,7 +169,10 @@ namespace Galvilix.DataClad.Providers
 
         public IMessageSinkController GetMessageSinkControllerById(Guid id)
         {
-            return Wrap(Engine.GetMessageSinkControllerById(id));
+            lock (mUnmarshal)
+            {
+                return Wrap(Engine.GetMessageSinkControllerById(id));
+            }
         }
 
         /// <summary>The plans of a kind (a sync plan is also a LocalFileSystem plan).</summary>
