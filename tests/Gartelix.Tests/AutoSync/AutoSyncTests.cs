@@ -85,7 +85,7 @@ namespace Gartelix.Tests.AutoSync
             return found;
         }
 
-        // A plan's sink as the engine hands it out: only its name answers.
+        // A plan's sink as the engine hands it out: only its name and id answer.
         private class Sink : RealProxy
         {
             public Sink() : base(typeof(IMessageSinkController)) { }
@@ -93,8 +93,21 @@ namespace Gartelix.Tests.AutoSync
             public override IMessage Invoke(IMessage msg)
             {
                 IMethodCallMessage call = (IMethodCallMessage)msg;
-                return new ReturnMessage(call.MethodName == "GetName" ? "Docs" : null, null, 0, null, call);
+                return new ReturnMessage(call.MethodName == "GetName" ? "Docs" : (object)Guid.Parse("0b5e1d6e-0000-4000-8000-000000000001"), null, 0, null, call);
             }
+        }
+
+        // The balloon the tray icon shows (Mono's NotifyIcon.BalloonWindow), by its text.
+        private static Form Balloon(string text)
+        {
+            return Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.GetType().Name == "BalloonWindow" && Suite.Field<string>(f, "text") == text);
+        }
+
+        // Clicks a balloon as the user does.
+        private static void Click(Form balloon)
+        {
+            Call(balloon, "HandleMouseDown", balloon, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            Application.DoEvents();
         }
 
         [Fact]
@@ -152,10 +165,12 @@ namespace Gartelix.Tests.AutoSync
         }
 
         [Fact]
-        public void TheLaunchersOpenAndQuitMessagesShowTheManagerAndEndTheProgram()
+        public void TheLaunchersOpenAndQuitMessagesAndTheEndOfTheSessionShowTheManagerOrEndTheProgram()
         {
             bool opened = false, sent = false;
-            Suite.OnForms(f =>
+            uint quit = (uint)User32.RegisterWindowMessage("QuitGartelixAutoSync");
+            int closeApp = 0;
+            Func<Form, bool> user = f =>
             {
                 int window = User32.FindWindow(null, Title);
                 if (f is EvalForm)
@@ -165,16 +180,25 @@ namespace Gartelix.Tests.AutoSync
                 else if (f is MainForm2 && !Modal())
                 {
                     opened = true;
-                    User32.SendMessage(window, User32.RegisterWindowMessage("QuitGartelixAutoSync"), 0, 0);
+                    User32.SendMessage(window, quit, 0, closeApp);
                     return true;
                 }
                 else if (f is AutoSyncMonitorShell && window > 0 && !sent)
                 {
                     sent = true;
+                    // an end of session that does not close applications leaves it running
+                    User32.SendMessage(window, (uint)AutoSyncMonitorShell.WM_ENDSESSION, 1, 0);
                     User32.SendMessage(window, User32.RegisterWindowMessage("OpenGartelixAutoSync"), 0, 0);
                 }
                 return false;
-            });
+            };
+            Suite.OnForms(user);
+            RunMain("--no_ui");
+            Assert.True(opened);
+            quit = (uint)AutoSyncMonitorShell.WM_ENDSESSION;
+            closeApp = AutoSyncMonitorShell.ENDSESSION_CLOSEAPP;
+            opened = sent = false;
+            Suite.OnForms(user);
             RunMain("--no_ui");
             Assert.True(opened);
         }
@@ -236,6 +260,30 @@ namespace Gartelix.Tests.AutoSync
         }
 
         [Fact]
+        public void EngineNoticesShowBalloonsWhoseClicksOpenThePageOrTheManager()
+        {
+            IMessageSinkController sink = (IMessageSinkController)new Sink().GetTransparentProxy();
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                IntPtr handle = shell.Handle;
+                Call(shell, "InitializeSysTrayIcon");
+                Action<NotifyUserEventArgs.NotifyUserFlag, string, string> notify = (flag, text, url) =>
+                {
+                    Call(shell, "MessageSinkController_OnNotifyUser", sink, new NotifyUserEventArgs(flag, "Docs", text, url));
+                    Until(() => Balloon(text) != null);
+                    Click(Balloon(text));
+                };
+                notify(NotifyUserEventArgs.NotifyUserFlag.NotifyInfo, "Renew", "http://127.0.0.1/renew");
+                Assert.Contains("http://127.0.0.1/renew", Suite.WaitFor(Suite.BrowserLog, "renew"));
+                notify(NotifyUserEventArgs.NotifyUserFlag.NotifyWarning, "Low space", null);
+                Assert.Empty(Application.OpenForms.OfType<MainForm2>());
+                notify(NotifyUserEventArgs.NotifyUserFlag.NotifyErrorAutoClear, "Drive gone", null);
+                Until(() => Application.OpenForms.OfType<MainForm2>().Any());
+                Application.OpenForms.OfType<MainForm2>().Single().Close();
+            }
+        }
+
+        [Fact]
         public void ScheduledVerifyRunsOnceEveryConfiguredPeriod()
         {
             RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", DateTime.Now.AddMinutes(-1).Ticks.ToString());
@@ -287,7 +335,7 @@ namespace Gartelix.Tests.AutoSync
         }
 
         [Fact]
-        public void ThePlanListPausesResumesAndRemovesAPlan()
+        public void ThePlanListPausesResumesVerifiesShowsDeletedFilesAndRemovesAPlan()
         {
             string a = NewDir("A"), b = NewDir("B");
             Assert.True(new BMUService("AutoSyncService").DoOnStart());
@@ -298,33 +346,77 @@ namespace Gartelix.Tests.AutoSync
             criteria["name"] = "Docs";
             AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
-            using (MainForm2 main = new MainForm2(shell))
             {
-                main.Show();
-                PanelListBox list = Suite.Field<PanelListBox>(main, "mMainJobListPanel");
-                Until(() => list.Controls.Count == 1);
-                Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
-                Until(() => AutoSyncShell.Instance.Facade.GetEngineStatus() == StatusCode.StatusPaused);
-                File.WriteAllText(Path.Combine(a, "new.txt"), "n");
-                Until(() => Suite.Field<DevComponents.DotNetBar.ButtonItem>(main, "mPauseSyncJobsButtonItem").Text == "Resume sync");
-                Assert.False(File.Exists(Path.Combine(b, "new.txt")));
-                Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
-                Until(() => File.Exists(Path.Combine(b, "new.txt")));
-                Suite.OnForms(f => f.Text == "Confirm Reset" && Press(f, "Yes"));
-                Call(main, "mRemoveSyncButtonItem_Click", null, EventArgs.Empty);
-                Until(() => list.Controls.Count == 0);
-                Assert.Empty(AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.Synchronize));
+                // Verify, and a drive that arrives, sync what the plan's watcher did not see
+                Call(shell, "LoadProcessingRulesManager");
+                IMessageSinkController sink = AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.Synchronize).Single().Controller;
+                Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
+                AutoSyncShell.Instance.Facade.EnableWatcher(sink.GetMessageSinkId(), false);
+                File.WriteAllText(Path.Combine(a, "verify.txt"), "v");
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(File.Exists(Path.Combine(b, "verify.txt")));
+                Call(shell, "mVerifySyncJobsMenuItem_Click", null, EventArgs.Empty);
+                Until(() => File.Exists(Path.Combine(b, "verify.txt")));
+                File.WriteAllText(Path.Combine(a, "drive.txt"), "d");
+                Call(shell, "SetDeviceHandle");
+                IntPtr volume = System.Runtime.InteropServices.Marshal.AllocHGlobal(20);
+                foreach (int[] field in new[] { new[] { 0, 20 }, new[] { 4, 2 }, new[] { 8, 0 }, new[] { 12, 1 << 3 }, new[] { 16, 0 } })
+                {
+                    System.Runtime.InteropServices.Marshal.WriteInt32(volume, field[0], field[1]);
+                }
+                Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+                Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+                xplat.GetMethod("SendMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null)
+                    .Invoke(null, new object[] { shell.Handle, Enum.ToObject(msg, 0x219), (IntPtr)0x8000, volume });
+                Until(() => File.Exists(Path.Combine(b, "drive.txt")));
+
+                using (MainForm2 main = new MainForm2(shell))
+                {
+                    main.Show();
+                    PanelListBox list = Suite.Field<PanelListBox>(main, "mMainJobListPanel");
+                    Until(() => list.Controls.Count == 1);
+                    Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
+                    Until(() => AutoSyncShell.Instance.Facade.GetEngineStatus() == StatusCode.StatusPaused);
+                    File.WriteAllText(Path.Combine(a, "new.txt"), "n");
+                    Until(() => Suite.Field<DevComponents.DotNetBar.ButtonItem>(main, "mPauseSyncJobsButtonItem").Text == "Resume sync");
+                    Assert.False(File.Exists(Path.Combine(b, "new.txt")));
+                    Call(main, "mPauseSyncJobsButtonItem_Click", null, EventArgs.Empty);
+                    Until(() => File.Exists(Path.Combine(b, "new.txt")));
+
+                    // View deleted files opens the recycle folder of the drive both folders are on
+                    string recycle = Path.Combine(Path.GetPathRoot(a), "_Gartelix", "RecycleBin");
+                    bool made = !Directory.Exists(recycle);
+                    Directory.CreateDirectory(recycle);
+                    try
+                    {
+                        Call(main, "mViewDeletedFilesButtonItem_Click", null, EventArgs.Empty);
+                        Assert.Contains(recycle, Suite.WaitFor(Suite.BrowserLog, "RecycleBin"));
+                    }
+                    finally
+                    {
+                        if (made)
+                        {
+                            Directory.Delete(Path.GetDirectoryName(recycle), true);
+                        }
+                    }
+
+                    Suite.OnForms(f => f.Text == "Confirm Reset" && Press(f, "Yes"));
+                    Call(main, "mRemoveSyncButtonItem_Click", null, EventArgs.Empty);
+                    Until(() => list.Controls.Count == 0);
+                    Assert.Empty(AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.Synchronize));
+                }
             }
         }
 
         [Fact]
-        public void FeedbackThatCannotBeSentIsSavedCompressed()
+        public void FeedbackIsSubmittedOrWhenThatFailsSavedCompressed()
         {
             string caption = null;
-            Suite.OnForms(f =>
+            Func<Form, bool> user = f =>
             {
                 if (f is FeedbackForm)
                 {
+                    Suite.Field<TextBox>(f, "mCommentTextBox").Text = "sync stops";
                     Suite.Field<Button>(f, "mSendButton").PerformClick();
                 }
                 else if (f.GetType().Name == "MessageBoxForm" && Press(f, "OK"))
@@ -333,11 +425,30 @@ namespace Gartelix.Tests.AutoSync
                     return true;
                 }
                 return false;
-            });
+            };
             Directory.CreateDirectory(ConfigManager.Instance.LogDir);
-            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            int port = Suite.FreePort();
+            System.Collections.Generic.Dictionary<string, string> branding = Suite.Field<System.Collections.Generic.Dictionary<string, string>>(Branding.Instance, "mValues");
+            string url = branding["URL.Feedback"];
+            branding["URL.Feedback"] = "http://127.0.0.1:" + port + "/feedback";
+            try
             {
-                shell.DoSendFeedback();
+                using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+                {
+                    using (Gartelix.WebServices.LoopbackWebServer server = new Gartelix.WebServices.LoopbackWebServer(NewDir("web"), port))
+                    {
+                        Suite.OnForms(user);
+                        shell.DoSendFeedback();
+                        Assert.Equal("Thank you", caption);
+                        Assert.Contains("sync stops", File.ReadAllText(server.RequestLog));
+                    }
+                    Suite.OnForms(user);
+                    shell.DoSendFeedback();
+                }
+            }
+            finally
+            {
+                branding["URL.Feedback"] = url;
             }
             Assert.Equal("Feedback problem", caption);
             Assert.Single(Directory.GetFiles(ConfigManager.Instance.LogDir, "Gartelix-*.log.bzip"));
@@ -534,14 +645,25 @@ namespace Gartelix.Tests.AutoSync
             }
         }
         [Fact]
-        public void HelpAndAnOtherToolThatIsNotInstalledOpenTheirPages()
+        public void HelpAndTheOtherToolsOpenTheirPagesOrStartWhenInstalled()
         {
             Suite.Set("LandingURL", "http://127.0.0.1/landing/{0}");
+            string share = @"Software\Gartelix\Gartelix Share";
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             using (MainForm2 main = new MainForm2(shell))
             {
                 Call(main, "mAutoBackupProduct_Click", null, EventArgs.Empty);
                 Assert.Contains("http://127.0.0.1/landing/AutoBackup", Suite.WaitFor(Suite.BrowserLog, "AutoBackup"));
+                Microsoft.Win32.Registry.LocalMachine.CreateSubKey(share + @"\CurrentVersion").SetValue("InstallDir", Suite.Install);
+                try
+                {
+                    Call(main, "mGartelixShareProduct_Click", null, EventArgs.Empty);
+                    Assert.Contains("GartelixLauncher.exe []", Suite.WaitFor(Suite.ProgramsLog, "GartelixLauncher"));
+                }
+                finally
+                {
+                    Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(share);
+                }
                 shell.DoHelp();
                 Assert.Contains("docs/Help.htm", Suite.WaitFor(Suite.BrowserLog, "Help.htm"));
             }
