@@ -256,13 +256,33 @@ namespace Gartelix.Tests.AutoSync
                 Assert.Equal("Sync failed: one.txt (Docs)", finish(new ProcessingEventArgs(file, ResultCode.SYNC_INCOMPLETE_LOW_SPACE, ProcessingEventArgs.ActionTypes.AtSynchronized, null)));
                 Assert.Equal("", finish(new ProcessingEventArgs(file, ResultCode.ResultCantProcess, ProcessingEventArgs.ActionTypes.AtSynchronized, null)));
                 Assert.Equal("", finish(new ProcessingEventArgs(file + ".gone", ResultCode.ResultOk, ProcessingEventArgs.ActionTypes.AtSent, null)));
+
+                // Show alerts, from the tray menu, switches them off and on and keeps the choice
+                Call(shell, "mShowAlertsMenuItem_Click", null, EventArgs.Empty);
+                Assert.Null(Suite.Field<NotificationForm>(shell, "mDesktopAlert"));
+                Assert.Equal("False", AutoSyncShell.Instance.UserSettings.GetSettingStr("Behavior", "ShowDesktopAlerts", null));
+                Call(shell, "mShowAlertsMenuItem_Click", null, EventArgs.Empty);
+                Assert.NotNull(Suite.Field<NotificationForm>(shell, "mDesktopAlert"));
+                Assert.Equal("True", AutoSyncShell.Instance.UserSettings.GetSettingStr("Behavior", "ShowDesktopAlerts", null));
             }
         }
 
         [Fact]
-        public void EngineNoticesShowBalloonsWhoseClicksOpenThePageOrTheManager()
+        public void AMissingUICultureShowsTheLaunchErrorBox()
+        {
+            string caption = null;
+            Suite.Set("CurrentUICulture", null);
+            Suite.OnForms(f => f.Text.EndsWith("launch error") && Press(f, "OK") && (caption = f.Text) != null);
+            RunMain();
+            Assert.Equal("Gartelix AutoSync launch error", caption);
+        }
+
+        [Fact]
+        public void BalloonsOfEngineNoticesAndTheCloseReminderDoWhatTheirClickAsks()
         {
             IMessageSinkController sink = (IMessageSinkController)new Sink().GetTransparentProxy();
+            Assert.True(new BMUService("AutoSyncService").DoOnStart());
+            Suite.OnForms(f => f is EvalForm && (f.DialogResult = DialogResult.Cancel) != 0); // the trial's form that opening the manager shows
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
                 IntPtr handle = shell.Handle;
@@ -279,7 +299,17 @@ namespace Gartelix.Tests.AutoSync
                 Assert.Empty(Application.OpenForms.OfType<MainForm2>());
                 notify(NotifyUserEventArgs.NotifyUserFlag.NotifyErrorAutoClear, "Drive gone", null);
                 Until(() => Application.OpenForms.OfType<MainForm2>().Any());
-                Application.OpenForms.OfType<MainForm2>().Single().Close();
+
+                // the reminder that the program goes on syncing from the tray closes the window once clicked, and then stays away
+                string reminder = shell.mProductName + " keeps syncing while this window is closed. Click here to close it.";
+                shell.SuggestCloseMainWindow();
+                Until(() => Balloon(reminder) != null);
+                Click(Balloon(reminder));
+                Until(() => !Application.OpenForms.OfType<MainForm2>().Any());
+                Assert.Equal("False", ConfigManager.Instance.GetSettingStr(ConfigManager.ConfigFile.Shared, "Behavior", "RemindCloseMainWindow", null));
+                shell.SuggestCloseMainWindow();
+                Application.DoEvents();
+                Assert.Null(Balloon(reminder));
             }
         }
 
@@ -299,7 +329,7 @@ namespace Gartelix.Tests.AutoSync
         }
 
         [Fact]
-        public void ErrorLogListsSortsAndClearsAPlansErrors()
+        public void ErrorLogListsSortsDescribesAndClearsAPlansErrors()
         {
             string id = Guid.NewGuid().ToString();
             string db = Path.Combine(Branding.GetProductDataPath(), "instances", id, id + "-errors.db3");
@@ -319,6 +349,20 @@ namespace Gartelix.Tests.AutoSync
                 Call(dlg, "mListView_ColumnClick", list, new ColumnClickEventArgs(3));
                 Call(dlg, "mListView_ColumnClick", list, new ColumnClickEventArgs(3));
                 Assert.Equal("c.txt", list.Items[0].SubItems[3].Text);
+                Assert.StartsWith(list.SelectedItems[0].Tag.ToString() + "\r\n\r\n", Suite.Field<Control>(dlg, "mLongDescriptionLabel").Text);
+                ToolTip tip = Suite.Field<ToolTip>(dlg, "mListViewToolTip");
+                Call(dlg, "mListView_ItemHover", list, new ListViewItemHover.ItemHoverEventArgs(1, 4, true));
+                Assert.Equal("/x/b.txt", tip.GetToolTip(list));
+                Call(dlg, "mListView_ItemHover", list, new ListViewItemHover.ItemHoverEventArgs(1, 4, false));
+                Assert.Equal("", tip.GetToolTip(list));
+                list.Items[0].Checked = true;
+                Call(dlg, "mClearButton_Click", null, EventArgs.Empty);
+                Assert.Equal(2, list.Items.Count);
+                Assert.Equal(2, new SQLiteFileError(db).GetAll().Count);
+                string notice = null;
+                Suite.OnForms(f => f.Text == "Troubleshooting" && Press(f, "OK") && (notice = f.Text) != null);
+                Suite.Field<CheckBox>(dlg, "mHideTransientCheckBox").Checked = true;
+                Assert.NotNull(notice);
                 Call(dlg, "mClearAllButton_Click", null, EventArgs.Empty);
                 Assert.Empty(list.Items);
                 Assert.Empty(new SQLiteFileError(db).GetAll());
