@@ -378,17 +378,23 @@ namespace Gartelix.Tests.AutoSync
             Assert.True(done(), "line " + line);
         }
 
+        // Starts the engine service and gives it a plan between the left and the right folder.
+        private static void AddPlan(string left, string right, Hashtable criteria)
+        {
+            Assert.True(new BMUService("AutoSyncService").DoOnStart());
+            ProcessingRules rules = new ProcessingRules();
+            rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, left);
+            rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, right);
+            AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+        }
+
         [Fact]
         public void ThePlanListPausesResumesVerifiesShowsDeletedFilesAndRemovesAPlan()
         {
             string a = NewDir("A"), b = NewDir("B");
-            Assert.True(new BMUService("AutoSyncService").DoOnStart());
-            ProcessingRules rules = new ProcessingRules();
-            rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, a);
-            rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, b);
             Hashtable criteria = new Hashtable();
             criteria["name"] = "Docs";
-            AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+            AddPlan(a, b, criteria);
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
                 // Verify, and a drive that arrives, sync what the plan's watcher did not see
@@ -412,6 +418,7 @@ namespace Gartelix.Tests.AutoSync
                 Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
                 xplat.GetMethod("SendMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null)
                     .Invoke(null, new object[] { shell.Handle, Enum.ToObject(msg, 0x219), (IntPtr)0x8000, volume });
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(volume);
                 Until(() => File.Exists(Path.Combine(b, "drive.txt")));
 
                 using (MainForm2 main = new MainForm2(shell))
@@ -651,13 +658,9 @@ namespace Gartelix.Tests.AutoSync
         {
             string a = NewDir("A"), b = NewDir("B");
             File.WriteAllText(Path.Combine(a, "big.txt"), "no room");
-            Assert.True(new BMUService("AutoSyncService").DoOnStart());
-            ProcessingRules rules = new ProcessingRules();
-            rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, a);
-            rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, b);
             Hashtable criteria = new Hashtable();
             criteria["SpaceDenyLimit"] = long.MaxValue.ToString();
-            AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+            AddPlan(a, b, criteria);
             int rows = -1;
             Suite.OnForms(f =>
             {
