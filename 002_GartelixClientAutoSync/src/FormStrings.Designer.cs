@@ -424,7 +424,7 @@ namespace Gartelix.Client.AutoSync {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to sync because {0} is not available..
+        ///   Looks up a localized string similar to Not available.
         /// </summary>
         internal static string DestinationNotAvailable_Text {
             get {

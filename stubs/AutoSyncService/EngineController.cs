@@ -114,9 +114,21 @@ namespace Gartelix.Server
             }
         }
 
+        /// <summary>Paused, or Ready; Ready with StatusError while a plan holds errors in its error store.</summary>
         public StatusCode GetStatus()
         {
-            return mPaused ? StatusCode.Paused : StatusCode.Ready;
+            if (mPaused)
+            {
+                return StatusCode.Paused;
+            }
+            foreach (MessageSink sink in Sinks())
+            {
+                if (sink.GetFileErrorCount() > 0)
+                {
+                    return StatusCode.Ready | StatusCode.StatusError;
+                }
+            }
+            return StatusCode.Ready;
         }
 
         public IMessageSinkController[] EnumMessageSinkControllers()

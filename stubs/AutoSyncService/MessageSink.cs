@@ -129,11 +129,17 @@ namespace Gartelix.Server
         {
             while (!mStop)
             {
+                TimeSpan backOff = TimeSpan.Zero;
                 try
                 {
                     if (mEngine.Paused || mLowSpace)
                     {
                         SetStatus(StatusCode.STATUS_PAUSED);
+                    }
+                    else if ((mFullRequested || mChanged || mDisconnected) && (backOff = BackedOffUntil() - DateTime.Now) > TimeSpan.Zero)
+                    {
+                        // the user is busy at the computer: the work waits until the back-off time
+                        SetStatus(StatusCode.STATUS_PENDING);
                     }
                     else if (mFullRequested || mChanged || mDisconnected)
                     {
@@ -147,7 +153,7 @@ namespace Gartelix.Server
                 {
                     DBG.ERROR("Sync of " + mName + " failed: " + e);
                 }
-                mTrigger.WaitOne(mDisconnected ? 5000 : 60000);
+                mTrigger.WaitOne(backOff > TimeSpan.Zero ? (int)Math.Min(backOff.TotalMilliseconds, 60000) : (mDisconnected ? 5000 : 60000));
                 // lets a burst of changes settle into one pass
                 Thread.Sleep(300);
             }
@@ -161,6 +167,8 @@ namespace Gartelix.Server
                 {
                     mDisconnected = true;
                     Fire(ref OnNotifyDestinationStatus, new NotifyDestinationStatusEventArgs(NotifyDestinationStatusEventArgs.State.DISCONNECTED));
+                    Fire(ref OnNotifyUser, new NotifyUserEventArgs(NotifyUserEventArgs.NotifyUserFlag.NotifyErrorAutoClear, mName,
+                        (Directory.Exists(mLeft) ? mRight : mLeft) + " is not available. Syncing goes on when it is back.", null));
                 }
                 SetStatus(StatusCode.STATUS_PENDING | StatusCode.STATUS_WARNING);
                 return;
@@ -214,6 +222,14 @@ namespace Gartelix.Server
             SetStatus(mLowSpace ? StatusCode.STATUS_PAUSED : StatusCode.STATUS_WAITING);
         }
 
+        /// <summary>Until when the client backs syncing off after the user's input (its file "BackedOff").</summary>
+        private static DateTime BackedOffUntil()
+        {
+            long ticks;
+            string file = ConfigManager.Instance.AppDataPath("BackedOff");
+            return File.Exists(file) && long.TryParse(File.ReadAllText(file), out ticks) ? new DateTime(ticks) : DateTime.MinValue;
+        }
+
         /// <summary>Adds each file of from that to lacks or holds older (2 s slack).</summary>
         private static void Scan(string from, string to, List<string[]> work)
         {
@@ -262,7 +278,6 @@ namespace Gartelix.Server
                             Fire(ref OnProcessingProgress, new ProcessingProgressEventArgs(source, percent));
                         }
                     }
-                    stats.Bytes += done;
                 }
                 File.SetLastWriteTimeUtc(target, File.GetLastWriteTimeUtc(source));
                 mErrors.Remove(source);

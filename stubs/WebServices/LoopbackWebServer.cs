@@ -1,24 +1,27 @@
 // Stand-in for the maker's web services (update version file and installer, usage metric,
 // registration, error reports): an HTTP server on 127.0.0.1 that answers GET with the files of
 // a folder (a missing file is 404, unless the request carries a query, as a metric does) and
-// records every request (method, address, body) in "requests.log" in that folder.
+// records every request (method, address, body) in "requests.log" in that folder. It also takes
+// requests sent to it as a proxy (the whole address in the request line).
 // Start: mono GartelixWebServices.exe <folder> <port>
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace Gartelix.WebServices
 {
     public class LoopbackWebServer : IDisposable
     {
-        private HttpListener mListener = new HttpListener();
+        private TcpListener mListener;
         private string mRoot;
 
         public LoopbackWebServer(string root, int port)
         {
             mRoot = root;
-            mListener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+            mListener = new TcpListener(IPAddress.Loopback, port);
             mListener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -30,12 +33,12 @@ namespace Gartelix.WebServices
 
         private void Serve()
         {
-            while (mListener.IsListening)
+            while (true)
             {
-                HttpListenerContext ctx;
+                TcpClient client;
                 try
                 {
-                    ctx = mListener.GetContext();
+                    client = mListener.AcceptTcpClient();
                 }
                 catch
                 {
@@ -43,39 +46,83 @@ namespace Gartelix.WebServices
                 }
                 try
                 {
-                    Answer(ctx);
+                    using (client)
+                    {
+                        Answer(client.GetStream());
+                    }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
-                    // the client went away (a cancelled download)
+                    // the client went away (a cancelled download) or sent no request
                 }
             }
         }
 
-        private void Answer(HttpListenerContext ctx)
+        /// <summary>One HTTP/1.1 request, answered with Connection: close.</summary>
+        private void Answer(NetworkStream stream)
         {
-            string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+            string[] request = ReadLine(stream).Split(' ');
+            int length = 0;
+            bool expectContinue = false;
+            for (string header = ReadLine(stream); header.Length > 0; header = ReadLine(stream))
+            {
+                if (header.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                {
+                    length = int.Parse(header.Substring(15).Trim());
+                }
+                expectContinue |= header.StartsWith("Expect: 100-continue", StringComparison.OrdinalIgnoreCase);
+            }
+            if (expectContinue)
+            {
+                Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
+            }
+            byte[] body = new byte[length];
+            for (int n = 0, got = 0; got < length && (n = stream.Read(body, got, length - got)) > 0; got += n)
+            {
+            }
+            // a request through a proxy names the whole address; the others only the path
+            Uri url = new Uri(new Uri("http://127.0.0.1/"), request[1]);
             lock (this)
             {
-                File.AppendAllText(RequestLog, ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + body + Environment.NewLine);
+                File.AppendAllText(RequestLog, request[0] + " " + url.PathAndQuery + " " + Encoding.UTF8.GetString(body) + Environment.NewLine);
             }
-            string file = Path.Combine(mRoot, ctx.Request.Url.AbsolutePath.TrimStart('/'));
-            if (ctx.Request.HttpMethod == "GET" && File.Exists(file))
+            string file = Path.Combine(mRoot, url.AbsolutePath.TrimStart('/'));
+            byte[] data = new byte[0];
+            string status = "200 OK";
+            if (request[0] == "GET" && File.Exists(file))
             {
-                byte[] data = File.ReadAllBytes(file);
-                ctx.Response.ContentLength64 = data.Length;
-                ctx.Response.OutputStream.Write(data, 0, data.Length);
+                data = File.ReadAllBytes(file);
             }
-            else if (ctx.Request.HttpMethod == "GET" && ctx.Request.Url.Query.Length == 0)
+            else if (request[0] == "GET" && url.Query.Length == 0)
             {
-                ctx.Response.StatusCode = 404;
+                status = "404 Not Found";
             }
-            ctx.Response.Close();
+            Write(stream, "HTTP/1.1 " + status + "\r\nContent-Length: " + data.Length + "\r\nConnection: close\r\n\r\n");
+            stream.Write(data, 0, data.Length);
+        }
+
+        private static string ReadLine(NetworkStream stream)
+        {
+            StringBuilder line = new StringBuilder();
+            for (int c = stream.ReadByte(); c >= 0 && c != '\n'; c = stream.ReadByte())
+            {
+                if (c != '\r')
+                {
+                    line.Append((char)c);
+                }
+            }
+            return line.ToString();
+        }
+
+        private static void Write(NetworkStream stream, string text)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            stream.Write(bytes, 0, bytes.Length);
         }
 
         public void Dispose()
         {
-            mListener.Close();
+            mListener.Stop();
         }
 
         static void Main(string[] args)

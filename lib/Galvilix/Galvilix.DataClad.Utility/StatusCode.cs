@@ -113,7 +113,6 @@ namespace Galvilix.DataClad.Utility
         public int CopiedLeftToRight;
         public int CopiedRightToLeft;
         public int Failed;
-        public long Bytes;
 
         public StringBuilder ToStringBuilder()
         {

@@ -32,6 +32,7 @@ namespace Galvilix.Utility
 
         public void SaveSettingStr(ConfigFile file, string section, string key, string value)
         {
+            Directory.CreateDirectory(AppDataPath("config"));
             UserSettings(file).SaveSettingStr(section, key, value);
         }
 

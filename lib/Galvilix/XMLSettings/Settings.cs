@@ -9,7 +9,7 @@ namespace XMLSettings
     /// A settings file of sections holding named values:
     /// &lt;settings&gt;&lt;section name="Instance"&gt;&lt;setting name="LeftDriveType" value="1"/&gt;...
     /// The file is read on every call and written on every save; a missing file reads as empty
-    /// and is created by the first save.
+    /// and is created by the first save, in a folder that exists.
     /// </summary>
     public class Settings
     {
@@ -49,7 +49,12 @@ namespace XMLSettings
                 setting.SetAttribute("name", key);
             }
             setting.SetAttribute("value", value ?? string.Empty);
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(mFile)));
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(mFile))))
+            {
+                // a removed plan's folder is not made again by a window that closes after it
+                Galvilix.Utility.DBG.WARNING("Settings not saved, the folder is gone: " + mFile);
+                return;
+            }
             doc.Save(mFile);
         }
 

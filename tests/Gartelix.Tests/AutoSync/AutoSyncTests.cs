@@ -35,6 +35,7 @@ namespace Gartelix.Tests.AutoSync
             Suite.Set("CurrentUICulture", "en-US");
             Suite.Set("MonitorShellWindow", Title);
             RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", "0");
+            Directory.CreateDirectory(Branding.GetProductDataPath()); // as AutoSyncShell.Main makes it
             typeof(ClientShell).GetMethod("Setup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AutoSyncShell.Instance, null);
         }
 
@@ -455,6 +456,7 @@ namespace Gartelix.Tests.AutoSync
                     Call(main, "mRemoveSyncButtonItem_Click", null, EventArgs.Empty);
                     Until(() => list.Controls.Count == 0);
                     Assert.Empty(AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.Synchronize));
+                    Assert.False(Directory.Exists(Path.Combine(Branding.GetProductDataPath(), "instances", sink.GetMessageSinkId().ToString())));
                 }
             }
         }
@@ -580,24 +582,81 @@ namespace Gartelix.Tests.AutoSync
         }
 
         [Fact]
-        public void UserInputBacksSyncingOffForTheConfiguredInterval()
+        public void UserInputHoldsANewFileBackInTheEngineForTheConfiguredInterval()
         {
+            string a = NewDir("A"), b = NewDir("B");
             ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "True");
-            try
+            ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "BackOff", "WaitIntervalSeconds", "3");
+            AddPlan(a, b, new Hashtable());
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
-                using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
-                {
-                    Call(shell, "InstallSystemHooks");
-                    Call(shell, "CheckForUserInput");
-                    Call(shell, "UpdateStatus");
-                    Assert.InRange(new DateTime(BackedOff.Instance.BackOffTime), DateTime.Now.AddSeconds(9), DateTime.Now.AddSeconds(10));
-                }
-            }
-            finally
-            {
-                ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "False");
+                Call(shell, "InstallSystemHooks");
+                Call(shell, "LoadSettings");
+                Call(shell, "CheckForUserInput");
+                Call(shell, "UpdateStatus");
+                DateTime until = new DateTime(BackedOff.Instance.BackOffTime);
+                Assert.InRange(until, DateTime.Now.AddSeconds(2), DateTime.Now.AddSeconds(3));
+                File.WriteAllText(Path.Combine(a, "new.txt"), "n");
+                Until(() => File.Exists(Path.Combine(b, "new.txt")));
+                Assert.True(DateTime.Now >= until);
             }
         }
+
+        // A shell whose tray icon shows the engine's status and notices, as its Load sets it up.
+        private static AutoSyncMonitorShell TrayShell()
+        {
+            AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]);
+            IntPtr handle = shell.Handle;
+            Call(shell, "InitializeSysTrayIcon");
+            Call(shell, "SetUpMessageDelegates");
+            Call(shell, "AttachToSyncController");
+            return shell;
+        }
+
+        [Fact]
+        public void AFailedCopyShowsTheTrayErrorUntilTheErrorLogIsCleared()
+        {
+            string a = NewDir("A"), b = NewDir("B");
+            File.WriteAllText(Path.Combine(a, "x"), "file");
+            Directory.CreateDirectory(Path.Combine(b, "x"));
+            AddPlan(a, b, new Hashtable());
+            using (AutoSyncMonitorShell shell = TrayShell())
+            {
+                IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
+                Until(() => sink.GetFileErrorCount() == 1);
+                Call(shell, "UpdateStatus");
+                Assert.Equal("An error occurred while syncing your files.", shell.NotifyIcon.Text);
+                using (ErrorLogDlg dlg = new ErrorLogDlg(shell, sink.GetMessageSinkId().ToString(), sink.GetName()))
+                {
+                    dlg.Show();
+                    Call(dlg, "mClearAllButton_Click", null, EventArgs.Empty);
+                }
+                Call(shell, "UpdateStatus");
+                Assert.Equal("Your files are backed up.", shell.NotifyIcon.Text);
+            }
+        }
+
+        [Fact]
+        public void AFolderThatIsGoneRaisesTheAutoClearBalloonWhichOpensTheManagerAndSyncingGoesOnWhenItIsBack()
+        {
+            string a = NewDir("A"), b = NewDir("B");
+            AddPlan(a, b, new Hashtable());
+            Suite.OnForms(f => f is EvalForm && (f.DialogResult = DialogResult.Cancel) != 0);
+            using (AutoSyncMonitorShell shell = TrayShell())
+            {
+                IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
+                Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
+                Directory.Delete(b);
+                File.WriteAllText(Path.Combine(a, "new.txt"), "n");
+                string text = b + " is not available. Syncing goes on when it is back.";
+                Until(() => Balloon(text) != null);
+                Click(Balloon(text));
+                Until(() => Application.OpenForms.OfType<MainForm2>().Any());
+                Directory.CreateDirectory(b);
+                Until(() => File.Exists(Path.Combine(b, "new.txt")));
+            }
+        }
+
         [Fact]
         public void AFolderChosenInTheShellExtensionOpensTheWizardWithIt()
         {

@@ -35,6 +35,12 @@ namespace Gartelix.Client
             Setup();
             using (Form main = CreateMainWindow(args))
             {
+                if (main.WindowState == FormWindowState.Minimized && !main.ShowInTaskbar)
+                {
+                    // Windows keeps such a window off screen; a desktop that shows it is told to
+                    // hide it once it has loaded (a Hide in Load does not last)
+                    main.Load += delegate { main.BeginInvoke(new MethodInvoker(main.Hide)); };
+                }
                 Application.Run(main);
             }
             DBG.INFO("ClientShell::Run() - message loop ended");

@@ -1,6 +1,12 @@
+using System.IO;
+using Galvilix.Utility;
+
 namespace Gartelix.Client.Classes
 {
-    /// <summary>Until when syncing backs off after the user's input (DateTime ticks; 0 = none).</summary>
+    /// <summary>
+    /// Until when syncing backs off after the user's input (DateTime ticks; 0 = none). The engine
+    /// service reads it from the file "BackedOff" in the product data folder.
+    /// </summary>
     public class BackedOff
     {
         public static readonly BackedOff Instance = new BackedOff();
@@ -10,7 +16,11 @@ namespace Gartelix.Client.Classes
         public long BackOffTime
         {
             get { return mBackOffTime; }
-            set { mBackOffTime = value; }
+            set
+            {
+                mBackOffTime = value;
+                File.WriteAllText(ConfigManager.Instance.AppDataPath("BackedOff"), value.ToString());
+            }
         }
     }
 }
