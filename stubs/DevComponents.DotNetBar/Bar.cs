@@ -1,7 +1,8 @@
 // Stand-in for DevComponents.DotNetBar DotNetBarManager, DockSite, Bar and ColorScheme (commercial
 // control library, not served by any registry). A Bar is a MenuStrip of its ButtonItems drawn with
 // its ColorScheme; a DockSite stacks its bars and takes their height; the manager finds the bars in
-// its dock sites and raises ItemClick, PopupShowing, BarClosing and AutoHideDisplay for them.
+// its dock sites and raises ItemClick and PopupShowing for them (no bar here closes or auto-hides,
+// so BarClosing and AutoHideDisplay are never raised).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -87,9 +88,7 @@ namespace DevComponents.DotNetBar
         public bool Stretch { get; set; }
         public eDotNetBarStyle Style { get; set; }
         public bool TabNavigation { get; set; }
-        /// <summary>An auto-hide bar is not stacked in its dock site; it pops out over the form when shown.</summary>
-        public bool AutoHide { get; set; }
-        public eDockSide AutoHideSide { get { return AutoHide ? DockSide : eDockSide.None; } }
+        public eDockSide AutoHideSide { get { return eDockSide.None; } }
 
         public void BeginInit() { }
         public void EndInit() { SyncStrip(); }
@@ -101,15 +100,6 @@ namespace DevComponents.DotNetBar
         {
             Shown = value;
             base.SetVisibleCore(value);
-        }
-
-        internal DotNetBarManager Manager
-        {
-            get
-            {
-                DockSite site = Parent as DockSite;
-                return site == null ? null : site.Owner;
-            }
         }
 
         internal void SyncStrip()
@@ -136,32 +126,12 @@ namespace DevComponents.DotNetBar
             return mStrip.GetPreferredSize(proposedSize);
         }
 
-        /// <summary>Closes the bar unless a BarClosing handler cancels.</summary>
-        public void CloseBar()
-        {
-            BarClosingEventArgs e = new BarClosingEventArgs();
-            if (Manager != null)
-            {
-                Manager.RaiseBarClosing(this, e);
-            }
-            if (!e.Cancel)
-            {
-                Visible = false;
-            }
-        }
-
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);
             if (Parent != null)
             {
                 Parent.PerformLayout();
-            }
-            if (Visible && AutoHide && Manager != null)
-            {
-                AutoHideDisplayEventArgs a = new AutoHideDisplayEventArgs(Bounds);
-                Manager.RaiseAutoHideDisplay(this, a);
-                Bounds = a.DisplayRectangle;
             }
         }
     }
@@ -190,7 +160,7 @@ namespace DevComponents.DotNetBar
             foreach (Control c in Controls)
             {
                 Bar bar = c as Bar;
-                if (bar == null || bar.AutoHide || !bar.Shown)
+                if (bar == null || !bar.Shown)
                 {
                     continue;
                 }
@@ -233,7 +203,6 @@ namespace DevComponents.DotNetBar
     public class AutoHideDisplayEventArgs : EventArgs
     {
         public Rectangle DisplayRectangle;
-        public AutoHideDisplayEventArgs(Rectangle r) { DisplayRectangle = r; }
     }
 
     public class BarClosingEventArgs : CancelEventArgs { }
@@ -357,22 +326,6 @@ namespace DevComponents.DotNetBar
             if (PopupShowing != null)
             {
                 PopupShowing(item, EventArgs.Empty);
-            }
-        }
-
-        internal void RaiseBarClosing(Bar bar, BarClosingEventArgs e)
-        {
-            if (BarClosing != null)
-            {
-                BarClosing(bar, e);
-            }
-        }
-
-        internal void RaiseAutoHideDisplay(Bar bar, AutoHideDisplayEventArgs e)
-        {
-            if (AutoHideDisplay != null)
-            {
-                AutoHideDisplay(bar, e);
             }
         }
     }

@@ -23,11 +23,6 @@ namespace Galvilix.BMU
             mInfo.Add(new KeyValuePair<string, string>(title, text));
         }
 
-        internal IEnumerable<KeyValuePair<string, string>> Info
-        {
-            get { return mInfo; }
-        }
-
         /// <summary>Sends the report; throws when there is no address or the server does not take it.</summary>
         public void Submit()
         {

@@ -25,13 +25,11 @@ namespace Galvilix.BMU
         private Button mOKButton;
         private Button mCancelButton;
         private bool mRegister;
-        private string mPubKey;
 
         public RegisterEmailForm(bool register, string pubKey, Branding.NameType nameType)
         {
             InitializeComponent();
             mRegister = register;
-            mPubKey = pubKey;
             Branding b = Branding.Instance;
             b.SetFont(this);
             b.SetWindowIcon(this);

@@ -74,7 +74,6 @@ namespace Galvilix.DataClad.Providers
     public class ProxyEngineController
     {
         private IEngineController mEngine;
-        private IEngineController mGiven;
         private Relay mRelay;
         private Dictionary<Guid, ProxyMessageSinkController> mSinks = new Dictionary<Guid, ProxyMessageSinkController>();
 
@@ -86,13 +85,8 @@ namespace Galvilix.DataClad.Providers
         /// <summary>Raised with the removed sink's proxy as sender.</summary>
         public event MessageSinksChangedHandler OnMessageSinkRemoved;
 
-        public ProxyEngineController() : this(null)
+        public ProxyEngineController()
         {
-        }
-
-        public ProxyEngineController(IEngineController engine)
-        {
-            mGiven = engine;
             mRelay = new Relay(this);
         }
 
@@ -104,7 +98,7 @@ namespace Galvilix.DataClad.Providers
                 {
                     if (mEngine == null)
                     {
-                        IEngineController engine = mGiven ?? EngineConnection.GetEngine();
+                        IEngineController engine = EngineConnection.GetEngine();
                         engine.OnMessageSinkAdded += new MessageSinksChangedHandler(mRelay.Added);
                         engine.OnMessageSinkRemoved += new MessageSinksChangedHandler(mRelay.Removed);
                         mEngine = engine;

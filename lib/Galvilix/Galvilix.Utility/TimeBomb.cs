@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using Microsoft.Win32;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Gartelix.Tests")]
-
 namespace Galvilix.Utility
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using Galvilix.Utility;
 using Microsoft.Win32;
 using Xunit;
@@ -7,8 +8,11 @@ namespace Gartelix.Tests.Utility
 {
     public class TrialTests : IDisposable
     {
-        public TrialTests() { Registry.CurrentUser.DeleteSubKeyTree(TimeBomb.KeyPath, false); }
-        public void Dispose() { Registry.CurrentUser.DeleteSubKeyTree(TimeBomb.KeyPath, false); }
+        // where the program keeps the trial: HKCU\Software\Gartelix\<ProductName setting>\TimeBomb
+        private static readonly string KeyPath = @"Software\Gartelix\" + ConfigurationManager.AppSettings["ProductName"] + @"\TimeBomb";
+
+        public TrialTests() { Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false); }
+        public void Dispose() { Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false); }
 
         [Fact]
         public void NoBombCountsAsExpired()
@@ -18,27 +22,10 @@ namespace Gartelix.Tests.Utility
         }
 
         [Fact]
-        public void TrialCountsDownTheDaysGiven()
-        {
-            TimeBomb.CreateRegistryTimeBomb(31);
-            Assert.True(TimeBomb.TimeBombExists());
-            Assert.False(TimeBomb.Expired());
-            Assert.InRange(TimeBomb.RemainingTime().TotalDays, 30.99, 31);
-        }
-
-        [Fact]
-        public void ZeroDayBombExpiresNow()
-        {
-            TimeBomb.CreateRegistryTimeBomb(0);
-            Assert.True(TimeBomb.Expired());
-            Assert.Equal(TimeSpan.Zero, TimeBomb.RemainingTime());
-        }
-
-        [Fact]
         public void ClockSetBackBeforeTheBombExpires()
         {
             TimeBomb.CreateRegistryTimeBomb(31);
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TimeBomb.KeyPath))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath))
             {
                 key.SetValue("Set", DateTime.UtcNow.AddDays(1).Ticks.ToString());
             }

@@ -7,13 +7,13 @@ using Microsoft.Win32;
 namespace Gartelix.Client.Classes
 {
     /// <summary>
-    /// Watches one registry key ("HKEY_CURRENT_USER\Software\...") from its own thread and raises
-    /// RegChanged whenever its values differ from the last look; Error when the key cannot be read.
+    /// Watches one key of HKEY_CURRENT_USER ("HKEY_CURRENT_USER\Software\...", or '/' as Path.Combine
+    /// joins it here) from its own thread and raises RegChanged whenever its values differ from the
+    /// last look; Error when the key cannot be read.
     /// </summary>
     public class RegistryMonitor
     {
         private const int PollMilliseconds = 500;
-        private RegistryKey mHive;
         private string mSubKey;
         private Thread mThread;
         private string mLast;
@@ -24,15 +24,7 @@ namespace Gartelix.Client.Classes
         public RegistryMonitor(string name)
         {
             int cut = name.IndexOfAny(new char[] { '\\', '/' });
-            string hive = cut < 0 ? name : name.Substring(0, cut);
             mSubKey = cut < 0 ? "" : name.Substring(cut + 1);
-            switch (hive.ToUpperInvariant())
-            {
-                case "HKEY_LOCAL_MACHINE": mHive = Registry.LocalMachine; break;
-                case "HKEY_USERS": mHive = Registry.Users; break;
-                case "HKEY_CLASSES_ROOT": mHive = Registry.ClassesRoot; break;
-                default: mHive = Registry.CurrentUser; break;
-            }
         }
 
         /// <summary>Changes after this call are raised.</summary>
@@ -75,7 +67,7 @@ namespace Gartelix.Client.Classes
         private string Snapshot()
         {
             StringBuilder text = new StringBuilder();
-            using (RegistryKey key = mHive.OpenSubKey(mSubKey))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(mSubKey))
             {
                 if (key != null)
                 {
