@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Galvilix.Utility;
@@ -39,7 +38,7 @@ namespace Galvilix.BMU.Configuration
             b.SetWindowIcon(this);
             Text = String.Format(Text, b.GetName(Branding.NameType.Application));
             mHeaderLabel.Text = mResources.GetString(firstTime ? "FirstTime.Text" : "NewPlan.Text");
-            mLeftTextBox.Text = path ?? string.Empty;
+            mLeftTextBox.Text = (path != null) ? path : string.Empty;
             ShowPage(false);
         }
 
@@ -115,46 +114,155 @@ namespace Galvilix.BMU.Configuration
             }
         }
 
-        private void Apply(Control parent)
+        private void mLeftBrowseButton_Click(object sender, EventArgs e)
         {
-            foreach (Control c in parent.Controls)
-            {
-                mResources.ApplyResources(c, c.Name);
-                Apply(c);
-            }
+            Browse(mLeftTextBox);
         }
 
+        private void mRightBrowseButton_Click(object sender, EventArgs e)
+        {
+            Browse(mRightTextBox);
+        }
+
+        private void mBackButton_Click(object sender, EventArgs e)
+        {
+            ShowPage(false);
+        }
+
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            mHeaderLabel = new Label { Name = "mHeaderLabel" };
-            mLeftPage = new Panel { Name = "mLeftPage" };
-            mLeftLabel = new Label { Name = "mLeftLabel" };
-            mLeftTextBox = new TextBox { Name = "mLeftTextBox" };
-            mLeftBrowseButton = new Button { Name = "mLeftBrowseButton" };
-            mRightPage = new Panel { Name = "mRightPage" };
-            mRightLabel = new Label { Name = "mRightLabel" };
-            mRightTextBox = new TextBox { Name = "mRightTextBox" };
-            mRightBrowseButton = new Button { Name = "mRightBrowseButton" };
-            mNameLabel = new Label { Name = "mNameLabel" };
-            mNameTextBox = new TextBox { Name = "mNameTextBox" };
-            mErrorLabel = new Label { Name = "mErrorLabel", ForeColor = Color.Firebrick };
-            mBackButton = new Button { Name = "mBackButton" };
-            mNextButton = new Button { Name = "mNextButton" };
-            mCancelButton = new Button { Name = "mCancelButton", DialogResult = DialogResult.Cancel };
-            mLeftBrowseButton.Click += delegate { Browse(mLeftTextBox); };
-            mRightBrowseButton.Click += delegate { Browse(mRightTextBox); };
-            mBackButton.Click += delegate { ShowPage(false); };
-            mNextButton.Click += new EventHandler(mNextButton_Click);
-            mLeftPage.Controls.AddRange(new Control[] { mLeftLabel, mLeftTextBox, mLeftBrowseButton });
-            mRightPage.Controls.AddRange(new Control[] { mRightLabel, mRightTextBox, mRightBrowseButton, mNameLabel, mNameTextBox });
-            Controls.AddRange(new Control[] { mHeaderLabel, mLeftPage, mRightPage, mErrorLabel, mBackButton, mNextButton, mCancelButton });
-            Apply(this);
-            mResources.ApplyResources(this, "$this");
-            mHeaderLabel.Font = new Font(Font.FontFamily, 10f, FontStyle.Bold);
-            AcceptButton = mNextButton;
-            CancelButton = mCancelButton;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ConfigWizardForm));
+            this.mHeaderLabel = new System.Windows.Forms.Label();
+            this.mLeftPage = new System.Windows.Forms.Panel();
+            this.mLeftLabel = new System.Windows.Forms.Label();
+            this.mLeftTextBox = new System.Windows.Forms.TextBox();
+            this.mLeftBrowseButton = new System.Windows.Forms.Button();
+            this.mRightPage = new System.Windows.Forms.Panel();
+            this.mRightLabel = new System.Windows.Forms.Label();
+            this.mRightTextBox = new System.Windows.Forms.TextBox();
+            this.mRightBrowseButton = new System.Windows.Forms.Button();
+            this.mNameLabel = new System.Windows.Forms.Label();
+            this.mNameTextBox = new System.Windows.Forms.TextBox();
+            this.mErrorLabel = new System.Windows.Forms.Label();
+            this.mBackButton = new System.Windows.Forms.Button();
+            this.mNextButton = new System.Windows.Forms.Button();
+            this.mCancelButton = new System.Windows.Forms.Button();
+            this.mLeftPage.SuspendLayout();
+            this.mRightPage.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // mHeaderLabel
+            // 
+            resources.ApplyResources(this.mHeaderLabel, "mHeaderLabel");
+            this.mHeaderLabel.Font = new System.Drawing.Font(this.Font.FontFamily, 10F, System.Drawing.FontStyle.Bold);
+            this.mHeaderLabel.Name = "mHeaderLabel";
+            // 
+            // mLeftPage
+            // 
+            resources.ApplyResources(this.mLeftPage, "mLeftPage");
+            this.mLeftPage.Controls.Add(this.mLeftLabel);
+            this.mLeftPage.Controls.Add(this.mLeftTextBox);
+            this.mLeftPage.Controls.Add(this.mLeftBrowseButton);
+            this.mLeftPage.Name = "mLeftPage";
+            // 
+            // mLeftLabel
+            // 
+            resources.ApplyResources(this.mLeftLabel, "mLeftLabel");
+            this.mLeftLabel.Name = "mLeftLabel";
+            // 
+            // mLeftTextBox
+            // 
+            resources.ApplyResources(this.mLeftTextBox, "mLeftTextBox");
+            this.mLeftTextBox.Name = "mLeftTextBox";
+            // 
+            // mLeftBrowseButton
+            // 
+            resources.ApplyResources(this.mLeftBrowseButton, "mLeftBrowseButton");
+            this.mLeftBrowseButton.Name = "mLeftBrowseButton";
+            this.mLeftBrowseButton.Click += new System.EventHandler(this.mLeftBrowseButton_Click);
+            // 
+            // mRightPage
+            // 
+            resources.ApplyResources(this.mRightPage, "mRightPage");
+            this.mRightPage.Controls.Add(this.mRightLabel);
+            this.mRightPage.Controls.Add(this.mRightTextBox);
+            this.mRightPage.Controls.Add(this.mRightBrowseButton);
+            this.mRightPage.Controls.Add(this.mNameLabel);
+            this.mRightPage.Controls.Add(this.mNameTextBox);
+            this.mRightPage.Name = "mRightPage";
+            // 
+            // mRightLabel
+            // 
+            resources.ApplyResources(this.mRightLabel, "mRightLabel");
+            this.mRightLabel.Name = "mRightLabel";
+            // 
+            // mRightTextBox
+            // 
+            resources.ApplyResources(this.mRightTextBox, "mRightTextBox");
+            this.mRightTextBox.Name = "mRightTextBox";
+            // 
+            // mRightBrowseButton
+            // 
+            resources.ApplyResources(this.mRightBrowseButton, "mRightBrowseButton");
+            this.mRightBrowseButton.Name = "mRightBrowseButton";
+            this.mRightBrowseButton.Click += new System.EventHandler(this.mRightBrowseButton_Click);
+            // 
+            // mNameLabel
+            // 
+            resources.ApplyResources(this.mNameLabel, "mNameLabel");
+            this.mNameLabel.Name = "mNameLabel";
+            // 
+            // mNameTextBox
+            // 
+            resources.ApplyResources(this.mNameTextBox, "mNameTextBox");
+            this.mNameTextBox.Name = "mNameTextBox";
+            // 
+            // mErrorLabel
+            // 
+            resources.ApplyResources(this.mErrorLabel, "mErrorLabel");
+            this.mErrorLabel.ForeColor = System.Drawing.Color.Firebrick;
+            this.mErrorLabel.Name = "mErrorLabel";
+            // 
+            // mBackButton
+            // 
+            resources.ApplyResources(this.mBackButton, "mBackButton");
+            this.mBackButton.Name = "mBackButton";
+            this.mBackButton.Click += new System.EventHandler(this.mBackButton_Click);
+            // 
+            // mNextButton
+            // 
+            resources.ApplyResources(this.mNextButton, "mNextButton");
+            this.mNextButton.Name = "mNextButton";
+            this.mNextButton.Click += new System.EventHandler(this.mNextButton_Click);
+            // 
+            // mCancelButton
+            // 
+            resources.ApplyResources(this.mCancelButton, "mCancelButton");
+            this.mCancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.mCancelButton.Name = "mCancelButton";
+            // 
+            // ConfigWizardForm
+            // 
+            resources.ApplyResources(this, "$this");
+            this.Controls.Add(this.mHeaderLabel);
+            this.Controls.Add(this.mLeftPage);
+            this.Controls.Add(this.mRightPage);
+            this.Controls.Add(this.mErrorLabel);
+            this.Controls.Add(this.mBackButton);
+            this.Controls.Add(this.mNextButton);
+            this.Controls.Add(this.mCancelButton);
+            this.AcceptButton = this.mNextButton;
+            this.CancelButton = this.mCancelButton;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.mLeftPage.ResumeLayout(false);
+            this.mLeftPage.PerformLayout();
+            this.mRightPage.ResumeLayout(false);
+            this.mRightPage.PerformLayout();
+            this.ResumeLayout(false);
         }
+        #endregion
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Forms;
 using Galvilix.Utility;
 
@@ -52,28 +51,88 @@ namespace Galvilix.BMU
             }
         }
 
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(FeedbackForm));
-            mIntroLabel = new Label { Name = "mIntroLabel" };
-            mEmailLabel = new Label { Name = "mEmailLabel" };
-            mEmailTextBox = new TextBox { Name = "mEmailTextBox" };
-            mCommentLabel = new Label { Name = "mCommentLabel" };
-            mCommentTextBox = new TextBox { Name = "mCommentTextBox", AcceptsReturn = true };
-            mAttachedLabel = new Label { Name = "mAttachedLabel" };
-            mAttachedListBox = new ListBox { Name = "mAttachedListBox" };
-            mSendButton = new Button { Name = "mSendButton", DialogResult = DialogResult.OK };
-            mCancelButton = new Button { Name = "mCancelButton", DialogResult = DialogResult.Cancel };
-            Controls.AddRange(new Control[] { mIntroLabel, mEmailLabel, mEmailTextBox, mCommentLabel, mCommentTextBox, mAttachedLabel, mAttachedListBox, mSendButton, mCancelButton });
-            foreach (Control c in Controls)
-            {
-                resources.ApplyResources(c, c.Name);
-            }
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FeedbackForm));
+            this.mIntroLabel = new System.Windows.Forms.Label();
+            this.mEmailLabel = new System.Windows.Forms.Label();
+            this.mEmailTextBox = new System.Windows.Forms.TextBox();
+            this.mCommentLabel = new System.Windows.Forms.Label();
+            this.mCommentTextBox = new System.Windows.Forms.TextBox();
+            this.mAttachedLabel = new System.Windows.Forms.Label();
+            this.mAttachedListBox = new System.Windows.Forms.ListBox();
+            this.mSendButton = new System.Windows.Forms.Button();
+            this.mCancelButton = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // mIntroLabel
+            // 
+            resources.ApplyResources(this.mIntroLabel, "mIntroLabel");
+            this.mIntroLabel.Name = "mIntroLabel";
+            // 
+            // mEmailLabel
+            // 
+            resources.ApplyResources(this.mEmailLabel, "mEmailLabel");
+            this.mEmailLabel.Name = "mEmailLabel";
+            // 
+            // mEmailTextBox
+            // 
+            resources.ApplyResources(this.mEmailTextBox, "mEmailTextBox");
+            this.mEmailTextBox.Name = "mEmailTextBox";
+            // 
+            // mCommentLabel
+            // 
+            resources.ApplyResources(this.mCommentLabel, "mCommentLabel");
+            this.mCommentLabel.Name = "mCommentLabel";
+            // 
+            // mCommentTextBox
+            // 
+            resources.ApplyResources(this.mCommentTextBox, "mCommentTextBox");
+            this.mCommentTextBox.AcceptsReturn = true;
+            this.mCommentTextBox.Name = "mCommentTextBox";
+            // 
+            // mAttachedLabel
+            // 
+            resources.ApplyResources(this.mAttachedLabel, "mAttachedLabel");
+            this.mAttachedLabel.Name = "mAttachedLabel";
+            // 
+            // mAttachedListBox
+            // 
+            resources.ApplyResources(this.mAttachedListBox, "mAttachedListBox");
+            this.mAttachedListBox.Name = "mAttachedListBox";
+            // 
+            // mSendButton
+            // 
+            resources.ApplyResources(this.mSendButton, "mSendButton");
+            this.mSendButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.mSendButton.Name = "mSendButton";
+            // 
+            // mCancelButton
+            // 
+            resources.ApplyResources(this.mCancelButton, "mCancelButton");
+            this.mCancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.mCancelButton.Name = "mCancelButton";
+            // 
+            // FeedbackForm
+            // 
             resources.ApplyResources(this, "$this");
-            AcceptButton = mSendButton;
-            CancelButton = mCancelButton;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
+            this.Controls.Add(this.mIntroLabel);
+            this.Controls.Add(this.mEmailLabel);
+            this.Controls.Add(this.mEmailTextBox);
+            this.Controls.Add(this.mCommentLabel);
+            this.Controls.Add(this.mCommentTextBox);
+            this.Controls.Add(this.mAttachedLabel);
+            this.Controls.Add(this.mAttachedListBox);
+            this.Controls.Add(this.mSendButton);
+            this.Controls.Add(this.mCancelButton);
+            this.AcceptButton = this.mSendButton;
+            this.CancelButton = this.mCancelButton;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ResumeLayout(false);
         }
+        #endregion
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Galvilix.Utility;
@@ -84,28 +83,54 @@ namespace Galvilix.BMU
             }
         }
 
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(NotificationForm));
-            mCaptionLabel = new Label { Name = "mCaptionLabel", Font = new Font(Font, FontStyle.Bold) };
-            mMessageLabel = new Label { Name = "mMessageLabel" };
-            mCloseButton = new Button { Name = "mCloseButton", FlatStyle = FlatStyle.Flat };
-            mCloseButton.FlatAppearance.BorderSize = 0;
-            mCloseButton.Click += new EventHandler(mCloseButton_Click);
-            mHideTimer = new Timer { Interval = 8000 };
-            mHideTimer.Tick += new EventHandler(mHideTimer_Tick);
-            Controls.AddRange(new Control[] { mCloseButton, mCaptionLabel, mMessageLabel });
-            foreach (Control c in Controls)
-            {
-                resources.ApplyResources(c, c.Name);
-            }
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(NotificationForm));
+            this.mCaptionLabel = new System.Windows.Forms.Label();
+            this.mMessageLabel = new System.Windows.Forms.Label();
+            this.mCloseButton = new System.Windows.Forms.Button();
+            this.mHideTimer = new System.Windows.Forms.Timer();
+            this.SuspendLayout();
+            // 
+            // mCaptionLabel
+            // 
+            this.mCaptionLabel.Font = new System.Drawing.Font(this.Font, System.Drawing.FontStyle.Bold);
+            resources.ApplyResources(this.mCaptionLabel, "mCaptionLabel");
+            this.mCaptionLabel.Name = "mCaptionLabel";
+            // 
+            // mMessageLabel
+            // 
+            resources.ApplyResources(this.mMessageLabel, "mMessageLabel");
+            this.mMessageLabel.Name = "mMessageLabel";
+            // 
+            // mCloseButton
+            // 
+            this.mCloseButton.FlatAppearance.BorderSize = 0;
+            this.mCloseButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            resources.ApplyResources(this.mCloseButton, "mCloseButton");
+            this.mCloseButton.Name = "mCloseButton";
+            this.mCloseButton.Click += new System.EventHandler(this.mCloseButton_Click);
+            // 
+            // mHideTimer
+            // 
+            this.mHideTimer.Interval = 8000;
+            this.mHideTimer.Tick += new System.EventHandler(this.mHideTimer_Tick);
+            // 
+            // NotificationForm
+            // 
             resources.ApplyResources(this, "$this");
-            BackColor = SystemColors.Info;
-            FormBorderStyle = FormBorderStyle.None;
-            ShowInTaskbar = false;
-            TopMost = true;
-            StartPosition = FormStartPosition.Manual;
+            this.BackColor = System.Drawing.SystemColors.Info;
+            this.Controls.Add(this.mCloseButton);
+            this.Controls.Add(this.mCaptionLabel);
+            this.Controls.Add(this.mMessageLabel);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.ShowInTaskbar = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+            this.TopMost = true;
+            this.ResumeLayout(false);
         }
+        #endregion
 
         protected override void Dispose(bool disposing)
         {

@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using Galvilix.Utility;
 
@@ -92,34 +90,104 @@ namespace Galvilix.BMU
             mOKButton.Enabled = Email.IndexOf('@') > 0 && (!mRegister || SerialNumber.Length > 0);
         }
 
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(RegisterEmailForm));
-            mRegisterLabel = new Label { Name = "mRegisterLabel" };
-            mEnterProductKeyLabel = new Label { Name = "mEnterProductKeyLabel" };
-            mSerialLabel = new Label { Name = "mSerialLabel" };
-            mSerialTextBox = new TextBox { Name = "mSerialTextBox" };
-            mEmailLabel = new Label { Name = "mEmailLabel" };
-            mEmailTextBox = new TextBox { Name = "mEmailTextBox" };
-            mPersonalRadioButton = new RadioButton { Name = "mPersonalRadioButton" };
-            mBusinessRadioButton = new RadioButton { Name = "mBusinessRadioButton" };
-            mUpdateCheckBox = new CheckBox { Name = "mUpdateCheckBox" };
-            mOKButton = new Button { Name = "mOKButton", DialogResult = DialogResult.OK };
-            mCancelButton = new Button { Name = "mCancelButton", DialogResult = DialogResult.Cancel };
-            mSerialTextBox.TextChanged += new EventHandler(EnableOK);
-            mEmailTextBox.TextChanged += new EventHandler(EnableOK);
-            Controls.AddRange(new Control[] { mRegisterLabel, mEnterProductKeyLabel, mSerialLabel, mSerialTextBox, mEmailLabel, mEmailTextBox,
-                mPersonalRadioButton, mBusinessRadioButton, mUpdateCheckBox, mOKButton, mCancelButton });
-            foreach (Control c in Controls)
-            {
-                resources.ApplyResources(c, c.Name);
-            }
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(RegisterEmailForm));
+            this.mRegisterLabel = new System.Windows.Forms.Label();
+            this.mEnterProductKeyLabel = new System.Windows.Forms.Label();
+            this.mSerialLabel = new System.Windows.Forms.Label();
+            this.mSerialTextBox = new System.Windows.Forms.TextBox();
+            this.mEmailLabel = new System.Windows.Forms.Label();
+            this.mEmailTextBox = new System.Windows.Forms.TextBox();
+            this.mPersonalRadioButton = new System.Windows.Forms.RadioButton();
+            this.mBusinessRadioButton = new System.Windows.Forms.RadioButton();
+            this.mUpdateCheckBox = new System.Windows.Forms.CheckBox();
+            this.mOKButton = new System.Windows.Forms.Button();
+            this.mCancelButton = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // mRegisterLabel
+            // 
+            resources.ApplyResources(this.mRegisterLabel, "mRegisterLabel");
+            this.mRegisterLabel.Font = new System.Drawing.Font(this.Font.FontFamily, 10F, System.Drawing.FontStyle.Bold);
+            this.mRegisterLabel.Name = "mRegisterLabel";
+            // 
+            // mEnterProductKeyLabel
+            // 
+            resources.ApplyResources(this.mEnterProductKeyLabel, "mEnterProductKeyLabel");
+            this.mEnterProductKeyLabel.Name = "mEnterProductKeyLabel";
+            // 
+            // mSerialLabel
+            // 
+            resources.ApplyResources(this.mSerialLabel, "mSerialLabel");
+            this.mSerialLabel.Name = "mSerialLabel";
+            // 
+            // mSerialTextBox
+            // 
+            resources.ApplyResources(this.mSerialTextBox, "mSerialTextBox");
+            this.mSerialTextBox.Name = "mSerialTextBox";
+            this.mSerialTextBox.TextChanged += new System.EventHandler(this.EnableOK);
+            // 
+            // mEmailLabel
+            // 
+            resources.ApplyResources(this.mEmailLabel, "mEmailLabel");
+            this.mEmailLabel.Name = "mEmailLabel";
+            // 
+            // mEmailTextBox
+            // 
+            resources.ApplyResources(this.mEmailTextBox, "mEmailTextBox");
+            this.mEmailTextBox.Name = "mEmailTextBox";
+            this.mEmailTextBox.TextChanged += new System.EventHandler(this.EnableOK);
+            // 
+            // mPersonalRadioButton
+            // 
+            resources.ApplyResources(this.mPersonalRadioButton, "mPersonalRadioButton");
+            this.mPersonalRadioButton.Name = "mPersonalRadioButton";
+            // 
+            // mBusinessRadioButton
+            // 
+            resources.ApplyResources(this.mBusinessRadioButton, "mBusinessRadioButton");
+            this.mBusinessRadioButton.Name = "mBusinessRadioButton";
+            // 
+            // mUpdateCheckBox
+            // 
+            resources.ApplyResources(this.mUpdateCheckBox, "mUpdateCheckBox");
+            this.mUpdateCheckBox.Name = "mUpdateCheckBox";
+            // 
+            // mOKButton
+            // 
+            resources.ApplyResources(this.mOKButton, "mOKButton");
+            this.mOKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.mOKButton.Name = "mOKButton";
+            // 
+            // mCancelButton
+            // 
+            resources.ApplyResources(this.mCancelButton, "mCancelButton");
+            this.mCancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.mCancelButton.Name = "mCancelButton";
+            // 
+            // RegisterEmailForm
+            // 
             resources.ApplyResources(this, "$this");
-            mRegisterLabel.Font = new Font(Font.FontFamily, 10f, FontStyle.Bold);
-            AcceptButton = mOKButton;
-            CancelButton = mCancelButton;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
+            this.Controls.Add(this.mRegisterLabel);
+            this.Controls.Add(this.mEnterProductKeyLabel);
+            this.Controls.Add(this.mSerialLabel);
+            this.Controls.Add(this.mSerialTextBox);
+            this.Controls.Add(this.mEmailLabel);
+            this.Controls.Add(this.mEmailTextBox);
+            this.Controls.Add(this.mPersonalRadioButton);
+            this.Controls.Add(this.mBusinessRadioButton);
+            this.Controls.Add(this.mUpdateCheckBox);
+            this.Controls.Add(this.mOKButton);
+            this.Controls.Add(this.mCancelButton);
+            this.AcceptButton = this.mOKButton;
+            this.CancelButton = this.mCancelButton;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ResumeLayout(false);
         }
+        #endregion
     }
 }

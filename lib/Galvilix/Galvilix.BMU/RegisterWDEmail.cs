@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Forms;
 using Galvilix.Utility;
 
@@ -31,24 +30,59 @@ namespace Galvilix.BMU
             mInfoLabel.Text = String.Format(mInfoLabel.Text, oem, b.GetName(Branding.NameType.Application));
         }
 
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(RegisterWDEmail));
-            mInfoLabel = new Label { Name = "mInfoLabel" };
-            mEmailLabel = new Label { Name = "mEmailLabel" };
-            mEmailTextBox = new TextBox { Name = "mEmailTextBox" };
-            mOKButton = new Button { Name = "mOKButton", DialogResult = DialogResult.OK };
-            mCancelButton = new Button { Name = "mCancelButton", DialogResult = DialogResult.Cancel };
-            Controls.AddRange(new Control[] { mInfoLabel, mEmailLabel, mEmailTextBox, mOKButton, mCancelButton });
-            foreach (Control c in Controls)
-            {
-                resources.ApplyResources(c, c.Name);
-            }
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(RegisterWDEmail));
+            this.mInfoLabel = new System.Windows.Forms.Label();
+            this.mEmailLabel = new System.Windows.Forms.Label();
+            this.mEmailTextBox = new System.Windows.Forms.TextBox();
+            this.mOKButton = new System.Windows.Forms.Button();
+            this.mCancelButton = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // mInfoLabel
+            // 
+            resources.ApplyResources(this.mInfoLabel, "mInfoLabel");
+            this.mInfoLabel.Name = "mInfoLabel";
+            // 
+            // mEmailLabel
+            // 
+            resources.ApplyResources(this.mEmailLabel, "mEmailLabel");
+            this.mEmailLabel.Name = "mEmailLabel";
+            // 
+            // mEmailTextBox
+            // 
+            resources.ApplyResources(this.mEmailTextBox, "mEmailTextBox");
+            this.mEmailTextBox.Name = "mEmailTextBox";
+            // 
+            // mOKButton
+            // 
+            resources.ApplyResources(this.mOKButton, "mOKButton");
+            this.mOKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.mOKButton.Name = "mOKButton";
+            // 
+            // mCancelButton
+            // 
+            resources.ApplyResources(this.mCancelButton, "mCancelButton");
+            this.mCancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.mCancelButton.Name = "mCancelButton";
+            // 
+            // RegisterWDEmail
+            // 
             resources.ApplyResources(this, "$this");
-            AcceptButton = mOKButton;
-            CancelButton = mCancelButton;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
+            this.Controls.Add(this.mInfoLabel);
+            this.Controls.Add(this.mEmailLabel);
+            this.Controls.Add(this.mEmailTextBox);
+            this.Controls.Add(this.mOKButton);
+            this.Controls.Add(this.mCancelButton);
+            this.AcceptButton = this.mOKButton;
+            this.CancelButton = this.mCancelButton;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ResumeLayout(false);
         }
+        #endregion
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
 using Galvilix.Utility;
@@ -35,7 +33,7 @@ namespace Galvilix.BMU
 
         public string URL
         {
-            set { mURL = value ?? string.Empty; }
+            set { mURL = (value != null) ? value : string.Empty; }
         }
 
         public string Version
@@ -59,24 +57,53 @@ namespace Galvilix.BMU
             Close();
         }
 
+        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(UpdateAlertForm));
-            mTitleLabel = new Label { Name = "mTitleLabel" };
-            mVersionLabel = new Label { Name = "mVersionLabel" };
-            mDescriptionLabel = new Label { Name = "mDescriptionLabel" };
-            mDownloadLinkLabel = new LinkLabel { Name = "mDownloadLinkLabel" };
-            Controls.AddRange(new Control[] { mTitleLabel, mVersionLabel, mDescriptionLabel, mDownloadLinkLabel });
-            foreach (Control c in Controls)
-            {
-                resources.ApplyResources(c, c.Name);
-                c.Click += new EventHandler(Alert_Click);
-            }
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UpdateAlertForm));
+            this.mTitleLabel = new System.Windows.Forms.Label();
+            this.mVersionLabel = new System.Windows.Forms.Label();
+            this.mDescriptionLabel = new System.Windows.Forms.Label();
+            this.mDownloadLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.SuspendLayout();
+            // 
+            // mTitleLabel
+            // 
+            resources.ApplyResources(this.mTitleLabel, "mTitleLabel");
+            this.mTitleLabel.Font = new System.Drawing.Font(this.Font, System.Drawing.FontStyle.Bold);
+            this.mTitleLabel.Name = "mTitleLabel";
+            this.mTitleLabel.Click += new System.EventHandler(this.Alert_Click);
+            // 
+            // mVersionLabel
+            // 
+            resources.ApplyResources(this.mVersionLabel, "mVersionLabel");
+            this.mVersionLabel.Name = "mVersionLabel";
+            this.mVersionLabel.Click += new System.EventHandler(this.Alert_Click);
+            // 
+            // mDescriptionLabel
+            // 
+            resources.ApplyResources(this.mDescriptionLabel, "mDescriptionLabel");
+            this.mDescriptionLabel.Name = "mDescriptionLabel";
+            this.mDescriptionLabel.Click += new System.EventHandler(this.Alert_Click);
+            // 
+            // mDownloadLinkLabel
+            // 
+            resources.ApplyResources(this.mDownloadLinkLabel, "mDownloadLinkLabel");
+            this.mDownloadLinkLabel.Name = "mDownloadLinkLabel";
+            this.mDownloadLinkLabel.Click += new System.EventHandler(this.Alert_Click);
+            // 
+            // UpdateAlertForm
+            // 
             resources.ApplyResources(this, "$this");
-            mTitleLabel.Font = new Font(Font, FontStyle.Bold);
-            BackColor = SystemColors.Info;
-            Cursor = Cursors.Hand;
-            Click += new EventHandler(Alert_Click);
+            this.BackColor = System.Drawing.SystemColors.Info;
+            this.Controls.Add(this.mTitleLabel);
+            this.Controls.Add(this.mVersionLabel);
+            this.Controls.Add(this.mDescriptionLabel);
+            this.Controls.Add(this.mDownloadLinkLabel);
+            this.Cursor = System.Windows.Forms.Cursors.Hand;
+            this.Click += new System.EventHandler(this.Alert_Click);
+            this.ResumeLayout(false);
         }
+        #endregion
     }
 }

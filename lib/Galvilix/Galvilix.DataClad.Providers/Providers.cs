@@ -86,9 +86,9 @@ namespace Galvilix.DataClad.Providers
         /// <summary>Trusted = signed with the same key as this library.</summary>
         public static bool IsAssemblyTrusted(Assembly assembly)
         {
-            byte[] mine = typeof(RegisteredProvider).Assembly.GetName().GetPublicKeyToken() ?? new byte[0];
-            byte[] theirs = assembly.GetName().GetPublicKeyToken() ?? new byte[0];
-            return Convert.ToBase64String(mine) == Convert.ToBase64String(theirs);
+            byte[] mine = typeof(RegisteredProvider).Assembly.GetName().GetPublicKeyToken();
+            byte[] theirs = assembly.GetName().GetPublicKeyToken();
+            return Convert.ToBase64String((mine != null) ? mine : new byte[0]) == Convert.ToBase64String((theirs != null) ? theirs : new byte[0]);
         }
     }
 

@@ -127,7 +127,7 @@ namespace Galvilix.DataClad
             mFlag = flag;
             mCaption = caption;
             mMessage = message;
-            mUrl = url ?? string.Empty;
+            mUrl = (url != null) ? url : string.Empty;
         }
 
         public NotifyUserFlag Flag { get { return mFlag; } }

@@ -178,7 +178,7 @@ namespace Galvilix.DataClad
         /// <summary>The row's folder with environment variables expanded.</summary>
         public static string GetLiteralPathForRow(ProcessingRules.ProcessingRuleRow row)
         {
-            return Environment.ExpandEnvironmentVariables(row.Path ?? string.Empty);
+            return Environment.ExpandEnvironmentVariables((row.Path != null) ? row.Path : string.Empty);
         }
     }
 }

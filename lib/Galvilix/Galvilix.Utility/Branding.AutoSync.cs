@@ -20,12 +20,12 @@ namespace Galvilix.Utility
 
         public string GetName(URLType type)
         {
-            return Value("URL." + type) ?? string.Empty;
+            return GetName("URL." + type);
         }
 
         public string GetName(EmailType type)
         {
-            return Value("Email." + type) ?? string.Empty;
+            return GetName("Email." + type);
         }
 
         public bool GetValue(Config config, bool defaultValue)

@@ -91,7 +91,7 @@ namespace Galvilix.Utility
 
         public string GetName(NameType type)
         {
-            return Value("Name." + type) ?? string.Empty;
+            return GetName("Name." + type);
         }
 
         /// <summary>
@@ -99,7 +99,8 @@ namespace Galvilix.Utility
         /// </summary>
         internal string GetName(string key)
         {
-            return Value(key) ?? string.Empty;
+            string v = Value(key);
+            return (v != null) ? v : string.Empty;
         }
 
         public Color GetColor(ColorType type)

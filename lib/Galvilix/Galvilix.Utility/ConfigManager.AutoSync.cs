@@ -20,8 +20,12 @@ namespace Galvilix.Utility
 
         public string GetSettingStr(ConfigFile file, string section, string key, string defaultValue)
         {
-            return UserSettings(file).GetSettingStr(section, key, null)
-                ?? new Settings(string.Empty, PathToConfig(Path.Combine("config", file + ".xml"))).GetSettingStr(section, key, defaultValue);
+            string value = UserSettings(file).GetSettingStr(section, key, null);
+            if (value == null)
+            {
+                value = new Settings(string.Empty, PathToConfig(Path.Combine("config", file + ".xml"))).GetSettingStr(section, key, defaultValue);
+            }
+            return value;
         }
 
         public int GetSettingInt(ConfigFile file, string section, string key, int defaultValue)
@@ -38,8 +42,12 @@ namespace Galvilix.Utility
         /// <summary>The licence key kept in the product's registry key; empty when unregistered.</summary>
         public string ProductKey
         {
-            get { return RegistryConfigInfo.Instance.GetValue("ProductKey", string.Empty) as string ?? string.Empty; }
-            set { RegistryConfigInfo.Instance.SetValue("ProductKey", value ?? string.Empty); }
+            get
+            {
+                string key = RegistryConfigInfo.Instance.GetValue("ProductKey", string.Empty) as string;
+                return (key != null) ? key : string.Empty;
+            }
+            set { RegistryConfigInfo.Instance.SetValue("ProductKey", (value != null) ? value : string.Empty); }
         }
     }
 }

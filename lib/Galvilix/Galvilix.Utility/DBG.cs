@@ -23,7 +23,11 @@ namespace Galvilix.Utility
             {
                 if (value)
                 {
-                    Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+                    Assembly a = Assembly.GetEntryAssembly();
+                    if (a == null)
+                    {
+                        a = Assembly.GetExecutingAssembly();
+                    }
                     Write("HEADER", string.Format("==== {0} {1} started {2} (pid {3}) ====",
                         a.GetName().Name, a.GetName().Version, DateTime.Now, Process.GetCurrentProcess().Id));
                 }

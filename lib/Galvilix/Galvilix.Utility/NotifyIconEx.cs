@@ -60,7 +60,7 @@ namespace Galvilix.Utility
             get { return mText; }
             set
             {
-                mText = value ?? string.Empty;
+                mText = (value != null) ? value : string.Empty;
                 mNotifyIcon.Text = mText.Length > MaxTipLength ? mText.Substring(0, MaxTipLength) : mText;
             }
         }
@@ -103,7 +103,7 @@ namespace Galvilix.Utility
             else if (flags == NotifyInfoFlags.Warning) icon = ToolTipIcon.Warning;
             else if (flags == NotifyInfoFlags.Error) icon = ToolTipIcon.Error;
             mBalloonTag = tag;
-            mNotifyIcon.ShowBalloonTip(timeoutMs > 0 ? timeoutMs : 10000, caption ?? string.Empty,
+            mNotifyIcon.ShowBalloonTip(timeoutMs > 0 ? timeoutMs : 10000, (caption != null) ? caption : string.Empty,
                 string.IsNullOrEmpty(text) ? " " : text, icon);
         }
 

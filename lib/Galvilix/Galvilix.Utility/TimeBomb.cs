@@ -20,7 +20,12 @@ namespace Galvilix.Utility
                 string product = ConfigurationManager.AppSettings["ProductName"];
                 if (string.IsNullOrEmpty(product))
                 {
-                    product = (Assembly.GetEntryAssembly() ?? typeof(TimeBomb).Assembly).GetName().Name;
+                    Assembly a = Assembly.GetEntryAssembly();
+                    if (a == null)
+                    {
+                        a = typeof(TimeBomb).Assembly;
+                    }
+                    product = a.GetName().Name;
                 }
                 return @"Software\Gartelix\" + product + @"\TimeBomb";
             }

@@ -85,7 +85,7 @@ namespace Galvilix.Utility
             }
 
             Version newest;
-            if (item.URL == null || !System.Version.TryParse(item.Version ?? "", out newest))
+            if (item.URL == null || !System.Version.TryParse(item.Version, out newest))
             {
                 DBG.WARNING("UpdateManager::HasUpdates() - invalid version file");
                 return CheckUpdateResultCode.InvalidVersionFile;

@@ -10,7 +10,8 @@ namespace Galvilix.Utility
         /// </summary>
         public static string GetBuildType()
         {
-            return (ConfigurationManager.AppSettings["BuildType"] ?? string.Empty).Trim().ToLowerInvariant();
+            string type = ConfigurationManager.AppSettings["BuildType"];
+            return (type != null) ? type.Trim().ToLowerInvariant() : string.Empty;
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace XMLSettings
                 setting = (XmlElement)sec.AppendChild(doc.CreateElement("setting"));
                 setting.SetAttribute("name", key);
             }
-            setting.SetAttribute("value", value ?? string.Empty);
+            setting.SetAttribute("value", (value != null) ? value : string.Empty);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(mFile)));
             doc.Save(mFile);
         }
