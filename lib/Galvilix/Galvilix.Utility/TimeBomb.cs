@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using Microsoft.Win32;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Gartelix.Tests")]
-
 namespace Galvilix.Utility
 {
     /// <summary>
@@ -22,7 +20,12 @@ namespace Galvilix.Utility
                 string product = ConfigurationManager.AppSettings["ProductName"];
                 if (string.IsNullOrEmpty(product))
                 {
-                    product = (Assembly.GetEntryAssembly() ?? typeof(TimeBomb).Assembly).GetName().Name;
+                    Assembly a = Assembly.GetEntryAssembly();
+                    if (a == null)
+                    {
+                        a = typeof(TimeBomb).Assembly;
+                    }
+                    product = a.GetName().Name;
                 }
                 return @"Software\Gartelix\" + product + @"\TimeBomb";
             }

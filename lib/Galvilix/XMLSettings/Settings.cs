@@ -48,7 +48,7 @@ namespace XMLSettings
                 setting = (XmlElement)sec.AppendChild(doc.CreateElement("setting"));
                 setting.SetAttribute("name", key);
             }
-            setting.SetAttribute("value", value ?? string.Empty);
+            setting.SetAttribute("value", (value != null) ? value : string.Empty);
             if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(mFile))))
             {
                 // a removed plan's folder is not made again by a window that closes after it
