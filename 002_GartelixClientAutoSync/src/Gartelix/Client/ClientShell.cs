@@ -37,8 +37,10 @@ namespace Gartelix.Client
             {
                 if (main.WindowState == FormWindowState.Minimized && !main.ShowInTaskbar)
                 {
-                    // Windows keeps such a window off screen; a desktop that shows it is told to
-                    // hide it once it has loaded (a Hide in Load does not last)
+                    // Windows keeps such a window off screen; so does this, and hides it once it
+                    // has loaded (a Hide in Load does not last)
+                    main.StartPosition = FormStartPosition.Manual;
+                    main.Location = new System.Drawing.Point(-32000, -32000);
                     main.Load += delegate { main.BeginInvoke(new MethodInvoker(main.Hide)); };
                 }
                 Application.Run(main);
