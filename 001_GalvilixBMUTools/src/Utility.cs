@@ -60,8 +60,7 @@ namespace Galvilix.BMU.Tools
                         string[] oldPlan = Directory.GetFiles(path2, "*.xml");
                         foreach (string planPath in oldPlan)
                         {
-                            string[] paths = planPath.Split('\\');
-                            string name = paths[paths.Length - 1];
+                            string name = Path.GetFileName(planPath);
                             string[] pName = name.Split('.');
                             string pPath = pName[0];
                             string newPath = toPath2 + "\\" + pPath;

@@ -290,8 +290,6 @@ namespace Gartelix.Dashboard.Remote
             if (diskInfo != null)
             {
                 DBG.INFO(String.Format("RemoteServerImpl::SetLedState()"));
-                // A failed device call is only logged; the method still returns true whenever the
-                // disk is in the cache.
                 bool result = DriveSettingsManager.Instance.SetLedState(ledOn);
                 if (!result)
                 {
@@ -303,13 +301,13 @@ namespace Gartelix.Dashboard.Remote
                     // unchanged.
                     DoRefreshCapacityLed(diskInfo, true);
                 }
+                return result;
             }
             else
             {
                 DBG.ERROR("RemoteServerImpl::SetLedState() - Disk not found: " + diskID);
                 return false;
             }
-            return true;
         }
 
         public bool SetCapacityLedState(bool ledOn, string diskID, int percentage)
@@ -578,7 +576,7 @@ namespace Gartelix.Dashboard.Remote
             // The old cache is passed in and the returned list replaces it without taking
             // lockObject.
             disksCache = WMIManager.GetDisksFromSystem(disksCache);
-            // Strips any NAS entries the refresh kept so the saved copies are not added twice.
+            // Strips any NAS or POGOPLUG entries the refresh kept so the saved copies are not added twice.
             disksCache.RemoveAll(PredicateNasDevice);
 
             disksCache.AddRange(pogoDevices);
@@ -588,9 +586,7 @@ namespace Gartelix.Dashboard.Remote
 
         private bool PredicateNasDevice(DiskInfo target)
         {
-            // Matches only the NAS signature; POGOPLUG entries are not matched, so they are not
-            // carried across a WMI refresh.
-            return target.ID.Contains(NasUtilities.NAS_SIGNATURE);
+            return target.ID.Contains(NasUtilities.NAS_SIGNATURE) || target.ID.Contains("POGOPLUG");
         }
 
         private DiskInfo FindDisk(string diskID)

@@ -105,8 +105,7 @@ int SetSelDevice(const char *dev)
     char el[4096];
     DEVICE *d;
     pthread_mutex_lock(&lock);
-    d = device(dev, el, sizeof el);
-    if (d) selected = d;
+    selected = d = device(dev, el, sizeof el);
     pthread_mutex_unlock(&lock);
     return d ? 0 : 1;
 }
@@ -133,7 +132,8 @@ int RefreshCapacityLed(const char *dev, int percent)
     return d ? 0 : 1;
 }
 
-/* The calls below act on the selected device and fail while none is selected. */
+/* The calls below act on the selected device and fail while none is selected (as after a
+ * SetSelDevice of a device that is not there). */
 int SetLed(int on) { if (!selected) return 1; selected->led = on; return 0; }
 int GetLed(int *on) { if (!selected) return 1; *on = selected->led; return 0; }
 int SetPower(int seconds) { if (!selected) return 1; selected->power = seconds; return 0; }

@@ -9,7 +9,8 @@ namespace Galvilix.Utility
     /// <summary>
     /// Tells the first copy of a program from later ones. The named mutex serves Windows; since a
     /// named mutex is process-local under Mono, a lock file in the temp folder names the process
-    /// that holds the instance as well.
+    /// that holds the instance as well, by its id and start time (under Mono another process's
+    /// name is "mono", and a dead copy's id may be reused).
     /// </summary>
     public class SingleInstance : IDisposable
     {
@@ -30,16 +31,21 @@ namespace Galvilix.Utility
                     {
                         if (i > 0)
                         {
+                            if (!File.Exists(mLockFile))
+                            {
+                                break; // the copy that held it has just finished starting
+                            }
                             File.Delete(mLockFile); // left by a copy that has ended
                         }
                         using (StreamWriter w = new StreamWriter(new FileStream(mLockFile, FileMode.CreateNew)))
                         {
-                            w.Write(Process.GetCurrentProcess().Id);
+                            w.Write(Process.GetCurrentProcess().Id + " " + Process.GetCurrentProcess().StartTime.Ticks);
                         }
                         mOwnsLock = true;
                     }
                     catch (IOException)
                     {
+                        Thread.Sleep(200); // a copy that has just made the file may still be writing it
                     }
                 }
             }
@@ -61,9 +67,11 @@ namespace Galvilix.Utility
         {
             try
             {
-                Process other = Process.GetProcessById(int.Parse(File.ReadAllText(mLockFile).Trim()));
-                Process me = Process.GetCurrentProcess();
-                return other.Id != me.Id && !other.HasExited && other.ProcessName == me.ProcessName ? other : null;
+                string[] holder = File.ReadAllText(mLockFile).Split(' ');
+                Process other = Process.GetProcessById(int.Parse(holder[0]));
+                // Start times read from another process differ by milliseconds under Mono.
+                return other.Id != Process.GetCurrentProcess().Id && !other.HasExited
+                    && Math.Abs(other.StartTime.Ticks - long.Parse(holder[1])) < TimeSpan.TicksPerSecond ? other : null;
             }
             catch (UnauthorizedAccessException)
             {

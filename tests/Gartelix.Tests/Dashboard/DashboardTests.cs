@@ -36,6 +36,8 @@ namespace Gartelix.Tests.Dashboard
             Assert.True(Host.Server.GetLedState(ref on, D1) && !on);
             Assert.False(Host.Server.SetLedState(true, "nope"));
             Assert.False(Host.Server.GetLedState(ref on, "nope"));
+            Assert.False(Host.Server.SetSelectedDevice(@"\\.\PHYSICALDRIVE77")); // leaves no drive selected
+            Assert.False(Host.Server.SetLedState(true, D1));
         }
 
         [Fact]
@@ -160,9 +162,10 @@ namespace Gartelix.Tests.Dashboard
                 Assert.Equal(pogo.ID, pogo.Name);
                 Assert.Equal("P:", pogo.Partitions.Values.Single().Volumes["P:"].Name);
                 Assert.Equal(new[] { "inserted " + pogo.ID }, o.Events);
-                // A disk refresh after an insertion matches cached disks by Name, the Pogoplug one too.
+                // A disk refresh after an insertion matches cached disks by Name, and keeps the Pogoplug one.
                 Host.Inventory(900, Host.Disk(9, 'M', 500));
                 Assert.True(o.Got("periodic", 2));
+                Assert.NotNull(Host.Find(pogo.ID));
                 Host.Inventory();
                 Assert.True(o.Got("removed " + Host.Drive(9)));
             }

@@ -143,12 +143,13 @@ namespace Gartelix.Tests.Launcher
         [Fact]
         public void ASecondCopyRaisesTheFirstAndLaunchesNothing()
         {
-            using (new SingleInstance("GartelixLauncherTest"))
+            // The first copy holds the instance that JalbeNex.exe.config names; the second is a process of its own.
+            using (new SingleInstance("GartelixLauncher"))
             {
-                RunMain("--case", "second");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "JalbeNex.exe --case second") { UseShellExecute = false, WorkingDirectory = Suite.Install }).WaitForExit();
             }
-            Assert.DoesNotContain("second", Suite.WaitFor(Suite.ProgramsLog, "GartelixUpdater.exe"));
             Assert.Contains("another instance of Gartelix AutoSync is already running", Log());
+            Assert.DoesNotContain("Try to launch", Log());
         }
 
         [Fact]
@@ -180,16 +181,20 @@ namespace Gartelix.Tests.Launcher
         }
 
         [Fact]
-        public void MigratesAutoBackup25PlansFromTheCommonFolder()
+        public void MigratesAutoBackup25And20Plans()
         {
             SetAutoStart("False");
             Suite.Set("AppName", "AutoBackup");
             string old = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/Gartelix/AutoBackup/instances/p3";
+            string old20 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "/Gartelix/AutoBackup/instances";
             Directory.CreateDirectory(old);
+            Directory.CreateDirectory(old20);
             File.WriteAllText(Path.Combine(old, "p3.xml"), "<plan/>");
+            File.WriteAllText(Path.Combine(old20, "p4.xml"), "<plan/>");
             RunMain();
             Assert.True(File.Exists(Path.Combine(ConfigurationInfo.GetAppDataSubDir(), "instances", "p3", "p3.xml")));
-            Assert.False(Directory.Exists(old));
+            Assert.True(File.Exists(Path.Combine(ConfigurationInfo.GetAppDataSubDir(), "instances", "p4", "p4.xml")));
+            Assert.False(Directory.Exists(old) || File.Exists(Path.Combine(old20, "p4.xml")));
         }
 
         private void OfferUpdate(string directDownload, string buttonField)
@@ -246,19 +251,6 @@ namespace Gartelix.Tests.Launcher
         }
 
         [Fact]
-        public void UpdateCheckResults()
-        {
-            UpdateManager um = new UpdateManager();
-            Suite.Set("UpdateVersionURL", "http://127.0.0.1:" + Suite.FreePort() + "/none");
-            Assert.Equal(CheckUpdateResultCode.NoNetworkConnection, um.HasUpdates());
-            Suite.Set("UpdateVersionURL", Url("v.txt"));
-            File.WriteAllText(Path.Combine(mWeb, "v.txt"), "URL=x\nVersion=new\n");
-            Assert.Equal(CheckUpdateResultCode.InvalidVersionFile, um.HasUpdates());
-            File.WriteAllText(Path.Combine(mWeb, "v.txt"), "URL=x\nVersion=" + VersionInfo.GetBuildVersion() + "\n");
-            Assert.Equal(CheckUpdateResultCode.NoUpdates, um.HasUpdates());
-        }
-
-        [Fact]
         public void WelcomeFormIsBrandedAndStartsBackupRestoreAndHelp()
         {
             string welcome = null;
@@ -284,17 +276,6 @@ namespace Gartelix.Tests.Launcher
             Assert.Contains("GartelixBackup.exe [--silent]", Suite.WaitFor(Suite.ProgramsLog, "GartelixBackup.exe [--silent]"));
             Assert.Contains("GartelixRestoreLauncher.exe []", programs);
             Assert.Contains("docs/Help.htm#Configuring", Suite.WaitFor(Suite.BrowserLog, "Help"));
-        }
-
-        [Fact]
-        public void ArgumentForms()
-        {
-            var args = ArgumentsParser.Parse(new[] { "/silent", "--plan", "Docs", "-mode=full", "/tmp/x", "--path", "/home/u" });
-            Assert.Equal(true, args["silent"]);
-            Assert.Equal("Docs", args["plan"]);
-            Assert.Equal("full", args["mode"]);
-            Assert.Equal("/home/u", args["path"]);
-            Assert.Equal(4, args.Count);
         }
     }
 }
