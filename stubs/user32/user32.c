@@ -192,13 +192,18 @@ unsigned long GetForegroundWindow(void)
  * (CLOCK_MONOTONIC_COARSE in milliseconds). */
 typedef struct { unsigned int cbSize; unsigned int dwTime; } LASTINPUTINFO;
 
+static unsigned int last_input;
+
 int GetLastInputInfo(LASTINPUTINFO *lii)
 {
-    ErrFn old; Display *d; XScreenSaverInfo *si; int ev, er, ok = 0; struct timespec ts;
+    ErrFn old; Display *d; XScreenSaverInfo *si; int ev, er, ok = 0; struct timespec ts; unsigned int t;
     if (!lii || lii->cbSize != sizeof *lii || !(d = xopen(&old))) return 0;
     if (XScreenSaverQueryExtension(d, &ev, &er) && (si = XScreenSaverAllocInfo())) {
         if (XScreenSaverQueryInfo(d, DefaultRootWindow(d), si) && !clock_gettime(CLOCK_MONOTONIC_COARSE, &ts)) {
-            lii->dwTime = (unsigned int)((long long)ts.tv_sec * 1000 + ts.tv_nsec / 1000000 - (long long)si->idle);
+            t = (unsigned int)((long long)ts.tv_sec * 1000 + ts.tv_nsec / 1000000 - (long long)si->idle);
+            /* the two clocks disagree by a few ms from call to call: within 100 ms it is the same input */
+            if (t - last_input > 100 && last_input - t > 100) last_input = t;
+            lii->dwTime = last_input;
             ok = 1;
         }
         XFree(si);
