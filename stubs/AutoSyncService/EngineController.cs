@@ -15,7 +15,6 @@ namespace Gartelix.Server
     public class EngineController : MarshalByRefObject, IEngineController
     {
         public const string LeftRuleId = "469CBA5B-2410-4582-8E72-CBAC8269483E";
-        public const string RightRuleId = "8149A463-37C3-40A0-9A97-4C0803913CAC";
 
         private Dictionary<Guid, MessageSink> mSinks = new Dictionary<Guid, MessageSink>();
         private volatile bool mPaused;

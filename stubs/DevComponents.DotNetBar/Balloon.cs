@@ -10,7 +10,6 @@ namespace DevComponents.DotNetBar
     public class Balloon : Form
     {
         private Timer mTimer = new Timer();
-        private bool mFocus;
         private int mTargetTop;
         private int mStartTick;
 
@@ -29,12 +28,11 @@ namespace DevComponents.DotNetBar
         public eAlertAnimation AlertAnimation { get; set; }
         public int AlertAnimationDuration { get; set; }
 
-        protected override bool ShowWithoutActivation { get { return !mFocus; } }
+        protected override bool ShowWithoutActivation { get { return true; } }
 
         /// <summary>Shows the balloon at its Location, taking the focus only when asked.</summary>
         public void Show(bool balloonFocus)
         {
-            mFocus = balloonFocus;
             mTargetTop = Top;
             if (SlideTime > 0)
             {
@@ -42,10 +40,6 @@ namespace DevComponents.DotNetBar
             }
             mStartTick = Environment.TickCount;
             Show();
-            if (balloonFocus)
-            {
-                Activate();
-            }
             mTimer.Start();
         }
 

@@ -55,7 +55,7 @@ namespace DevComponents.DotNetBar.Rendering
     public static class GlobalManager
     {
         private static BaseRenderer mRenderer = new Office2007Renderer();
-        public static BaseRenderer Renderer { get { return mRenderer; } set { mRenderer = value; } }
+        public static BaseRenderer Renderer { get { return mRenderer; } }
     }
 }
 

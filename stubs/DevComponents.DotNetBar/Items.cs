@@ -23,7 +23,6 @@ namespace DevComponents.DotNetBar
         }
 
         public int Count { get { return mItems.Count; } }
-        public BaseItem this[int index] { get { return mItems[index]; } }
         public BaseItem this[string name] { get { return mItems.Find(i => i.Name == name); } }
         public IEnumerator GetEnumerator() { return mItems.GetEnumerator(); }
 

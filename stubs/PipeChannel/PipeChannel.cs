@@ -15,7 +15,6 @@ namespace Microsoft.Samples.Runtime.Remoting.Channels.Pipe
     [Serializable]
     public class PipeIOException : IOException
     {
-        public PipeIOException(string message) : base(message) { }
         public PipeIOException(string message, Exception inner) : base(message, inner) { }
         protected PipeIOException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }

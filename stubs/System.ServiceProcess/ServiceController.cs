@@ -2,7 +2,6 @@
 // is the program <ServiceName>.exe in this install folder. The program writes <ServiceName>.pid
 // beside itself once it serves and deletes it when it ends; Stop asks it to end with
 // <ServiceName>.stop.
-using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -25,12 +24,6 @@ namespace System.ServiceProcess
 
         public ServiceController()
         {
-        }
-
-        public ServiceController(string name)
-        {
-            mServiceName = name;
-            Refresh();
         }
 
         public string ServiceName

@@ -14,18 +14,6 @@ namespace Galvilix.BMU.Configuration
 
     public class ProviderCreatedEventArgs : EventArgs
     {
-        private string mProviderID;
-
-        public ProviderCreatedEventArgs(string providerId)
-        {
-            mProviderID = providerId;
-        }
-
-        /// <summary>The new plan's id in the rules the wizard filled.</summary>
-        public string ProviderID
-        {
-            get { return mProviderID; }
-        }
     }
 
     /// <summary>The providers the main window found, by name.</summary>
@@ -81,7 +69,7 @@ namespace Galvilix.BMU.Configuration
                 DBG.INFO("ConfigWizard::Run() - " + wizard.LeftPath + " <-> " + wizard.RightPath);
                 if (providerCreated != null)
                 {
-                    providerCreated(null, new ProviderCreatedEventArgs(providerId));
+                    providerCreated(null, new ProviderCreatedEventArgs());
                 }
                 return true;
             }

@@ -14,14 +14,10 @@ namespace Galvilix.BMU
     /// </summary>
     public class WDRegisterExternalDevice : IRegisterExternalDevice
     {
-        private Branding.NameType mNameType;
-        private bool mDisplayShieldPrompt;
         private string mOEM;
 
         public WDRegisterExternalDevice(Branding.NameType nameType, bool displayShieldPrompt, string oem)
         {
-            mNameType = nameType;
-            mDisplayShieldPrompt = displayShieldPrompt;
             mOEM = oem;
         }
 

@@ -15,12 +15,10 @@ namespace Galvilix.BMU
         private TextBox mEmailTextBox;
         private Button mOKButton;
         private Button mCancelButton;
-        private IRegisterExternalDevice mDevice;
 
         public RegisterWDEmail(IRegisterExternalDevice device, string oem)
         {
             InitializeComponent();
-            mDevice = device;
             Branding b = Branding.Instance;
             b.SetFont(this);
             b.SetWindowIcon(this);

@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
-using Galvilix.Utility;
 
 namespace Galvilix.DataClad.Utility
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using Galvilix.Utility;
 
 namespace Galvilix.DataClad
 {

@@ -67,13 +67,11 @@ namespace Galvilix.Utility
 
         public bool Visible
         {
-            get { return mNotifyIcon.Visible; }
             set { mNotifyIcon.Visible = value; }
         }
 
         public ContextMenu ContextMenu
         {
-            get { return mNotifyIcon.ContextMenu; }
             set { mNotifyIcon.ContextMenu = value; }
         }
 

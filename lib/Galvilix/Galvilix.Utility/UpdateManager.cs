@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Net;
 
 namespace Galvilix.Utility
@@ -29,7 +28,6 @@ namespace Galvilix.Utility
         private string mUrl;
         /// <summary>"True" when the installer is downloaded and run, else the URL is opened in the browser.</summary>
         public string DirectDownload;
-        public string Description;
 
         public string URL
         {
@@ -40,7 +38,7 @@ namespace Galvilix.Utility
 
     /// <summary>
     /// Checks for updates: reads the plain version file (Key=Value lines: Version, URL,
-    /// DirectDownload, Description) from the "UpdateVersionURL" setting and compares its version
+    /// DirectDownload) from the "UpdateVersionURL" setting and compares its version
     /// with the running build.
     /// </summary>
     public partial class UpdateManager
@@ -81,7 +79,6 @@ namespace Galvilix.Utility
                 if (key == "Version") item.Version = value;
                 else if (key == "URL") item.URL = value;
                 else if (key == "DirectDownload") item.DirectDownload = value;
-                else if (key == "Description") item.Description = value;
             }
 
             Version newest;

@@ -588,6 +588,8 @@ namespace Gartelix.Tests.AutoSync
             ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "True");
             ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "BackOff", "WaitIntervalSeconds", "3");
             AddPlan(a, b, new Hashtable());
+            IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
+            Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
                 Call(shell, "InstallSystemHooks");
