@@ -136,17 +136,21 @@ namespace Gartelix.Server
                     {
                         SetStatus(StatusCode.STATUS_PAUSED);
                     }
-                    else if ((mFullRequested || mChanged || mDisconnected) && (backOff = BackedOffUntil() - DateTime.Now) > TimeSpan.Zero)
-                    {
-                        // the user is busy at the computer: the work waits until the back-off time
-                        SetStatus(StatusCode.STATUS_PENDING);
-                    }
                     else if (mFullRequested || mChanged || mDisconnected)
                     {
-                        bool full = mFullRequested || mDisconnected;
-                        mFullRequested = false;
-                        mChanged = false;
-                        Sync(full);
+                        backOff = BackedOffUntil() - DateTime.Now;
+                        if (backOff > TimeSpan.Zero)
+                        {
+                            // the user is busy at the computer: the work waits until the back-off time
+                            SetStatus(StatusCode.STATUS_PENDING);
+                        }
+                        else
+                        {
+                            bool full = mFullRequested || mDisconnected;
+                            mFullRequested = false;
+                            mChanged = false;
+                            Sync(full);
+                        }
                     }
                 }
                 catch (Exception e)

@@ -379,14 +379,15 @@ namespace Gartelix.Tests.AutoSync
             Assert.True(done(), "line " + line);
         }
 
-        // Starts the engine service and gives it a plan between the left and the right folder.
-        private static void AddPlan(string left, string right, Hashtable criteria)
+        // Starts the engine service and gives it a plan between the left and the right folder; the plan's sink.
+        private static IMessageSinkController AddPlan(string left, string right, Hashtable criteria)
         {
             Assert.True(new BMUService("AutoSyncService").DoOnStart());
             ProcessingRules rules = new ProcessingRules();
             rules.ProcessingRule.AddProcessingRuleRow("469CBA5B-2410-4582-8E72-CBAC8269483E", null, left);
             rules.ProcessingRule.AddProcessingRuleRow("8149A463-37C3-40A0-9A97-4C0803913CAC", null, right);
             AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
+            return AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
         }
 
         [Fact]
@@ -587,8 +588,7 @@ namespace Gartelix.Tests.AutoSync
             string a = NewDir("A"), b = NewDir("B");
             ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "Behavior", "EnableBackOff", "True");
             ConfigManager.Instance.SaveSettingStr(ConfigManager.ConfigFile.AutoSync, "BackOff", "WaitIntervalSeconds", "3");
-            AddPlan(a, b, new Hashtable());
-            IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
+            IMessageSinkController sink = AddPlan(a, b, new Hashtable());
             Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
@@ -621,10 +621,9 @@ namespace Gartelix.Tests.AutoSync
             string a = NewDir("A"), b = NewDir("B");
             File.WriteAllText(Path.Combine(a, "x"), "file");
             Directory.CreateDirectory(Path.Combine(b, "x"));
-            AddPlan(a, b, new Hashtable());
+            IMessageSinkController sink = AddPlan(a, b, new Hashtable());
             using (AutoSyncMonitorShell shell = TrayShell())
             {
-                IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
                 Until(() => sink.GetFileErrorCount() == 1);
                 Call(shell, "UpdateStatus");
                 Assert.Equal("An error occurred while syncing your files.", shell.NotifyIcon.Text);
@@ -642,11 +641,10 @@ namespace Gartelix.Tests.AutoSync
         public void AFolderThatIsGoneRaisesTheAutoClearBalloonWhichOpensTheManagerAndSyncingGoesOnWhenItIsBack()
         {
             string a = NewDir("A"), b = NewDir("B");
-            AddPlan(a, b, new Hashtable());
+            IMessageSinkController sink = AddPlan(a, b, new Hashtable());
             Suite.OnForms(f => f is EvalForm && (f.DialogResult = DialogResult.Cancel) != 0);
             using (AutoSyncMonitorShell shell = TrayShell())
             {
-                IMessageSinkController sink = AutoSyncShell.Instance.Facade.GetEngineController().EnumMessageSinkControllers().Single();
                 Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
                 Directory.Delete(b);
                 File.WriteAllText(Path.Combine(a, "new.txt"), "n");
