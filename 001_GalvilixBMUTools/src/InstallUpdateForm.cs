@@ -196,8 +196,11 @@ namespace Galvilix.BMU.Tools
 				response = (System.Net.HttpWebResponse)len.GetResponse();
 				//Get the Download stream of the new install file
 				sDownloadStream = len.GetResponse().GetResponseStream();
-				//set the progress max to the maximum length of the file.
-				pProgress.Maximum = System.Convert.ToInt32(response.ContentLength);
+				//set the progress max to the maximum length of the file, when the server sends one.
+				if (response.ContentLength >= 0)
+				{
+					pProgress.Maximum = System.Convert.ToInt32(response.ContentLength);
+				}
 				//this marks the streams as open, so they have to be closed
 				needToCloseStreams = true;
 				do
@@ -233,6 +236,17 @@ namespace Galvilix.BMU.Tools
 			catch(Exception ex)
 			{
 				DBG.ERROR("### InstallUpdateForme::DownloadUpdate() - " + ex.ToString());
+
+				//close the streams opened before the failure, so the file can be deleted
+				if (sDownloadStream != null)
+				{
+					sDownloadStream.Close();
+				}
+				if (FileStreamer != null)
+				{
+					FileStreamer.Close();
+				}
+				needToCloseStreams = false;
 
 				if (System.IO.File.Exists(tempFile))
 				{

@@ -67,7 +67,7 @@ namespace Galvilix.BMU.Tools
                             string filePath = newPath + "\\" + name;
                             if (!Directory.Exists(newPath))
                                 Directory.CreateDirectory(newPath);
-                            File.Copy(planPath, filePath);
+                            File.Copy(planPath, filePath, true);
                             File.Delete(planPath);
                         }
                     }
@@ -86,7 +86,7 @@ namespace Galvilix.BMU.Tools
                         if (File.Exists(ruleStore))
                         {
                             string toRule = toPath + "\\BackupRules.xml";
-                            File.Copy(ruleStore, toRule);
+                            File.Copy(ruleStore, toRule, true);
                             File.Delete(ruleStore);
 
                             string oldPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
