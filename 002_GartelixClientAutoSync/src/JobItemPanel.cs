@@ -835,8 +835,9 @@ namespace Gartelix.Client.AutoSync
                     if (mbDeviceWasDisconnected)
                     {
                         // Reloads folder paths on reconnect because the drive may come back with a
-                        // different root.
-                        this.SetPathLabel(mJobInfo.Id.ToString());
+                        // different root. This event arrives on the message sink thread, so the
+                        // tooltips are set on the UI thread.
+                        this.BeginInvoke(new MethodInvoker(delegate { this.SetPathLabel(mJobInfo.Id.ToString()); }));
                         mbDeviceWasDisconnected = false;
                     }
 

@@ -317,6 +317,13 @@ namespace Gartelix.Tests.AutoSync
         [Fact]
         public void ScheduledVerifyRunsOnceEveryConfiguredPeriod()
         {
+            // with no due time stored yet, the first one is a period away and the hourly tick leaves it
+            using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
+            {
+                object first = RegistryConfigInfo.Instance.GetValue("ScheduleVerifyTime", "0");
+                Call(shell, "mScheduleVerifyTimer_Tick", null, EventArgs.Empty);
+                Assert.Equal(first, RegistryConfigInfo.Instance.GetValue("ScheduleVerifyTime", "0"));
+            }
             RegistryConfigInfo.Instance.SetValue("ScheduleVerifyTime", DateTime.Now.AddMinutes(-1).Ticks.ToString());
             using (AutoSyncMonitorShell shell = new AutoSyncMonitorShell(new string[0]))
             {
@@ -645,6 +652,7 @@ namespace Gartelix.Tests.AutoSync
             Suite.OnForms(f => f is EvalForm && (f.DialogResult = DialogResult.Cancel) != 0);
             using (AutoSyncMonitorShell shell = TrayShell())
             {
+                Call(shell, "LoadProcessingRulesManager");
                 Until(() => sink.GetStatus() == StatusCode.STATUS_WAITING);
                 Directory.Delete(b);
                 File.WriteAllText(Path.Combine(a, "new.txt"), "n");
@@ -654,6 +662,26 @@ namespace Gartelix.Tests.AutoSync
                 Until(() => Application.OpenForms.OfType<MainForm2>().Any());
                 Directory.CreateDirectory(b);
                 Until(() => File.Exists(Path.Combine(b, "new.txt")));
+
+                // the open plan list sees the folder go and come back; the engine's notices arrive on
+                // its own thread, and a control touched there throws, as under a debugger on Windows
+                PanelListBox list = Suite.Field<PanelListBox>(Application.OpenForms.OfType<MainForm2>().Single(), "mMainJobListPanel");
+                Until(() => list.Controls.Count == 1);
+                JobItemPanel panel = (JobItemPanel)list.Controls[0];
+                Control.CheckForIllegalCrossThreadCalls = true;
+                try
+                {
+                    Directory.Delete(b, true);
+                    File.WriteAllText(Path.Combine(a, "again.txt"), "g");
+                    Until(() => !Suite.Field<bool>(panel, "mbDeviceIsConnected"));
+                    Directory.CreateDirectory(b);
+                    Until(() => File.Exists(Path.Combine(b, "again.txt")));
+                    Until(() => Suite.Field<bool>(panel, "mbDeviceIsConnected"));
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = false;
+                }
             }
         }
 
