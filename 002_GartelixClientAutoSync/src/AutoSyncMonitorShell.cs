@@ -186,18 +186,25 @@ namespace Gartelix.Client.AutoSync
                     Hashtable job;
                     foreach (JobInfo jobInfo in jobInfos)
                     {
-                        if (this.PathExist(jobInfo.Id.ToString()))
+                        try
                         {
-                            job = jobInfo.Controller.GetProvider().GetConfig();
-                            // If the config has no "dest" entry the cast yields null and
-                            // StartsWith throws, which ends the whole pass in the catch below.
-                            if (((string)job["dest"]).StartsWith(@"\\"))
+                            if (this.PathExist(jobInfo.Id.ToString()))
                             {
-                                AutoSyncShell.Instance.Facade.EnableWatcher(jobInfo.Id, false);
-                                DBG.VERBOSE("Disable Watcher: " + jobInfo.Id.ToString());
-                                AutoSyncShell.Instance.Facade.VerifyJob(jobInfo.Id, false);
-                                DBG.INFO("VerifyJob: " + jobInfo.Name);
+                                job = jobInfo.Controller.GetProvider().GetConfig();
+                                // If the config has no "dest" entry the cast yields null and
+                                // StartsWith throws, which skips that job in the catch below.
+                                if (((string)job["dest"]).StartsWith(@"\\"))
+                                {
+                                    AutoSyncShell.Instance.Facade.EnableWatcher(jobInfo.Id, false);
+                                    DBG.VERBOSE("Disable Watcher: " + jobInfo.Id.ToString());
+                                    AutoSyncShell.Instance.Facade.VerifyJob(jobInfo.Id, false);
+                                    DBG.INFO("VerifyJob: " + jobInfo.Name);
+                                }
                             }
+                        }
+                        catch (Exception ex)
+                        {
+                            DBG.ERROR("VerifyJob " + jobInfo.Name + ": " + ex.ToString());
                         }
                         Thread.Sleep(5000);
                     }
@@ -205,7 +212,7 @@ namespace Gartelix.Client.AutoSync
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.ToString());
+                DBG.ERROR(ex.ToString());
             }
             finally
             {
@@ -780,18 +787,25 @@ namespace Gartelix.Client.AutoSync
                     JobInfo[] jobInfos = AutoSyncShell.Instance.Facade.EnumJobs(ProviderType.LocalFileSystem);
                     foreach (JobInfo jobInfo in jobInfos)
                     {
-                        if (this.PathExist(jobInfo.Id.ToString()))
+                        try
                         {
-                            AutoSyncShell.Instance.Facade.EnableWatcher(jobInfo.Id, false);
-                            AutoSyncShell.Instance.Facade.VerifyJob(jobInfo.Id, false);
-                            DBG.INFO("VerifyJob: " + jobInfo.Name);
+                            if (this.PathExist(jobInfo.Id.ToString()))
+                            {
+                                AutoSyncShell.Instance.Facade.EnableWatcher(jobInfo.Id, false);
+                                AutoSyncShell.Instance.Facade.VerifyJob(jobInfo.Id, false);
+                                DBG.INFO("VerifyJob: " + jobInfo.Name);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            DBG.ERROR("VerifyJob " + jobInfo.Name + ": " + ex.ToString());
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.ToString());
+                DBG.ERROR(ex.ToString());
             }
             finally
             {
@@ -1853,6 +1867,7 @@ namespace Gartelix.Client.AutoSync
                         {
                             mFeedbackForm.AddInfo("UI Log", logReader.ReadToEnd());
                         }
+                        File.Delete(tempLog);
                     }
                     catch (Exception e)
                     {
@@ -1903,8 +1918,8 @@ namespace Gartelix.Client.AutoSync
 
                                 string tempPathName = string.Empty;
                                 // The compressed file is moved to the log name plus ".bzip",
-                                // replacing any earlier one, and the plain log is deleted. Any
-                                // failure in this step is ignored.
+                                // replacing any earlier one, and the plain log is deleted. On a
+                                // failure in this step the plain log is kept and named instead.
                                 string bz2Name = Kompressor.CompressFile(pathName);
                                 try
                                 {
@@ -1917,7 +1932,9 @@ namespace Gartelix.Client.AutoSync
                                     File.Delete(pathName);
                                 }
                                 catch
-                                { }
+                                {
+                                    tempPathName = pathName;
+                                }
 
                                 StringBuilder builder = new StringBuilder();
                                 builder.AppendFormat(String.Format(resourcesFormStrings.GetString("FeedbackProblem.Text"), tempPathName, "\n\n"));
@@ -2623,8 +2640,7 @@ namespace Gartelix.Client.AutoSync
         }
 
         /// <summary>
-        /// Same as ConfigNewProvider, starting from a given folder; any exception is swallowed
-        /// without logging.
+        /// Same as ConfigNewProvider, starting from a given folder; any exception is logged.
         /// </summary>
         public void ConfigNewSyncProviderWithPath(string path)
         {
@@ -2647,9 +2663,9 @@ namespace Gartelix.Client.AutoSync
                     AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
-
+                DBG.ERROR("### AutoSyncMonitorShell::ConfigNewSyncProviderWithPath() - Unable to config new provider for the new sync plan. Error: " + e.Message);
             }
         }
 

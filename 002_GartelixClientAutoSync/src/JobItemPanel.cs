@@ -319,12 +319,12 @@ namespace Gartelix.Client.AutoSync
                         {
                             try
                             {
-                                // The destination status handler is not detached in this list.
                                 if (mOnPendingQueueChangedDelegate != null) { mMessageSinkController.OnPendingQueueChanged -= mOnPendingQueueChangedDelegate; }
                                 if (mOnProcessingBeginDelegate != null) { mMessageSinkController.OnProcessingBegin -= mOnProcessingBeginDelegate; }
                                 if (mOnProcessingProgressDelegate != null) { mMessageSinkController.OnProcessingProgress -= mOnProcessingProgressDelegate; }
                                 if (mOnProcessingFinishDelegate != null) { mMessageSinkController.OnProcessingFinish -= mOnProcessingFinishDelegate; }
                                 if (mOnStatusChangedDelegate != null) { mMessageSinkController.OnStatusChanged -= mOnStatusChangedDelegate; }
+                                if (mOnNotifyDestinationStatusDelegate != null) { mMessageSinkController.OnNotifyDestinationStatus -= mOnNotifyDestinationStatusDelegate; }
                             }
                             catch (Exception e)
                             {
@@ -652,6 +652,9 @@ namespace Gartelix.Client.AutoSync
         {
             this.mLeftTallyThread = new Thread(new ThreadStart(this.LeftTallyThread));
             this.mRightTallyThread = new Thread(new ThreadStart(this.RighTallyThread));
+            // background threads, so a tally still walking the disk does not keep the program alive on exit
+            this.mLeftTallyThread.IsBackground = true;
+            this.mRightTallyThread.IsBackground = true;
 
             // if tally threads haven't been started yet, start them now
             if (mLeftTallyThread.ThreadState == System.Threading.ThreadState.Unstarted)
@@ -736,6 +739,8 @@ namespace Gartelix.Client.AutoSync
                 if (str != null)
                 {
                     jobIcon = Image.FromStream(str);
+                    jobIcon.Dispose();
+                    str.Dispose();
                 }
             }
 
@@ -860,11 +865,11 @@ namespace Gartelix.Client.AutoSync
             {
             }
 
-            mFinishEventArg = args.GetAttachObject();
-            // This handler runs on the message sink thread, so the attachment is stashed in a
-            // field and the UI work is marshalled with BeginInvoke. A second finish event that
-            // arrives before the first invoke runs overwrites mFinishEventArg.
-            this.BeginInvoke(new MethodInvoker(Update_OnProcessingFinish));
+            object finishArg = args.GetAttachObject();
+            // This handler runs on the message sink thread, so the UI work is marshalled with
+            // BeginInvoke. Each queued update puts its own attachment in mFinishEventArg as it
+            // runs, so a second finish event cannot overwrite the first one's.
+            this.BeginInvoke(new MethodInvoker(delegate { mFinishEventArg = finishArg; Update_OnProcessingFinish(); }));
         }
 
         private void Update_OnProcessingFinish()
@@ -1197,7 +1202,7 @@ namespace Gartelix.Client.AutoSync
                     }
                     else
                     {
-                        mFinishedTimer.Stop();
+                        this.BeginInvoke(new MethodInvoker(mFinishedTimer.Stop));
                     }
                 }
             }
@@ -1818,6 +1823,7 @@ namespace Gartelix.Client.AutoSync
                 {
                     ErrorLogDlg errorLog = new ErrorLogDlg(mGartelixMain.Shell, mMessageSinkController.GetMessageSinkId().ToString(), mMessageSinkController.GetName());
                     errorLog.ShowDialog();
+                    errorLog.Dispose();
                 }
             }
         }

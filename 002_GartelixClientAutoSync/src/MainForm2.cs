@@ -1597,7 +1597,7 @@ namespace Gartelix.Client.AutoSync
 				destinationActivityPanel.Color = Color.Black;
 
 				// Issues with LastActivated not being updating correctly, this is a work around
-				if( this.lastProviderInstanceSelected != null )
+				if( this.lastProviderInstanceSelected != null && this.lastProviderInstanceSelected != destinationActivityPanel )
 				{
 					this.lastProviderInstanceSelected.Color = Color.White;
 				}
