@@ -48,8 +48,8 @@ namespace Gartelix.Dashboard.Remote
         /// </summary>
         private int mDiskCacheUpdateTokens = 0;
         /// <summary>
-        /// Cleared only after TestDrive returns normally; an exception from the test leaves it set,
-        /// which stops the timer and resume refreshes.
+        /// Set while TestDrive runs and cleared when it returns or throws; while set, the timer and
+        /// resume refreshes are skipped.
         /// </summary>
         bool mTestInProgressFlag = false;
         System.Timers.Timer mUpdateLedsTimer;
@@ -399,6 +399,7 @@ namespace Gartelix.Dashboard.Remote
             }
             catch (Exception ex)
             {
+                mTestInProgressFlag = false;
                 DBG.ERROR("RemoteServerImpl::TestDrive() - " + ex.Message + ex.StackTrace);
                 return false;
             }
@@ -540,24 +541,31 @@ namespace Gartelix.Dashboard.Remote
             try
             {
                 DBG.INFO(string.Format("RemoteServerImpl::NotifyObserver() - Notifying observers...\nEvent type: {0}, DriveID: {1}", type.ToString(), ((e != null) ? e.DeviceName : String.Empty)));
-                // One throwing observer ends the loop and the rest are not notified; the exception
-                // is logged in the catch below.
+                // A throwing observer, such as a client that has gone away, is logged and the rest
+                // are still notified.
                 foreach (IEventsSubscriber observer in mObservers)
                 {
-                    switch (type)
+                    try
                     {
-                        case EventType.DriveInserted:
-                            observer.DeviceInserted(e);
-                            break;
-                        case EventType.DriveRemoved:
-                            observer.DeviceRemoved(e);
-                            break;
-                        case EventType.PeriodicUpdate:
-                            observer.PeriodicUpdate();
-                            break;
-                        default:
-                            DBG.WARNING("RemoteServerImpl::NotifyObserver() - Unhandled event arrived: " + type.ToString());
-                            break;
+                        switch (type)
+                        {
+                            case EventType.DriveInserted:
+                                observer.DeviceInserted(e);
+                                break;
+                            case EventType.DriveRemoved:
+                                observer.DeviceRemoved(e);
+                                break;
+                            case EventType.PeriodicUpdate:
+                                observer.PeriodicUpdate();
+                                break;
+                            default:
+                                DBG.WARNING("RemoteServerImpl::NotifyObserver() - Unhandled event arrived: " + type.ToString());
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::NotifyObserver() - " + ex.Message + ex.StackTrace);
                     }
                 }
             }
@@ -570,16 +578,21 @@ namespace Gartelix.Dashboard.Remote
         private void UpdateDiskData()
         {
             DBG.VERBOSE("RemoteServerImpl::UpdateDiskData() - Updating disk cache...");
-            //keep POGO devices during wmi polling
-            List<DiskInfo> pogoDevices = disksCache.FindAll(PredicateNasDevice);
+            lock (lockObject)
+            {
+                //keep POGO devices during wmi polling
+                List<DiskInfo> pogoDevices = disksCache.FindAll(PredicateNasDevice);
 
-            // The old cache is passed in and the returned list replaces it without taking
-            // lockObject.
-            disksCache = WMIManager.GetDisksFromSystem(disksCache);
-            // Strips any NAS or POGOPLUG entries the refresh kept so the saved copies are not added twice.
-            disksCache.RemoveAll(PredicateNasDevice);
+                // The old cache is passed in and the returned list, once complete, replaces it
+                // under lockObject, so no entry added meanwhile is lost and no caller going
+                // through the cache sees the refresh change it.
+                List<DiskInfo> disks = WMIManager.GetDisksFromSystem(disksCache);
+                // Strips any NAS or POGOPLUG entries the refresh kept so the saved copies are not added twice.
+                disks.RemoveAll(PredicateNasDevice);
 
-            disksCache.AddRange(pogoDevices);
+                disks.AddRange(pogoDevices);
+                disksCache = disks;
+            }
 
             NotifyObserver(EventType.PeriodicUpdate, null);
         }
@@ -702,11 +715,18 @@ namespace Gartelix.Dashboard.Remote
         {
             try
             {
-                // As in NotifyObserver, the first throwing observer stops the rest from receiving
+                // As in NotifyObserver, a throwing observer does not stop the rest from receiving
                 // progress.
                 foreach (IEventsSubscriber observer in mObservers)
                 {
-                    observer.ReportDriveTestProgress(percent, status);
+                    try
+                    {
+                        observer.ReportDriveTestProgress(percent, status);
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::NotifyOfTestProgress() - " + ex.Message + ex.StackTrace);
+                    }
                 }
             }
             catch (Exception ex)
@@ -730,7 +750,10 @@ namespace Gartelix.Dashboard.Remote
         public void InsertDetectedNas(DiskInfo diNas)
         {
             // No duplicate check here; IsNasAdded is the check to run first.
-            disksCache.Add(diNas);
+            lock (lockObject)
+            {
+                disksCache.Add(diNas);
+            }
             NotifyObserver(EventType.DriveInserted, new ExternalDriveEventArgs(diNas.Name));
         }
 
@@ -946,7 +969,14 @@ namespace Gartelix.Dashboard.Remote
                 {
                     // Passed straight through; the cache is not changed, and a later refresh or
                     // insert event updates it.
-                    observer.LogicalDiskInserted(e);
+                    try
+                    {
+                        observer.LogicalDiskInserted(e);
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::LogicalDriveInserted() - " + ex.Message + ex.StackTrace);
+                    }
                 }
             }
             catch (Exception ex)

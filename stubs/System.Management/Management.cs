@@ -60,7 +60,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         internal readonly XElement mElement;
         private readonly Dictionary<string, object> mValues = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -85,6 +85,8 @@ namespace System.Management
         {
             get { return new PropertyDataCollection(mValues); }
         }
+
+        public void Dispose() { }
     }
 
     public class ManagementObject : ManagementBaseObject
@@ -97,7 +99,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string mClassName;
 
@@ -110,9 +112,11 @@ namespace System.Management
         {
             return new ManagementObjectCollection(Inventory.Instances(mClassName));
         }
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> mObjects;
 
@@ -125,6 +129,8 @@ namespace System.Management
         {
             return mObjects.GetEnumerator();
         }
+
+        public void Dispose() { }
     }
 
     public class PropertyData

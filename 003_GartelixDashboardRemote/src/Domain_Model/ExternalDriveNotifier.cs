@@ -107,8 +107,9 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             #endregion
 
             // Maps each PnP device ID to the DeviceID reported at insertion. Removal events look
-            // up by PnP ID and return that stored DeviceID.
-            insertedDrivesHashtable = new Hashtable();
+            // up by PnP ID and return that stored DeviceID. Synchronized, as the insert and removal
+            // watchers and AddDrive write it from their own threads.
+            insertedDrivesHashtable = Hashtable.Synchronized(new Hashtable());
         }
 
         /// <summary>
@@ -139,9 +140,12 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             DBG.VERBOSE(string.Format("ExternalDriveNotifier::AddDrive() - Drive added from outside of detector. {0}-{1}", pnpDeviceID, deviceID));
             // A PnP ID that is already present keeps its first DeviceID, and the new one is
             // ignored.
-            if (!insertedDrivesHashtable.ContainsKey(pnpDeviceID))
+            lock (insertedDrivesHashtable.SyncRoot)
             {
-                insertedDrivesHashtable.Add(pnpDeviceID, deviceID);
+                if (!insertedDrivesHashtable.ContainsKey(pnpDeviceID))
+                {
+                    insertedDrivesHashtable.Add(pnpDeviceID, deviceID);
+                }
             }
 
         }
@@ -213,7 +217,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
                     {
                         // Only external drives are recorded, so internal disks never produce a
                         // removal event later.
-                        insertedDrivesHashtable.Add(PnPDeviceID, deviceID);
+                        insertedDrivesHashtable[PnPDeviceID] = deviceID;
                         DBG.INFO("Interface is external. Added entry.");
                         return (string)insertedDrivesHashtable[PnPDeviceID];
                     }
@@ -227,7 +231,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
                         DriveSettingsManager.Instance.GetDeviceExtendedInfo(deviceID, out result);
                         if (result)
                         {
-                            insertedDrivesHashtable.Add(PnPDeviceID, deviceID);
+                            insertedDrivesHashtable[PnPDeviceID] = deviceID;
                             DBG.INFO("Interface is eSata. Added entry.");
                             return (string)insertedDrivesHashtable[PnPDeviceID];
                         }

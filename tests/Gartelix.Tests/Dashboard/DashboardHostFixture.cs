@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Serialization.Formatters;
@@ -102,7 +103,9 @@ namespace Gartelix.Tests.Dashboard
             return mMapped;
         }
 
-        private void Add(string e) { lock (Events) Events.Add(e); }
+        /// <summary>Set when the client has gone away: its calls then fail, as a dead proxy's do.</summary>
+        internal bool Gone;
+        private void Add(string e) { if (Gone) throw new RemotingException("client gone"); lock (Events) Events.Add(e); }
         internal bool Got(string e, int times = 1) { return Host.Wait(() => { lock (Events) return Events.Count(x => x == e) >= times; }); }
         public override object InitializeLifetimeService() { return null; }
         public void Dispose() { Host.Server.RemoveEventsObserver(this); }

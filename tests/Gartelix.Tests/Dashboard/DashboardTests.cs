@@ -116,6 +116,36 @@ namespace Gartelix.Tests.Dashboard
             }
         }
 
+        /// <summary>A drive found again under a new number keeps its PnP ID, which the notifier already holds.</summary>
+        [Fact]
+        public void DriveInsertedWithAKnownPnPIDReachesObservers()
+        {
+            using (Observer o = new Observer("known pnp"))
+            {
+                Host.Inventory(900, Host.Disk(10, 'N', 500).Replace(@"USB\10", @"USB\1"));
+                Assert.True(o.Got("inserted " + Host.Drive(10)));
+                Assert.True(o.Got("periodic", 2));
+                Host.Inventory();
+                Assert.True(o.Got("removed " + Host.Drive(10)));
+                Assert.NotNull(Host.Find(D1));
+            }
+        }
+
+        [Fact]
+        public void ObserversAreNotifiedPastOneThatHasGoneAway()
+        {
+            using (Observer gone = new Observer("gone"))
+            using (Observer o = new Observer("stays"))
+            {
+                gone.Gone = true;
+                Host.Inventory(900, Host.Disk(11, 'O', 500));
+                Assert.True(o.Got("inserted " + Host.Drive(11)));
+                Assert.True(o.Got("periodic", 2));
+                Host.Inventory();
+                Assert.True(o.Got("removed " + Host.Drive(11)));
+            }
+        }
+
         /// <summary>Logical drives come from DriveInfo: the notifier forgets a mount, which its next look finds.</summary>
         [Fact]
         public void LogicalDiskInsertedReachesObservers()
