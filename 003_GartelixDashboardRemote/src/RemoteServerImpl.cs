@@ -178,15 +178,19 @@ namespace Gartelix.Dashboard.Remote
                 }
 
                 // Drops every entry with the same SubscriberID and every entry whose proxy throws,
-                // so a client that reconnects is held once and dead proxies are cleared.
-                int count = this.mObservers.RemoveAll(delegate(IEventsSubscriber subscriber)
+                // so a client that reconnects is held once and dead proxies are cleared. A copy is
+                // changed and then replaces the list, so a notification going through it is not
+                // disturbed.
+                List<IEventsSubscriber> observers = new List<IEventsSubscriber>(this.mObservers);
+                int count = observers.RemoveAll(delegate(IEventsSubscriber subscriber)
                 {
                     return IsRemovableSubscriber(observer, subscriber);
                 });
 
                 DBG.INFO(String.Format("RemoteServerImpl::AddEventsObserver() - Removed {0} previous instances.", count));
 
-                this.mObservers.Add(observer);
+                observers.Add(observer);
+                this.mObservers = observers;
                 DBG.INFO("RemoteServerImpl::AddEventsObserver() - Observer attached.");
             }
             catch (Exception ex)
@@ -207,11 +211,13 @@ namespace Gartelix.Dashboard.Remote
                 }
                 DBG.INFO("RemoteServerImpl::RemoveEventsObserver() - Removing observer(s)...");
                 // Removes by SubscriberID rather than by reference; entries that throw when asked
-                // are removed too.
-                int count = this.mObservers.RemoveAll(delegate(IEventsSubscriber subscriber)
+                // are removed too. As in AddEventsObserver, a changed copy replaces the list.
+                List<IEventsSubscriber> observers = new List<IEventsSubscriber>(this.mObservers);
+                int count = observers.RemoveAll(delegate(IEventsSubscriber subscriber)
                 {
                     return IsRemovableSubscriber(observer, subscriber);
                 });
+                this.mObservers = observers;
                 DBG.INFO(String.Format("RemoteServerImpl::RemoveEventsObserver() - Observer(s) removed: {0}.", count));
             }
             catch (Exception ex)

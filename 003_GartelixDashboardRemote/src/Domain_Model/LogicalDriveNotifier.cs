@@ -68,56 +68,55 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
         /// <summary>
         /// Method called at every specified pooling interval,
         /// will check for drive changes to produce our
-        /// insert and remove events.
+        /// insert and remove events. Synchronized, so a check that takes longer than the
+        /// interval makes the next one wait.
         /// </summary>
         /// <param name="o"></param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void MonitorDrives(object o)
         {
-            // Checks that overlap, when one takes longer than the interval, run one at a time.
-            lock (drivesLookup)
-            {
-                DriveInfo[] currentInfos = DriveInfo.GetDrives();
+            DriveInfo[] currentInfos = DriveInfo.GetDrives();
 
-                // First check to see if we have any new drives.
-                foreach ( DriveInfo drive in currentInfos )
+            // First check to see if we have any new drives.
+            foreach ( DriveInfo drive in currentInfos )
+            {
+                if ( !drivesLookup.Contains( drive.Name ))
                 {
-                    if ( !drivesLookup.Contains( drive.Name ))
+                    // We found a new drive, add it to our lookup and fire our event.
+                    drivesLookup.Add(drive.Name);
+                    // DriveInfo.Name is the root path, for example "E:\", so [0] gives the letter
+                    // 'E'.
+                    DBG.INFO("LogicalDriveNotifier::MonitorDrives() - Insert Event throw: " + drive.Name[0]);
+                    // Raised with a null sender on the timer's thread-pool thread.
+                    LogicalDriveInserted(null, new LogicalDriveEventArgs(drive.Name[0]));
+                }
+            }
+
+            // Now check to see if we lost any drives.
+            for ( int i = 0; i < drivesLookup.Count; i++ )
+            {
+                // Entries in the lookup that no longer appear in GetDrives are treated as removed
+                // and dropped from the lookup.
+                string currentDrive = drivesLookup[i];
+                
+                bool driveFound = false;
+                foreach (DriveInfo drive in currentInfos)
+                {
+                    if ( string.Compare( drive.Name, currentDrive, true ) == 0)
                     {
-                        // We found a new drive, add it to our lookup and fire our event.
-                        drivesLookup.Add(drive.Name);
-                        // DriveInfo.Name is the root path, for example "E:\", so [0] gives the letter
-                        // 'E'.
-                        DBG.INFO("LogicalDriveNotifier::MonitorDrives() - Insert Event throw: " + drive.Name[0]);
-                        // Raised with a null sender on the timer's thread-pool thread.
-                        LogicalDriveInserted(null, new LogicalDriveEventArgs(drive.Name[0]));
+                        driveFound = true;
+                        break;
                     }
                 }
-
-                // Now check to see if we lost any drives.
-                for ( int i = 0; i < drivesLookup.Count; i++ )
+                if ( !driveFound )
                 {
-                    // Entries in the lookup that no longer appear in GetDrives are treated as removed
-                    // and dropped from the lookup.
-                    string currentDrive = drivesLookup[i];
-                
-                    bool driveFound = false;
-                    foreach (DriveInfo drive in currentInfos)
-                    {
-                        if ( string.Compare( drive.Name, currentDrive, true ) == 0)
-                        {
-                            driveFound = true;
-                            break;
-                        }
-                    }
-                    if ( !driveFound )
-                    {
-                        // We did not found a drive we once had, this means it was removed
-                        // fire out the remove event.
-                        DBG.INFO("LogicalDriveNotifier::MonitorDrives() - Remove Event throw: " + currentDrive[0]);
-                        drivesLookup.Remove(currentDrive);
-                        i--;
-                        LogicalDriveRemoved(null, new LogicalDriveEventArgs(currentDrive[0]));
-                    }
+                    // We did not found a drive we once had, this means it was removed
+                    // fire out the remove event.
+                    DBG.INFO("LogicalDriveNotifier::MonitorDrives() - Remove Event throw: " + currentDrive[0]);
+                    drivesLookup.Remove(currentDrive);
+                    // the next entry moved to this index
+                    i--;
+                    LogicalDriveRemoved(null, new LogicalDriveEventArgs(currentDrive[0]));
                 }
             }
         }

@@ -36,30 +36,28 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
 
                 using (ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE))
                 using (ManagementObjectCollection instances = mc.GetInstances())
+                foreach (ManagementObject disk in instances)
                 {
-                    foreach (ManagementObject disk in instances)
+                    // Name is compared with exact, case-sensitive equality, unlike the cache
+                    // lookup in GetDisksFromSystem which ignores case.
+                    if ((string)disk["Name"] == name)
                     {
-                        // Name is compared with exact, case-sensitive equality, unlike the cache
-                        // lookup in GetDisksFromSystem which ignores case.
-                        if ((string)disk["Name"] == name)
-                        {
-                            bool accepted;
-                            DEVICE_INFO deviceInfo = DriveSettingsManager.Instance.GetDeviceExtendedInfo(name, out accepted);
+                        bool accepted;
+                        DEVICE_INFO deviceInfo = DriveSettingsManager.Instance.GetDeviceExtendedInfo(name, out accepted);
 
-                            // A disk the settings manager does not accept yields null, and so does a
-                            // name that matches no disk.
-                            if (accepted)
-                            {
-                                DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
-                                returnDisk.PowerState = DriveSettingsManager.Instance.GetPowerState(returnDisk.ID);
-                                returnDisk.PowerStateDefault = DriveSettingsManager.Instance.GetPowerStateDefault(returnDisk.ID);
-                                returnDisk.DeviceInfo = deviceInfo;
-                                DBG.INFO("WMIManager::GetDiskByName() - Info Obtained successfully for: " + returnDisk.ID);
-                                return returnDisk;
-                            }
-                            else
-                                return null;
+                        // A disk the settings manager does not accept yields null, and so does a
+                        // name that matches no disk.
+                        if (accepted)
+                        {
+                            DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
+                            returnDisk.PowerState = DriveSettingsManager.Instance.GetPowerState(returnDisk.ID);
+                            returnDisk.PowerStateDefault = DriveSettingsManager.Instance.GetPowerStateDefault(returnDisk.ID);
+                            returnDisk.DeviceInfo = deviceInfo;
+                            DBG.INFO("WMIManager::GetDiskByName() - Info Obtained successfully for: " + returnDisk.ID);
+                            return returnDisk;
                         }
+                        else
+                            return null;
                     }
                 }
 
@@ -81,59 +79,57 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
 
                 using (ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE))
                 using (ManagementObjectCollection instances = mc.GetInstances())
+                foreach (ManagementObject disk in instances)
                 {
-                    foreach (ManagementObject disk in instances)
+                    string deviceID = (string)disk["DeviceID"];
+                    string PNPDeviceID = (string)disk["PNPDeviceID"];
+                    DBG.VERBOSE(string.Format("WMIManager::GetDisksFromSystem() - Filtering device: {0}-{1}", PNPDeviceID, deviceID));
+
+                    // With no cache, every disk is filtered through the settings manager and
+                    // registered with the notifier; with a cache, only disks already in it are
+                    // rebuilt and no new disk is picked up.
+                    if (disksCache == null || disksCache.Count == 0)
                     {
-                        string deviceID = (string)disk["DeviceID"];
-                        string PNPDeviceID = (string)disk["PNPDeviceID"];
-                        DBG.VERBOSE(string.Format("WMIManager::GetDisksFromSystem() - Filtering device: {0}-{1}", PNPDeviceID, deviceID));
+                        bool accepted;
+                        DEVICE_INFO deviceInfo = DriveSettingsManager.Instance.GetDeviceExtendedInfo(deviceID, out accepted);
 
-                        // With no cache, every disk is filtered through the settings manager and
-                        // registered with the notifier; with a cache, only disks already in it are
-                        // rebuilt and no new disk is picked up.
-                        if (disksCache == null || disksCache.Count == 0)
+                        if (accepted)
                         {
-                            bool accepted;
-                            DEVICE_INFO deviceInfo = DriveSettingsManager.Instance.GetDeviceExtendedInfo(deviceID, out accepted);
+                            DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
+                            returnDisk.PowerState = DriveSettingsManager.Instance.GetPowerState(returnDisk.ID);
+                            returnDisk.PowerStateDefault = DriveSettingsManager.Instance.GetPowerStateDefault(returnDisk.ID);
+                            returnDisk.DeviceInfo = deviceInfo;
+                            diskDrives.Add(returnDisk);
 
-                            if (accepted)
-                            {
-                                DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
-                                returnDisk.PowerState = DriveSettingsManager.Instance.GetPowerState(returnDisk.ID);
-                                returnDisk.PowerStateDefault = DriveSettingsManager.Instance.GetPowerStateDefault(returnDisk.ID);
-                                returnDisk.DeviceInfo = deviceInfo;
-                                diskDrives.Add(returnDisk);
+                            DBG.INFO(string.Format("WMIManager::GetDisksFromSystem() - Device accepted: {0}-{1}", PNPDeviceID, deviceID));
 
-                                DBG.INFO(string.Format("WMIManager::GetDisksFromSystem() - Device accepted: {0}-{1}", PNPDeviceID, deviceID));
-
-                                // load up the disk into our PNP Notifier engine so we can detect device removal 
-                                // (this is in case a device is already connected at start)
-                                ExternalDriveNotifier.Instance.AddDrive(PNPDeviceID, deviceID);
-                            }
+                            // load up the disk into our PNP Notifier engine so we can detect device removal 
+                            // (this is in case a device is already connected at start)
+                            ExternalDriveNotifier.Instance.AddDrive(PNPDeviceID, deviceID);
                         }
-                        else
-                        {
-                            // Matching ignores case by lowering both sides, so "\\.\PHYSICALDRIVE1"
-                            // matches "\\.\physicaldrive1". A cached disk with a null Name throws
-                            // here.
-                            DiskInfo tmpDisk = disksCache.Find(di => di.Name.ToLower() == deviceID.ToLower());
-                            if (tmpDisk != null)
-                            {
-                                DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
-                                // Power settings, extended device info and the capacity LED count come
-                                // from the cache instead of the settings manager, so values set
-                                // earlier survive a refresh while WMI fields are read again.
-                                returnDisk.PowerState = tmpDisk.PowerState;
-                                returnDisk.PowerStateDefault = tmpDisk.PowerStateDefault;
-                                returnDisk.DeviceInfo = tmpDisk.DeviceInfo;
-                                returnDisk.CapacityLedsOnCount = tmpDisk.CapacityLedsOnCount;
-                                diskDrives.Add(returnDisk);
-
-                                DBG.INFO(string.Format("WMIManager::GetDisksFromSystem() - Device info refreshed: {0}-{1}", PNPDeviceID, deviceID));
-                            } 
-                        }
-                        disk.Dispose();
                     }
+                    else
+                    {
+                        // Matching ignores case by lowering both sides, so "\\.\PHYSICALDRIVE1"
+                        // matches "\\.\physicaldrive1". A cached disk with a null Name throws
+                        // here.
+                        DiskInfo tmpDisk = disksCache.Find(di => di.Name.ToLower() == deviceID.ToLower());
+                        if (tmpDisk != null)
+                        {
+                            DiskInfo returnDisk = WMIManager.CreateDiskInfo(disk);
+                            // Power settings, extended device info and the capacity LED count come
+                            // from the cache instead of the settings manager, so values set
+                            // earlier survive a refresh while WMI fields are read again.
+                            returnDisk.PowerState = tmpDisk.PowerState;
+                            returnDisk.PowerStateDefault = tmpDisk.PowerStateDefault;
+                            returnDisk.DeviceInfo = tmpDisk.DeviceInfo;
+                            returnDisk.CapacityLedsOnCount = tmpDisk.CapacityLedsOnCount;
+                            diskDrives.Add(returnDisk);
+
+                            DBG.INFO(string.Format("WMIManager::GetDisksFromSystem() - Device info refreshed: {0}-{1}", PNPDeviceID, deviceID));
+                        } 
+                    }
+                    disk.Dispose();
                 }
 
                 // Disks that no longer appear in WMI are absent from the result even if they were
@@ -193,30 +189,28 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             
             // GetRelated follows WMI associations from the disk to its partitions.
             using (ManagementObjectCollection parts = disk.GetRelated(WMI_PARTITION))
+            foreach (ManagementObject part in parts)
             {
-                foreach (ManagementObject part in parts)
-                {
-                    PartitionInfo returnPart = new PartitionInfo();
-                    if (part["BlockSize"] != null) returnPart.BlockSize = Int32.Parse(part["BlockSize"].ToString());
-                    if (part["Bootable"] != null) returnPart.Bootable = Boolean.Parse(part["Bootable"].ToString());
-                    if (part["BootPartition"] != null) returnPart.BootPartition = Boolean.Parse(part["BootPartition"].ToString());
-                    if (part["Caption"] != null) returnPart.Caption = part["Caption"].ToString();
-                    if (part["Description"] != null) returnPart.Description = part["Description"].ToString();
-                    if (part["DeviceID"] != null) returnPart.ID = part["DeviceID"].ToString();
-                    if (part["DiskIndex"] != null) returnPart.DiskIndex = Int32.Parse(part["DiskIndex"].ToString());
-                    if (part["HiddenSectors"] != null) returnPart.HiddenSectors = Int32.Parse(part["HiddenSectors"].ToString());
-                    if (part["Index"] != null) returnPart.Index = Int32.Parse(part["Index"].ToString());
-                    if (part["NumberOfBlocks"] != null) returnPart.NumberOfBlocks = Int64.Parse(part["NumberOfBlocks"].ToString());
-                    if (part["PrimaryPartition"] != null) returnPart.PrimaryPartition = Boolean.Parse(part["PrimaryPartition"].ToString());
-                    if (part["RewritePartition"] != null) returnPart.RewritePartition = Boolean.Parse(part["RewritePartition"].ToString());
-                    if (part["Size"] != null) returnPart.Size = Int64.Parse(part["Size"].ToString());
-                    if (part["StartingOffset"] != null) returnPart.StartingOffset = Int64.Parse(part["StartingOffset"].ToString());
-                    if (part["Type"] != null) returnPart.Type = part["Type"].ToString();    
-                    returnPart.Volumes = GetVolumesFromPartition(part);
-                    // Keyed by partition DeviceID; a partition without a DeviceID leaves ID at its
-                    // default, and a second partition with the same key makes Add throw.
-                    returnPartitions.Add(returnPart.ID, returnPart);
-                }
+                PartitionInfo returnPart = new PartitionInfo();
+                if (part["BlockSize"] != null) returnPart.BlockSize = Int32.Parse(part["BlockSize"].ToString());
+                if (part["Bootable"] != null) returnPart.Bootable = Boolean.Parse(part["Bootable"].ToString());
+                if (part["BootPartition"] != null) returnPart.BootPartition = Boolean.Parse(part["BootPartition"].ToString());
+                if (part["Caption"] != null) returnPart.Caption = part["Caption"].ToString();
+                if (part["Description"] != null) returnPart.Description = part["Description"].ToString();
+                if (part["DeviceID"] != null) returnPart.ID = part["DeviceID"].ToString();
+                if (part["DiskIndex"] != null) returnPart.DiskIndex = Int32.Parse(part["DiskIndex"].ToString());
+                if (part["HiddenSectors"] != null) returnPart.HiddenSectors = Int32.Parse(part["HiddenSectors"].ToString());
+                if (part["Index"] != null) returnPart.Index = Int32.Parse(part["Index"].ToString());
+                if (part["NumberOfBlocks"] != null) returnPart.NumberOfBlocks = Int64.Parse(part["NumberOfBlocks"].ToString());
+                if (part["PrimaryPartition"] != null) returnPart.PrimaryPartition = Boolean.Parse(part["PrimaryPartition"].ToString());
+                if (part["RewritePartition"] != null) returnPart.RewritePartition = Boolean.Parse(part["RewritePartition"].ToString());
+                if (part["Size"] != null) returnPart.Size = Int64.Parse(part["Size"].ToString());
+                if (part["StartingOffset"] != null) returnPart.StartingOffset = Int64.Parse(part["StartingOffset"].ToString());
+                if (part["Type"] != null) returnPart.Type = part["Type"].ToString();    
+                returnPart.Volumes = GetVolumesFromPartition(part);
+                // Keyed by partition DeviceID; a partition without a DeviceID leaves ID at its
+                // default, and a second partition with the same key makes Add throw.
+                returnPartitions.Add(returnPart.ID, returnPart);
             }
 
             return returnPartitions;
@@ -234,31 +228,29 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             // Only logical disks related to this partition are returned, so a partition with no
             // drive letter has an empty dictionary.
             using (ManagementObjectCollection volumes = partition.GetRelated(WMI_VOLUME))
+            foreach (ManagementObject volume in volumes)
             {
-                foreach (ManagementObject volume in volumes)
-                {
-                    VolumeInfo returnVol = new VolumeInfo();
-                    if (volume["Caption"] != null) returnVol.Caption = volume["Caption"].ToString();
-                    if (volume["Compressed"] != null) returnVol.Compressed = Boolean.Parse(volume["Compressed"].ToString());
-                    if (volume["Description"] != null) returnVol.Description = volume["Description"].ToString();
-                    if (volume["DeviceID"] != null) returnVol.ID = volume["DeviceID"].ToString();
-                    if (volume["DriveType"] != null) returnVol.DriveType = Int16.Parse(volume["DriveType"].ToString());
-                    if (volume["FileSystem"] != null) returnVol.FileSystem = volume["FileSystem"].ToString();
-                    if (volume["FreeSpace"] != null) returnVol.FreeSpace = Int64.Parse(volume["FreeSpace"].ToString());
-                    if (volume["Name"] != null) returnVol.Name = volume["Name"].ToString();
-                    if (volume["QuotasDisabled"] != null) returnVol.QuotasDisabled = Boolean.Parse(volume["QuotasDisabled"].ToString());
-                    if (volume["QuotasIncomplete"] != null) returnVol.QuotasIncomplete = Boolean.Parse(volume["QuotasIncomplete"].ToString());
-                    if (volume["QuotasRebuilding"] != null) returnVol.QuotasRebuilding = Boolean.Parse(volume["QuotasRebuilding"].ToString());
-                    if (volume["Size"] != null) returnVol.Size = Int64.Parse(volume["Size"].ToString());
-                    if (volume["Status"] != null) returnVol.Status = volume["Status"].ToString();
-                    if (volume["SupportsDiskQuotas"] != null) returnVol.SupportsDiskQuotas = Boolean.Parse(volume["SupportsDiskQuotas"].ToString());
-                    if (volume["SupportsFileBasedCompression"] != null) returnVol.SupportsFileBasedCompression = Boolean.Parse(volume["SupportsFileBasedCompression"].ToString());
-                    if (volume["VolumeDirty"] != null) returnVol.VolumeDirty = Boolean.Parse(volume["VolumeDirty"].ToString());
-                    if (volume["VolumeSerialNumber"] != null) returnVol.VolumeSerialNumber = volume["VolumeSerialNumber"].ToString();
-                    // Keyed by the logical disk DeviceID, such as "E:"; a duplicate key makes Add
-                    // throw.
-                    returnVolumes.Add(returnVol.ID, returnVol);
-                }
+                VolumeInfo returnVol = new VolumeInfo();
+                if (volume["Caption"] != null) returnVol.Caption = volume["Caption"].ToString();
+                if (volume["Compressed"] != null) returnVol.Compressed = Boolean.Parse(volume["Compressed"].ToString());
+                if (volume["Description"] != null) returnVol.Description = volume["Description"].ToString();
+                if (volume["DeviceID"] != null) returnVol.ID = volume["DeviceID"].ToString();
+                if (volume["DriveType"] != null) returnVol.DriveType = Int16.Parse(volume["DriveType"].ToString());
+                if (volume["FileSystem"] != null) returnVol.FileSystem = volume["FileSystem"].ToString();
+                if (volume["FreeSpace"] != null) returnVol.FreeSpace = Int64.Parse(volume["FreeSpace"].ToString());
+                if (volume["Name"] != null) returnVol.Name = volume["Name"].ToString();
+                if (volume["QuotasDisabled"] != null) returnVol.QuotasDisabled = Boolean.Parse(volume["QuotasDisabled"].ToString());
+                if (volume["QuotasIncomplete"] != null) returnVol.QuotasIncomplete = Boolean.Parse(volume["QuotasIncomplete"].ToString());
+                if (volume["QuotasRebuilding"] != null) returnVol.QuotasRebuilding = Boolean.Parse(volume["QuotasRebuilding"].ToString());
+                if (volume["Size"] != null) returnVol.Size = Int64.Parse(volume["Size"].ToString());
+                if (volume["Status"] != null) returnVol.Status = volume["Status"].ToString();
+                if (volume["SupportsDiskQuotas"] != null) returnVol.SupportsDiskQuotas = Boolean.Parse(volume["SupportsDiskQuotas"].ToString());
+                if (volume["SupportsFileBasedCompression"] != null) returnVol.SupportsFileBasedCompression = Boolean.Parse(volume["SupportsFileBasedCompression"].ToString());
+                if (volume["VolumeDirty"] != null) returnVol.VolumeDirty = Boolean.Parse(volume["VolumeDirty"].ToString());
+                if (volume["VolumeSerialNumber"] != null) returnVol.VolumeSerialNumber = volume["VolumeSerialNumber"].ToString();
+                // Keyed by the logical disk DeviceID, such as "E:"; a duplicate key makes Add
+                // throw.
+                returnVolumes.Add(returnVol.ID, returnVol);
             }
 
             return returnVolumes;
