@@ -48,8 +48,8 @@ namespace Gartelix.Dashboard.Remote
         /// </summary>
         private int mDiskCacheUpdateTokens = 0;
         /// <summary>
-        /// Cleared only after TestDrive returns normally; an exception from the test leaves it set,
-        /// which stops the timer and resume refreshes.
+        /// Set while TestDrive runs and cleared when it returns or throws; while set, the timer and
+        /// resume refreshes are skipped.
         /// </summary>
         bool mTestInProgressFlag = false;
         System.Timers.Timer mUpdateLedsTimer;
@@ -178,15 +178,19 @@ namespace Gartelix.Dashboard.Remote
                 }
 
                 // Drops every entry with the same SubscriberID and every entry whose proxy throws,
-                // so a client that reconnects is held once and dead proxies are cleared.
-                int count = this.mObservers.RemoveAll(delegate(IEventsSubscriber subscriber)
+                // so a client that reconnects is held once and dead proxies are cleared. A copy is
+                // changed and then replaces the list, so a notification going through it is not
+                // disturbed.
+                List<IEventsSubscriber> observers = new List<IEventsSubscriber>(this.mObservers);
+                int count = observers.RemoveAll(delegate(IEventsSubscriber subscriber)
                 {
                     return IsRemovableSubscriber(observer, subscriber);
                 });
 
                 DBG.INFO(String.Format("RemoteServerImpl::AddEventsObserver() - Removed {0} previous instances.", count));
 
-                this.mObservers.Add(observer);
+                observers.Add(observer);
+                this.mObservers = observers;
                 DBG.INFO("RemoteServerImpl::AddEventsObserver() - Observer attached.");
             }
             catch (Exception ex)
@@ -207,11 +211,13 @@ namespace Gartelix.Dashboard.Remote
                 }
                 DBG.INFO("RemoteServerImpl::RemoveEventsObserver() - Removing observer(s)...");
                 // Removes by SubscriberID rather than by reference; entries that throw when asked
-                // are removed too.
-                int count = this.mObservers.RemoveAll(delegate(IEventsSubscriber subscriber)
+                // are removed too. As in AddEventsObserver, a changed copy replaces the list.
+                List<IEventsSubscriber> observers = new List<IEventsSubscriber>(this.mObservers);
+                int count = observers.RemoveAll(delegate(IEventsSubscriber subscriber)
                 {
                     return IsRemovableSubscriber(observer, subscriber);
                 });
+                this.mObservers = observers;
                 DBG.INFO(String.Format("RemoteServerImpl::RemoveEventsObserver() - Observer(s) removed: {0}.", count));
             }
             catch (Exception ex)
@@ -399,6 +405,7 @@ namespace Gartelix.Dashboard.Remote
             }
             catch (Exception ex)
             {
+                mTestInProgressFlag = false;
                 DBG.ERROR("RemoteServerImpl::TestDrive() - " + ex.Message + ex.StackTrace);
                 return false;
             }
@@ -540,24 +547,31 @@ namespace Gartelix.Dashboard.Remote
             try
             {
                 DBG.INFO(string.Format("RemoteServerImpl::NotifyObserver() - Notifying observers...\nEvent type: {0}, DriveID: {1}", type.ToString(), ((e != null) ? e.DeviceName : String.Empty)));
-                // One throwing observer ends the loop and the rest are not notified; the exception
-                // is logged in the catch below.
+                // A throwing observer, such as a client that has gone away, is logged and the rest
+                // are still notified.
                 foreach (IEventsSubscriber observer in mObservers)
                 {
-                    switch (type)
+                    try
                     {
-                        case EventType.DriveInserted:
-                            observer.DeviceInserted(e);
-                            break;
-                        case EventType.DriveRemoved:
-                            observer.DeviceRemoved(e);
-                            break;
-                        case EventType.PeriodicUpdate:
-                            observer.PeriodicUpdate();
-                            break;
-                        default:
-                            DBG.WARNING("RemoteServerImpl::NotifyObserver() - Unhandled event arrived: " + type.ToString());
-                            break;
+                        switch (type)
+                        {
+                            case EventType.DriveInserted:
+                                observer.DeviceInserted(e);
+                                break;
+                            case EventType.DriveRemoved:
+                                observer.DeviceRemoved(e);
+                                break;
+                            case EventType.PeriodicUpdate:
+                                observer.PeriodicUpdate();
+                                break;
+                            default:
+                                DBG.WARNING("RemoteServerImpl::NotifyObserver() - Unhandled event arrived: " + type.ToString());
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::NotifyObserver() - " + ex.Message + ex.StackTrace);
                     }
                 }
             }
@@ -570,16 +584,21 @@ namespace Gartelix.Dashboard.Remote
         private void UpdateDiskData()
         {
             DBG.VERBOSE("RemoteServerImpl::UpdateDiskData() - Updating disk cache...");
-            //keep POGO devices during wmi polling
-            List<DiskInfo> pogoDevices = disksCache.FindAll(PredicateNasDevice);
+            lock (lockObject)
+            {
+                //keep POGO devices during wmi polling
+                List<DiskInfo> pogoDevices = disksCache.FindAll(PredicateNasDevice);
 
-            // The old cache is passed in and the returned list replaces it without taking
-            // lockObject.
-            disksCache = WMIManager.GetDisksFromSystem(disksCache);
-            // Strips any NAS or POGOPLUG entries the refresh kept so the saved copies are not added twice.
-            disksCache.RemoveAll(PredicateNasDevice);
+                // The old cache is passed in and the returned list, once complete, replaces it
+                // under lockObject, so no entry added meanwhile is lost and no caller going
+                // through the cache sees the refresh change it.
+                List<DiskInfo> disks = WMIManager.GetDisksFromSystem(disksCache);
+                // Strips any NAS or POGOPLUG entries the refresh kept so the saved copies are not added twice.
+                disks.RemoveAll(PredicateNasDevice);
 
-            disksCache.AddRange(pogoDevices);
+                disks.AddRange(pogoDevices);
+                disksCache = disks;
+            }
 
             NotifyObserver(EventType.PeriodicUpdate, null);
         }
@@ -702,11 +721,18 @@ namespace Gartelix.Dashboard.Remote
         {
             try
             {
-                // As in NotifyObserver, the first throwing observer stops the rest from receiving
+                // As in NotifyObserver, a throwing observer does not stop the rest from receiving
                 // progress.
                 foreach (IEventsSubscriber observer in mObservers)
                 {
-                    observer.ReportDriveTestProgress(percent, status);
+                    try
+                    {
+                        observer.ReportDriveTestProgress(percent, status);
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::NotifyOfTestProgress() - " + ex.Message + ex.StackTrace);
+                    }
                 }
             }
             catch (Exception ex)
@@ -730,7 +756,10 @@ namespace Gartelix.Dashboard.Remote
         public void InsertDetectedNas(DiskInfo diNas)
         {
             // No duplicate check here; IsNasAdded is the check to run first.
-            disksCache.Add(diNas);
+            lock (lockObject)
+            {
+                disksCache.Add(diNas);
+            }
             NotifyObserver(EventType.DriveInserted, new ExternalDriveEventArgs(diNas.Name));
         }
 
@@ -946,7 +975,14 @@ namespace Gartelix.Dashboard.Remote
                 {
                     // Passed straight through; the cache is not changed, and a later refresh or
                     // insert event updates it.
-                    observer.LogicalDiskInserted(e);
+                    try
+                    {
+                        observer.LogicalDiskInserted(e);
+                    }
+                    catch (Exception ex)
+                    {
+                        DBG.ERROR("RemoteServerImpl::LogicalDriveInserted() - " + ex.Message + ex.StackTrace);
+                    }
                 }
             }
             catch (Exception ex)

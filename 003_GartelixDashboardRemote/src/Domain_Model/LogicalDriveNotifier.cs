@@ -68,9 +68,11 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
         /// <summary>
         /// Method called at every specified pooling interval,
         /// will check for drive changes to produce our
-        /// insert and remove events.
+        /// insert and remove events. Synchronized, so a check that takes longer than the
+        /// interval makes the next one wait.
         /// </summary>
         /// <param name="o"></param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void MonitorDrives(object o)
         {
             DriveInfo[] currentInfos = DriveInfo.GetDrives();
@@ -112,6 +114,8 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
                     // fire out the remove event.
                     DBG.INFO("LogicalDriveNotifier::MonitorDrives() - Remove Event throw: " + currentDrive[0]);
                     drivesLookup.Remove(currentDrive);
+                    // the next entry moved to this index
+                    i--;
                     LogicalDriveRemoved(null, new LogicalDriveEventArgs(currentDrive[0]));
                 }
             }

@@ -34,8 +34,8 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             {
                 DBG.INFO("WMIManager::GetDiskByName() - Getting Disk Info for: " + name);
 
-                ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE);
-                ManagementObjectCollection instances = mc.GetInstances();
+                using (ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE))
+                using (ManagementObjectCollection instances = mc.GetInstances())
                 foreach (ManagementObject disk in instances)
                 {
                     // Name is compared with exact, case-sensitive equality, unlike the cache
@@ -77,8 +77,8 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
 
                 List<DiskInfo> diskDrives = new List<DiskInfo>();
 
-                ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE);
-                ManagementObjectCollection instances = mc.GetInstances();
+                using (ManagementClass mc = new ManagementClass(WMI_DISK_DRIVE))
+                using (ManagementObjectCollection instances = mc.GetInstances())
                 foreach (ManagementObject disk in instances)
                 {
                     string deviceID = (string)disk["DeviceID"];
@@ -129,6 +129,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
                             DBG.INFO(string.Format("WMIManager::GetDisksFromSystem() - Device info refreshed: {0}-{1}", PNPDeviceID, deviceID));
                         } 
                     }
+                    disk.Dispose();
                 }
 
                 // Disks that no longer appear in WMI are absent from the result even if they were
@@ -187,7 +188,8 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             Dictionary<string, PartitionInfo> returnPartitions = new Dictionary<string, PartitionInfo>();
             
             // GetRelated follows WMI associations from the disk to its partitions.
-            foreach (ManagementObject part in disk.GetRelated(WMI_PARTITION))
+            using (ManagementObjectCollection parts = disk.GetRelated(WMI_PARTITION))
+            foreach (ManagementObject part in parts)
             {
                 PartitionInfo returnPart = new PartitionInfo();
                 if (part["BlockSize"] != null) returnPart.BlockSize = Int32.Parse(part["BlockSize"].ToString());
@@ -225,7 +227,8 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
             
             // Only logical disks related to this partition are returned, so a partition with no
             // drive letter has an empty dictionary.
-            foreach (ManagementObject volume in partition.GetRelated(WMI_VOLUME))
+            using (ManagementObjectCollection volumes = partition.GetRelated(WMI_VOLUME))
+            foreach (ManagementObject volume in volumes)
             {
                 VolumeInfo returnVol = new VolumeInfo();
                 if (volume["Caption"] != null) returnVol.Caption = volume["Caption"].ToString();
