@@ -127,10 +127,10 @@ namespace Galvilix.BMU.Tools
                     if (Directory.Exists(path))
                     {
                         copyDirectory(path, toPath);
-                        DirectoryInfo pp = new DirectoryInfo(path);
-                        pp.Delete(true);
-                        DirectoryInfo ppp = new DirectoryInfo(removedPath);
-                        ppp.Delete();
+                        DirectoryInfo dstPath = new DirectoryInfo(path);
+                        dstPath.Delete(true);
+                        DirectoryInfo dstPath2 = new DirectoryInfo(removedPath);
+                        dstPath2.Delete();
                         DBG.INFO("update from WD Anywhere Backup 3.0");
                     }
                 }
@@ -146,10 +146,10 @@ namespace Galvilix.BMU.Tools
                     if (Directory.Exists(path))
                     {
                         copyDirectory(path, toPath);
-                        DirectoryInfo pp = new DirectoryInfo(path);
-                        pp.Delete(true);
-                        DirectoryInfo ppp = new DirectoryInfo(removedPath);
-                        ppp.Delete();
+                        DirectoryInfo dstPath = new DirectoryInfo(path);
+                        dstPath.Delete(true);
+                        DirectoryInfo dstPath2 = new DirectoryInfo(removedPath);
+                        dstPath2.Delete();
                         DBG.INFO("update from WD Anywhere Backup 2.5");
                     }
                 }
@@ -179,10 +179,10 @@ namespace Galvilix.BMU.Tools
                     if (Directory.Exists(path))
                     {
                         copyDirectory(path, toPath);
-                        DirectoryInfo pp = new DirectoryInfo(path);
-                        pp.Delete(true);
-                        DirectoryInfo ppp = new DirectoryInfo(removedPath);
-                        ppp.Delete();
+                        DirectoryInfo dstPath = new DirectoryInfo(path);
+                        dstPath.Delete(true);
+                        DirectoryInfo dstPath2 = new DirectoryInfo(removedPath);
+                        dstPath2.Delete();
                         DBG.INFO("update from Dalvetia AutoBackup 2.5");
                     }
                 }
