@@ -36,23 +36,23 @@ namespace Galvilix.BMU.Tools
         /// </summary>
         public static string GetAppDataSubDir()
         {
-            string logDir = string.Empty;
+            string appDataSubDir = string.Empty;
 
             try
             {
-                logDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                appDataSubDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
                 //get the subdirectory from the configuration file
                 string subdir = ConfigurationManager.AppSettings["SubDir"];
 
                 //Move to the application data subdirectory 
-                logDir += subdir;
+                appDataSubDir += subdir;
             }
             catch { }
 
             // Empty only if reading the ApplicationData folder failed; a missing setting appends
             // nothing.
-            return logDir;
+            return appDataSubDir;
         }//GetAppDataSubDir
    }
 }
