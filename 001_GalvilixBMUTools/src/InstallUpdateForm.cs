@@ -98,10 +98,10 @@ namespace Galvilix.BMU.Tools
 
             try
             {
-                string strCommonApplicationData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+                string strApplicationData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                 string strCompanyName = ConfigurationManager.AppSettings["CompanyName"];
                 string strProductName = ConfigurationManager.AppSettings["ProductName"];
-                strPathUpdate = string.Format("{0}\\{1}\\{2}\\{3}", strCommonApplicationData, strCompanyName, strProductName, "temp");
+                strPathUpdate = string.Format("{0}\\{1}\\{2}\\{3}", strApplicationData, strCompanyName, strProductName, "temp");
             }
             catch (System.Exception ex)
             {
