@@ -179,7 +179,7 @@ namespace Galvilix.BMU.Tools
             progressBar1.Visible = true;
 
 			bool ReturnBoolean = false;
-			System.Net.HttpWebRequest len;
+			System.Net.HttpWebRequest request;
 			System.Net.HttpWebResponse response;
 			//set up a buffer byte array (1 kb buffer file size), noting they have to be bytes, as a stream is a 
 			// byte stream
@@ -192,10 +192,10 @@ namespace Galvilix.BMU.Tools
 				//use a filestream to write to the file
 				FileStreamer = new System.IO.FileStream(Filename,System.IO.FileMode.Create);
 				// use a webresponse to determine the file size.
-				len = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(strURL);
-				response = (System.Net.HttpWebResponse)len.GetResponse();
+				request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(strURL);
+				response = (System.Net.HttpWebResponse)request.GetResponse();
 				//Get the Download stream of the new install file
-				sDownloadStream = len.GetResponse().GetResponseStream();
+				sDownloadStream = request.GetResponse().GetResponseStream();
 				//set the progress max to the maximum length of the file, when the server sends one.
 				if (response.ContentLength >= 0)
 				{
