@@ -13,7 +13,7 @@ namespace Galvilix.BMU.Tools
         /// this function will launch the update that needs to be installed at next startup;
         /// true when it checked for updates or launched the updater
         /// </summary>
-        public static bool CheckAndLaunchUpdater(string productName, string mGartelixUpdater)
+        public static bool CheckAndLaunchUpdater(string productName, string gartelixUpdater)
         {
             if (VersionInfo.GetBuildType().Equals("wd")||VersionInfo.GetBuildType().Equals("wdm"))
             {
@@ -34,7 +34,7 @@ namespace Galvilix.BMU.Tools
                     product = productName;
                 }
                 
-                copyPath = string.Format("{0}\\{1}\\{2}\\{3}", copyPath, company, product, mGartelixUpdater);
+                copyPath = string.Format("{0}\\{1}\\{2}\\{3}", copyPath, company, product, gartelixUpdater);
 
                 if (File.Exists(copyPath))
                 {
