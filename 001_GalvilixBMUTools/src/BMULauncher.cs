@@ -326,8 +326,7 @@ namespace Galvilix.BMU.Tools
 
 			// The log file is named after the executable, e.g. "JalbeNex.exe" logs to
 			// "JalbeNex.exe.log".
-			string sourceExe = Path.GetFileName(Application.ExecutablePath) + ".log";						        
-			DBG.AddListener(sourceExe);
+			DBG.AddListener(Path.GetFileName(Application.ExecutablePath) + ".log");
 			DBG.PrintHeader = true;
 
 			// Migration failure is logged but does not stop the launch.
@@ -374,9 +373,7 @@ namespace Galvilix.BMU.Tools
 			{
 				// On an unsupported OS Main returns at once, so the updater below is never started
 				// either.
-				bool result = OSVersion.IsSupportedOS();
-				
-				if (!result) 
+				if (!OSVersion.IsSupportedOS()) 
 				{
 					MessageBox.Show(
 						string.Format(resources.GetString("UnsupportedOperatingSystemMsg.Text"), productName) ,
