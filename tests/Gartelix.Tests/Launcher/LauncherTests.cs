@@ -12,7 +12,7 @@ using Xunit;
 namespace Gartelix.Tests.Launcher
 {
     /// <summary>
-    /// The launcher's jobs, run through BMULauncher.Main as the program starts it.
+    /// The launcher, run through BMULauncher.Main as the program starts it.
     /// </summary>
     public class LauncherTests : IDisposable
     {
