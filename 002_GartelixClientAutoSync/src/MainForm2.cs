@@ -2130,7 +2130,7 @@ namespace Gartelix.Client.AutoSync
 					string sPath = this.GetRecycleBinPath( rootPathLeft );
 					if( Directory.Exists( sPath ) == true )
 					{
-						Shell32.ShellExecuteA( 0, "explore", sPath, null, null, 1 );
+						Shell32.ShellExecuteA( 0, "explore", sPath, null, null, Shell32.SW_SHOWNORMAL );
 					}
 				}
 				else
@@ -2265,7 +2265,7 @@ namespace Gartelix.Client.AutoSync
 				string sRecyclePath = this.GetRecycleBinPath( Directory.GetDirectoryRoot( buttonItem.Text ) );
 				if( Directory.Exists( sRecyclePath ) == true )
 				{
-					Shell32.ShellExecuteA( 0, "explore", sRecyclePath, null, null, 1 );
+					Shell32.ShellExecuteA( 0, "explore", sRecyclePath, null, null, Shell32.SW_SHOWNORMAL );
 				}
 			}
 		}
@@ -2284,7 +2284,7 @@ namespace Gartelix.Client.AutoSync
 				string sRecyclePath = this.GetRecycleBinPath( Directory.GetDirectoryRoot( buttonItem.Text ) );
 				if( Directory.Exists( sRecyclePath ) == true )
 				{
-					Shell32.ShellExecuteA( 0, "explore", sRecyclePath, null, null, 1 );
+					Shell32.ShellExecuteA( 0, "explore", sRecyclePath, null, null, Shell32.SW_SHOWNORMAL );
 				}
 			}
 		}
