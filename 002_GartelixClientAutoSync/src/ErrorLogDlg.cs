@@ -329,7 +329,7 @@ namespace Gartelix.Client.AutoSync
             // used as the image index, column 2 as the short text and column 3 as the long
             // description format.
             drowError = ErrorDefinitions.Instance.Select(item.ErrorID.ToString());
-            ErrorDefinitions.FileErrorResultCode errorCode = (ErrorDefinitions.FileErrorResultCode) (int) item.ErrorID;
+            ErrorDefinitions.FileErrorResultCode errorCode = (ErrorDefinitions.FileErrorResultCode) item.ErrorID;
 
             arr[0] = string.Empty;
 

@@ -1506,7 +1506,7 @@ namespace Gartelix.Client.AutoSync
 						mStatusLabel.Text = String.Format(resourcesFormStrings.GetString("Synchronizing.Text"), Path.GetFileName(mCurrentFile), 100);
 						if (mCurrentFileProgress > 0 && mCurrentFileProgress <= 100)
 						{
-							mStatusLabel.Text = String.Format(resourcesFormStrings.GetString("Synchronizing.Text"), Path.GetFileName(mCurrentFile), (int)mCurrentFileProgress);
+							mStatusLabel.Text = String.Format(resourcesFormStrings.GetString("Synchronizing.Text"), Path.GetFileName(mCurrentFile), mCurrentFileProgress);
 							// Resets to zero after 100 so the next file, which has no progress
 							// event yet, is not shown at 100 because of the previous file's value.
 							if (mCurrentFileProgress == 100)

@@ -1569,7 +1569,7 @@ namespace Gartelix.Client.AutoSync
 				bool providerInstancePanel = ( destinationActivityPanel.MessageSinkController.GetProviderType() != "Galvilix.RecentFiles" ) ? true : false;
 				// The group is rebuilt only when the selection changes to a different panel.
 				// Highlight colours are still updated on every call.
-				if( (Object) destinationActivityPanel != this.mSelectedDestinationActivityPanel )
+				if( destinationActivityPanel != this.mSelectedDestinationActivityPanel )
 				{
 					this.mSelectedDestinationActivityPanel = destinationActivityPanel;
 					if( providerInstancePanel == true )
