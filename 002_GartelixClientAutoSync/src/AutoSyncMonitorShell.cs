@@ -1531,8 +1531,6 @@ namespace Gartelix.Client.AutoSync
         /// </summary>
         private void mNotifyIcon_BalloonClick(object sender, NotifyIconExOnClickBalloonArgs e)
         {
-            NotifyIconEx HWin = (NotifyIconEx)sender;
-
             Guid balloonMsgId = e.EventId;
 
             if (balloonMsgId != Guid.Empty)
