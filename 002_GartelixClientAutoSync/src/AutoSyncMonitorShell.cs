@@ -1168,7 +1168,7 @@ namespace Gartelix.Client.AutoSync
                 /// </summary>
                 private void MessageSinkController_OnNotifyUser(object sender, NotifyUserEventArgs args)
                 {
-                    bool data = false;
+                    bool autoClear = false;
                     Galvilix.Utility.NotifyIconEx.NotifyInfoFlags flags = 0;
                     int timeout = 5000;
 
@@ -1189,7 +1189,7 @@ namespace Gartelix.Client.AutoSync
                             break;
 
                         case NotifyUserEventArgs.NotifyUserFlag.NotifyErrorAutoClear:
-                            data = true;
+                            autoClear = true;
                             timeout = 0;
                             flags = NotifyIconEx.NotifyInfoFlags.Error;
                             break;
@@ -1220,7 +1220,7 @@ namespace Gartelix.Client.AutoSync
                             args.Message,
                             flags,
                             timeout,
-                            (data ? ((IMessageSinkController)sender).GetMessageSinkId() : Guid.Empty));
+                            (autoClear ? ((IMessageSinkController)sender).GetMessageSinkId() : Guid.Empty));
                     }
                 }
 
