@@ -2655,8 +2655,8 @@ namespace Gartelix.Client.AutoSync
                 criteria["task"] = RuleTask.TaskSyncTo;
                 criteria["destinationType"] = DestinationType.GartelixNetwork;
 
-                bool wzcompleet = ConfigWizard.RunSyncConfigWizardWithPath(rules, criteria, path, showUserApps, new ConfigWizardProviderCreatedEventHandler(configWizard_ProviderCreated));
-                if (wzcompleet)
+                bool wizcomplete = ConfigWizard.RunSyncConfigWizardWithPath(rules, criteria, path, showUserApps, new ConfigWizardProviderCreatedEventHandler(configWizard_ProviderCreated));
+                if (wizcomplete)
                 {
                     AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
                 }
