@@ -143,8 +143,8 @@ namespace Gartelix.Client.AutoSync
 
 			this.mVersion.Text = String.Format(resourcesFormStrings.GetString("AboutMessageVersion.Text"), VersionInfo.GetBuildVersion());
             // If AnonymousID is absent, the fallback is a new GUID created on each call.
-            String crossPlatformAppKey = (string)RegistryConfigInfo.Instance.GetValue("AnonymousID", Guid.NewGuid().ToString());
-            this.mConfigID.Text = String.Format(resourcesFormStrings.GetString("AboutMessageConfigId.Text"), crossPlatformAppKey);
+            String anonymousId = (string)RegistryConfigInfo.Instance.GetValue("AnonymousID", Guid.NewGuid().ToString());
+            this.mConfigID.Text = String.Format(resourcesFormStrings.GetString("AboutMessageConfigId.Text"), anonymousId);
 		}
 
         private void DoBranding()
