@@ -988,14 +988,14 @@ namespace Gartelix.Client.AutoSync
             TimeSpan span = currTime.Subtract(mStatusLabelLastTime);
 
             // Get the sink controller base file and byte counts
-            int btackedupCount = mMessageSinkController.GetBackedUpCount();
+            int backedUpCount = mMessageSinkController.GetBackedUpCount();
             long usedSpace = (long)mMessageSinkController.GetUsedSpace();
 
             if (Directory.Exists(mLeftFolderPath))
             {
                 // Shows the larger of the controller's backed-up count and the local tally, so a
                 // partial tally from a running thread never lowers the displayed total.
-                long totalFileCount = btackedupCount > mLeftTotal.TotalFiles ? btackedupCount : mLeftTotal.TotalFiles;
+                long totalFileCount = backedUpCount > mLeftTotal.TotalFiles ? backedUpCount : mLeftTotal.TotalFiles;
                 long totalSize = usedSpace > mLeftTotal.TotalBytes ? usedSpace : mLeftTotal.TotalBytes;
 
                 this.mLeftTotalLinkLabel.Text = String.Format(resourcesFormStrings.GetString("TotalFiles.Text"), totalFileCount, Formatter.Instance.BytesToKBMBGB((ulong)totalSize));
@@ -1038,7 +1038,7 @@ namespace Gartelix.Client.AutoSync
             }
             else if (this.mLeftDriveType == MDriveType.DEDICATED_DRIVE && mUNCLeftFolderPath != null && Directory.Exists(mUNCLeftFolderPath))
             {
-                long totalFileCount = btackedupCount > mLeftTotal.TotalFiles ? btackedupCount : mLeftTotal.TotalFiles;
+                long totalFileCount = backedUpCount > mLeftTotal.TotalFiles ? backedUpCount : mLeftTotal.TotalFiles;
                 long totalSize = usedSpace > mLeftTotal.TotalBytes ? usedSpace : mLeftTotal.TotalBytes;
 
                 this.mLeftTotalLinkLabel.Text = String.Format(resourcesFormStrings.GetString("TotalFiles.Text"), totalFileCount, Formatter.Instance.BytesToKBMBGB((ulong)totalSize));
@@ -1072,7 +1072,7 @@ namespace Gartelix.Client.AutoSync
             {
                 if (mMessageSinkController.CheckFTPDirExists())
                 {
-                    long totalFileCount = btackedupCount > mRightTotal.TotalFiles ? btackedupCount : mRightTotal.TotalFiles;
+                    long totalFileCount = backedUpCount > mRightTotal.TotalFiles ? backedUpCount : mRightTotal.TotalFiles;
                     long totalSize = usedSpace > mRightTotal.TotalBytes ? usedSpace : mRightTotal.TotalBytes;
                     this.mRightTotalLinkLabel.Text = String.Format(resourcesFormStrings.GetString("TotalFiles.Text"), totalFileCount, Formatter.Instance.BytesToKBMBGB((ulong)totalSize));
 
@@ -1110,7 +1110,7 @@ namespace Gartelix.Client.AutoSync
             }
             else if (Directory.Exists(mRightFolderPath))
             {
-                long totalFileCount = btackedupCount > mRightTotal.TotalFiles ? btackedupCount : mRightTotal.TotalFiles;
+                long totalFileCount = backedUpCount > mRightTotal.TotalFiles ? backedUpCount : mRightTotal.TotalFiles;
                 long totalSize = usedSpace > mRightTotal.TotalBytes ? usedSpace : mRightTotal.TotalBytes;
                 this.mRightTotalLinkLabel.Text = String.Format(resourcesFormStrings.GetString("TotalFiles.Text"), totalFileCount, Formatter.Instance.BytesToKBMBGB((ulong)totalSize));
 
@@ -1139,7 +1139,7 @@ namespace Gartelix.Client.AutoSync
             }
             else if (this.mRightDriveType == MDriveType.DEDICATED_DRIVE && mUNCRightFolderPath != null && Directory.Exists(mUNCRightFolderPath))
             {
-                long totalFileCount = btackedupCount > mRightTotal.TotalFiles ? btackedupCount : mRightTotal.TotalFiles;
+                long totalFileCount = backedUpCount > mRightTotal.TotalFiles ? backedUpCount : mRightTotal.TotalFiles;
                 long totalSize = usedSpace > mRightTotal.TotalBytes ? usedSpace : mRightTotal.TotalBytes;
                 this.mRightTotalLinkLabel.Text = String.Format(resourcesFormStrings.GetString("TotalFiles.Text"), totalFileCount, Formatter.Instance.BytesToKBMBGB((ulong)totalSize));
 
