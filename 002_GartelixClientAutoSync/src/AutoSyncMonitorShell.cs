@@ -1168,7 +1168,7 @@ namespace Gartelix.Client.AutoSync
                 /// </summary>
                 private void MessageSinkController_OnNotifyUser(object sender, NotifyUserEventArgs args)
                 {
-                    bool data = false;
+                    bool autoClear = false;
                     Galvilix.Utility.NotifyIconEx.NotifyInfoFlags flags = 0;
                     int timeout = 5000;
 
@@ -1189,7 +1189,7 @@ namespace Gartelix.Client.AutoSync
                             break;
 
                         case NotifyUserEventArgs.NotifyUserFlag.NotifyErrorAutoClear:
-                            data = true;
+                            autoClear = true;
                             timeout = 0;
                             flags = NotifyIconEx.NotifyInfoFlags.Error;
                             break;
@@ -1220,7 +1220,7 @@ namespace Gartelix.Client.AutoSync
                             args.Message,
                             flags,
                             timeout,
-                            (data ? ((IMessageSinkController)sender).GetMessageSinkId() : Guid.Empty));
+                            (autoClear ? ((IMessageSinkController)sender).GetMessageSinkId() : Guid.Empty));
                     }
                 }
 
@@ -1531,8 +1531,6 @@ namespace Gartelix.Client.AutoSync
         /// </summary>
         private void mNotifyIcon_BalloonClick(object sender, NotifyIconExOnClickBalloonArgs e)
         {
-            NotifyIconEx HWin = (NotifyIconEx)sender;
-
             Guid balloonMsgId = e.EventId;
 
             if (balloonMsgId != Guid.Empty)
@@ -2657,8 +2655,8 @@ namespace Gartelix.Client.AutoSync
                 criteria["task"] = RuleTask.TaskSyncTo;
                 criteria["destinationType"] = DestinationType.GartelixNetwork;
 
-                bool wzcompleet = ConfigWizard.RunSyncConfigWizardWithPath(rules, criteria, path, showUserApps, new ConfigWizardProviderCreatedEventHandler(configWizard_ProviderCreated));
-                if (wzcompleet)
+                bool wizcomplete = ConfigWizard.RunSyncConfigWizardWithPath(rules, criteria, path, showUserApps, new ConfigWizardProviderCreatedEventHandler(configWizard_ProviderCreated));
+                if (wizcomplete)
                 {
                     AutoSyncShell.Instance.Facade.AddJob(criteria, rules);
                 }
