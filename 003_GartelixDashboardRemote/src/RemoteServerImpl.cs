@@ -699,7 +699,7 @@ namespace Gartelix.Dashboard.Remote
             if (diskInfo.DeviceInfo.bCapacityLedSupported > 0)
             {
                 //Capacity LED percentage filled
-                int percentageFilled = (int)((double)diskInfo.GetUsedSpace() * 100 / (double)diskInfo.Size);
+                int percentageFilled = (int)(diskInfo.GetUsedSpace() * 100 / diskInfo.Size);
                 int capacityLedsOn = GetCapacityLedsNoByPercentage(percentageFilled);
                 DBG.VERBOSE(String.Format("leds: {0} diskInfo.CapacityLedsOnCount: {1}", capacityLedsOn, diskInfo.CapacityLedsOnCount));
                 // Set new capacity LEDs
