@@ -7,7 +7,7 @@ using Galvilix.Utility;
 namespace Gartelix.Dashboard.Remote.Domain_Model
 {
     /// <summary>
-    /// Component in charge of notifying when new external granules are connected and disconnected.
+    /// Component in charge of notifying when new external drives are connected and disconnected.
     /// </summary>
     public sealed class ExternalDriveNotifier
     {
@@ -129,7 +129,7 @@ namespace Gartelix.Dashboard.Remote.Domain_Model
 
         /// <summary>
         /// Add a friendly drive name, this is used by the UI to notify the addition of a 
-        /// new granule to the system.
+        /// new drive to the system.
         /// </summary>
         /// <param name="pnpDeviceID"></param>
         /// <param name="deviceID"></param>
