@@ -22,8 +22,8 @@ using Xunit;
 namespace Gartelix.Tests.AutoSync
 {
     /// <summary>
-    /// AutoSync's jobs through AutoSyncShell.Main and the classes AutoSyncMonitorShell joins, with
-    /// the engine service stand-in where a job needs it.
+    /// AutoSync, run through AutoSyncShell.Main and the classes AutoSyncMonitorShell joins, with
+    /// the engine service stand-in where a test needs it.
     /// </summary>
     public class AutoSyncTests : IDisposable
     {
